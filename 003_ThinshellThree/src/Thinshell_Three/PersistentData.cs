@@ -1,0 +1,6 @@
+using CShellApp;
+using System.Xml.Serialization;
+
+namespace Thinshell_Three
+{
+}
