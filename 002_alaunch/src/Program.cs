@@ -7,7 +7,7 @@ namespace alaunch {
         static void Main(string[] args) {
             Thread.Sleep(100);
             Process p = new Process();
-            p.StartInfo.FileName = AppDomain.CurrentDomain.BaseDirectory + @"\HPEasyShell.exe";
+            p.StartInfo.FileName = AppDomain.CurrentDomain.BaseDirectory + @"\ZalbeVio.exe";
             // "runas" asks for elevation and works only through shell execute, the .NET Framework
             // default.
             p.StartInfo.Verb = "runas";

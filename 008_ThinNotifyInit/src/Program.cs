@@ -72,7 +72,7 @@ namespace ThinNotifyInit
                             p.StartInfo.CreateNoWindow = true;
 
                             //WorkingDirectory
-                            p.StartInfo.WorkingDirectory = rkLM.ToString();
+                            p.StartInfo.WorkingDirectory = Path.GetDirectoryName(lt_temp[0]);
 
                             // Each started process is not waited for, so entries launch one after
                             // another without blocking.
@@ -131,7 +131,7 @@ namespace ThinNotifyInit
                             p.StartInfo.CreateNoWindow = true;
 
                             //WorkingDirectory
-                            p.StartInfo.WorkingDirectory = rkCU.ToString();
+                            p.StartInfo.WorkingDirectory = Path.GetDirectoryName(lt_temp[0]);
 
                             p.Start();
                         }

@@ -1,0 +1,62 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+
+namespace Tests
+{
+    /// <summary>
+    /// A test's own temp folder and its own Mono-emulated registry (HKLM under MONO_REGISTRY_PATH, HKCU under HOME),
+    /// both in a fresh folder, seen by this process and by every program the test starts.
+    /// </summary>
+    public class Sandbox : IDisposable
+    {
+        public readonly string Dir;
+        public readonly string Temp;
+        static readonly string BinDir = AppDomain.CurrentDomain.BaseDirectory;
+
+        public Sandbox()
+        {
+            Dir = Path.Combine(Path.GetTempPath().Split(new[] { "/sandbox-" }, StringSplitOptions.None)[0], "sandbox-" + Guid.NewGuid().ToString("N"));
+            Temp = Path.Combine(Dir, "temp") + "/";
+            Directory.CreateDirectory(Temp);
+            Environment.SetEnvironmentVariable("TMPDIR", Temp);
+            Environment.SetEnvironmentVariable("TEMP", Temp);
+            Environment.SetEnvironmentVariable("HOME", Path.Combine(Dir, "home"));
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Dir, "registry"));
+            Environment.SetEnvironmentVariable("MONO_IOMAP", "all");
+            // Mono reads the registry folders once and caches its key handlers: point them at this sandbox.
+            Type handler = typeof(object).Assembly.GetType("Microsoft.Win32.KeyHandler");
+            BindingFlags flags = BindingFlags.Static | BindingFlags.NonPublic;
+            handler.GetField("user_store", flags).SetValue(null, Path.Combine(Dir, "home", ".mono", "registry"));
+            handler.GetField("machine_store", flags).SetValue(null, Path.Combine(Dir, "registry"));
+            ((Hashtable)handler.GetField("key_to_handler", flags).GetValue(null)).Clear();
+            ((Hashtable)handler.GetField("dir_to_handler", flags).GetValue(null)).Clear();
+        }
+
+        /// <summary>Copies a built program (or the stand-in, under another name) into the sandbox.</summary>
+        public string Copy(string builtExe, string asName = null)
+        {
+            string target = Path.Combine(Dir, asName ?? builtExe);
+            File.Copy(Path.Combine(BinDir, builtExe), target, true);
+            return target;
+        }
+
+        /// <summary>Runs a managed program under Mono in the sandbox and waits for it.</summary>
+        public int Run(string exe, string args = "")
+        {
+            var p = Process.Start(new ProcessStartInfo(exe, args) { UseShellExecute = false, WorkingDirectory = Dir });
+            if (!p.WaitForExit(60000)) { p.Kill(); throw new TimeoutException(exe); }
+            return p.ExitCode;
+        }
+
+        /// <summary>The arguments a stand-in copy received, or null when it never ran.</summary>
+        public static string[] ArgsOf(string standIn) => File.Exists(standIn + ".args") ? File.ReadAllLines(standIn + ".args") : null;
+
+        public void Dispose()
+        {
+            try { Directory.Delete(Dir, true); } catch (IOException) { }
+        }
+    }
+}
