@@ -1,5 +1,4 @@
 using System.Windows.Automation;
-using Elnedor.Models;
 
 namespace WebPlugin
 {
