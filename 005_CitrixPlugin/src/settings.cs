@@ -1,6 +1,5 @@
 namespace CitrixPlugin
 {
-	using KPlugins;
 	using Microsoft.Win32;
 	using System;
 	using System.ComponentModel;
@@ -793,8 +792,7 @@ namespace CitrixPlugin
             try
             {
 
-                path = Path.GetTempPath() + "\\" + ica_connectionName + ".ica";
-                path = path.Replace(" ", "_");
+                path = Path.GetTempPath() + "\\" + (ica_connectionName + ".ica").Replace(" ", "_");
 
                 using (StreamWriter writer = new StreamWriter(path, false))
                 {
@@ -1192,7 +1190,7 @@ namespace CitrixPlugin
                 }
 
                 data = section.GetValue("protocol_exe");
-                if (data != null)
+                if (!string.IsNullOrEmpty(data))
                 {
                     protocol_exe = data;
                 }
@@ -1206,7 +1204,7 @@ namespace CitrixPlugin
 
                 if (desiredHRES == "4294967295" || desiredVRES == "4294967295")
                 {
-                    desktop_selected_size = resolutions.FindIndex(x => x.ToLower().Equals("fullscreen"));
+                    desktop_selected_size = resolutions.FindIndex(x => x.Equals(Properties.Resources.ComboItem_Resolution_fullscreen));
                 }
                 else
                 {
