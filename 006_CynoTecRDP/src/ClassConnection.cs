@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 using System.Windows;
 using System.Linq;
 using System.Windows.Threading;
-using UIAutomationClient;
 using System.Collections.Generic;
 using System.Collections;
 using System.Diagnostics.Eventing.Reader;
@@ -13,7 +12,9 @@ using System.Windows.Markup;
 using Microsoft.Win32;
 using System.Security.Principal;
 using System.Windows.Forms;
-using KeyPressSim;
+using System.Diagnostics;
+using System.IO.MemoryMappedFiles;
+using System.Threading;
 
 
 namespace CynoTecRDP {
@@ -73,9 +74,50 @@ namespace CynoTecRDP {
         {
         }
 
+        /// <summary>
+        /// Starts the RDP client on the connection's .rdp file and returns when the session ends. While it runs,
+        /// the client's main window handle is published in the memory-mapped file named after the connection, where
+        /// the shell looks for it to bring the running session forward.
+        /// </summary>
         private void launch(string ini_path)
         {
             settings.Load(ini_path);
+            MemoryMappedFile mmf = null;
+            try
+            {
+                Process client = Process.Start(settings.protocol_exe, "\"" + getConnectionFile() + "\"");
+                try
+                {
+                    // The window appears a moment after the process starts.
+                    for (int waittime = 6000; !client.HasExited && client.MainWindowHandle == IntPtr.Zero && waittime > 0; waittime -= 100)
+                    {
+                        Thread.Sleep(100);
+                        client.Refresh();
+                    }
+                    if (!client.HasExited && client.MainWindowHandle != IntPtr.Zero)
+                    {
+                        mmf = MemoryMappedFile.CreateOrOpen(settings.connectionName, 9L);
+                        using (MemoryMappedViewAccessor accessor = mmf.CreateViewAccessor(0L, 8L))
+                        {
+                            accessor.Write(0L, client.MainWindowHandle.ToInt64());
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                }
+                client.WaitForExit();
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                if (mmf != null)
+                {
+                    mmf.Dispose();
+                }
+            }
         }
 
         private void edit(string ini_path)

@@ -813,6 +813,9 @@ namespace CynoTecRDP
                 {
                     directx = 1;
                 }
+                // The shell adds the client it has for this protocol; without one the system's client is used.
+                ss = test.GetValue("protocol_exe");
+                protocol_exe = string.IsNullOrEmpty(ss) ? "mstsc.exe" : ss;
                 string key;
                 string type;
                 string val;
@@ -1999,6 +2002,11 @@ namespace CynoTecRDP
                 EnableSave();
             }
         }
+
+        /// <summary>
+        /// The RDP client that a launch starts, from the key protocol_exe the shell adds to the ini.
+        /// </summary>
+        public string protocol_exe { get; set; } = "mstsc.exe";
 
         private ConnectionOptions _expandedOptions;
         public ConnectionOptions expandedOptions
