@@ -14,60 +14,11 @@ using CynoTecVMware.Properties;
 
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using System.Switch.Library;
+using System.Diagnostics;
+using System.IO.MemoryMappedFiles;
 
 namespace CynoTecVMware
 {
-    // Encrypt Password using RijndaelManaged
-    internal class ThinShellAES
-    {
-        private static readonly byte[] Key = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
-        private static readonly byte[] IVector = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
-
-        private ICryptoTransform encryptor, decryptor;
-        private UTF8Encoding encoder;
-
-        public ThinShellAES()
-        {
-            RijndaelManaged rm = new RijndaelManaged();
-            this.encryptor = rm.CreateEncryptor(Key, IVector);
-            this.decryptor = rm.CreateDecryptor(Key, IVector);
-            this.encoder = new UTF8Encoding();
-        }
-
-        public string Encrypt(string unencrypted)
-        {
-            return Convert.ToBase64String(Encrypt(encoder.GetBytes(unencrypted)));
-        }
-
-        public string Decrypt(string encrypted)
-        {
-            return encoder.GetString(Decrypt(Convert.FromBase64String(encrypted)));
-        }
-
-        public byte[] Encrypt(byte[] buffer)
-        {
-            return Transform(buffer, encryptor);
-        }
-
-        public byte[] Decrypt(byte[] buffer)
-        {
-            return Transform(buffer, decryptor);
-        }
-
-        protected byte[] Transform(byte[] buffer, ICryptoTransform transform)
-        {
-            MemoryStream stream = new MemoryStream();
-
-            using (CryptoStream cs = new CryptoStream(stream, transform, CryptoStreamMode.Write))
-            {
-                cs.Write(buffer, 0, buffer.Length);
-            }
-
-            return stream.ToArray();
-        }
-    }
-
     public class VMwareConnection : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
@@ -470,6 +421,77 @@ namespace CynoTecVMware
             catch (Exception e)
             {
                 System.Windows.MessageBox.Show(Resources.Error_SavingFile);
+            }
+        }
+
+        /// <summary>
+        /// The Horizon client's command line for this connection.
+        /// </summary>
+        public string LaunchArguments()
+        {
+            string args = "-serverURL " + QuotationHelper(serverURL) + " -desktopLayout " + QuotationHelper(desktopLayout);
+            if (!String.IsNullOrEmpty(_userName))
+            {
+                args += " -userName " + QuotationHelper(_userName) + " -password " + QuotationHelper(password);
+            }
+            if (!String.IsNullOrEmpty(domainName))
+            {
+                args += " -domainName " + QuotationHelper(domainName);
+            }
+            if (!String.IsNullOrEmpty(desktopName))
+            {
+                args += " -desktopName " + QuotationHelper(desktopName);
+            }
+            args += " -usbAutoConnectAtStartUp " + usbOnStartup.ToString().ToLower() + " -usbAutoConnectOnInsert " + usbOnInsert.ToString().ToLower();
+            if (autoLogOn)
+            {
+                args += " -nonInteractive";
+            }
+            return args;
+        }
+
+        /// <summary>
+        /// Starts the client named by protocol_exe and returns when the session ends. While it runs, the client's
+        /// main window handle is published in the memory-mapped file named after the connection, where the shell
+        /// looks for it to bring the running session forward.
+        /// </summary>
+        public void Launch()
+        {
+            MemoryMappedFile mmf = null;
+            try
+            {
+                Process client = Process.Start(protocol_exe, LaunchArguments());
+                try
+                {
+                    // The window appears a moment after the process starts.
+                    for (int waittime = 6000; !client.HasExited && client.MainWindowHandle == IntPtr.Zero && waittime > 0; waittime -= 100)
+                    {
+                        System.Threading.Thread.Sleep(100);
+                        client.Refresh();
+                    }
+                    if (!client.HasExited && client.MainWindowHandle != IntPtr.Zero)
+                    {
+                        mmf = MemoryMappedFile.CreateOrOpen(ConnectionName, 9L);
+                        using (MemoryMappedViewAccessor accessor = mmf.CreateViewAccessor(0L, 8L))
+                        {
+                            accessor.Write(0L, client.MainWindowHandle.ToInt64());
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                }
+                client.WaitForExit();
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                if (mmf != null)
+                {
+                    mmf.Dispose();
+                }
             }
         }
 
