@@ -1,3 +1,5 @@
+global using cpl = CShellApp.ControlPanelItem;
+
 using System.Windows;
 using System.Windows.Controls;
 

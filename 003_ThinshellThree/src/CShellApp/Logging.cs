@@ -19,7 +19,7 @@ namespace CShellApp
         private bool failedToOpen;
 	private bool first;
 
-        public Logger(string logDir, int dbg_level)
+        public Logger(string logDir, int dbg_level = 1)
         {
 	    first = true;
             try
@@ -48,7 +48,7 @@ namespace CShellApp
         }
 
 
-        public void Log(string lines, int level)
+        public void Log(string lines, int level = 1)
         {
             openLogFile(lines, level);
         }

@@ -10,6 +10,7 @@ using System.IO;
 using Microsoft.Win32;
 using System.Security.Cryptography;
 using ZalveVo;
+using settings = CShellApp.settings;
 
 namespace Thinshell_Three
 {

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Markup;
 using System.Windows.Controls;
 using CShellApp;
-using Velvito_Calmelix.StandardClasses;
 
 namespace Thinshell_Three
 {

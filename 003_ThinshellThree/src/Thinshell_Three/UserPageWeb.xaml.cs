@@ -183,6 +183,37 @@ namespace Thinshell_Three
             }
         }
 
+        /// <summary>
+        /// With the on-screen keyboard set for the browser, every text input of the loaded page opens the keyboard
+        /// when clicked and closes it when it loses the focus.
+        /// </summary>
+        private void UserWebBrowser_LoadCompleted(object sender, System.Windows.Navigation.NavigationEventArgs e)
+        {
+            if (!_useVirtualKeyboardNetBrowser)
+            {
+                return;
+            }
+            try
+            {
+                input_handler_list.Clear();
+                dynamic document = UserWebBrowser.Document;
+                foreach (dynamic element in document.getElementsByTagName("input"))
+                {
+                    string type = ((string)element.type ?? "").ToLower();
+                    if (type == "text" || type == "password")
+                    {
+                        HTMLInputTextElementEvents_Event input = (HTMLInputTextElementEvents_Event)element;
+                        input.onclick += input_handler_onclick;
+                        input.onfocusout += input_handler_onfocusout;
+                        input_handler_list.Add(input);
+                    }
+                }
+            }
+            catch
+            {
+            }
+        }
+
         public void EmbedIE(Process IEembedProcess)
         {
             try

@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using ZalveVo;
 using CShellApp;
-using Velvito_Calmelix.StandardClasses;
 using System.Windows.Threading;
 using Thinshell_Three.Citrix;
 

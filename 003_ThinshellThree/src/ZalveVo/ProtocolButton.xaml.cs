@@ -137,8 +137,8 @@ namespace ZalveVo
         }
         public event RoutedEventHandler AddProtocolExe
         {
-            // Registers against Tile.AddProtocolExeEvent, while RaiseEvent below uses
-            // ProtocolButton.AddProtocolExeEvent.
+            // Tile.AddProtocolExeEvent is the same routed event as ProtocolButton.AddProtocolExeEvent,
+            // which RaiseEvent below uses.
             add { AddHandler(Tile.AddProtocolExeEvent, value); }
             remove { RemoveHandler(Tile.AddProtocolExeEvent, value); }
         }

@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using System.Security.Cryptography;
 using System.Security.AccessControl;
 using System.Security.Principal;
-using Thinshell_Three.Win32;
+using CynoTecVMware;
 namespace Thinshell_Three.Citrix
 {
     /// <summary>

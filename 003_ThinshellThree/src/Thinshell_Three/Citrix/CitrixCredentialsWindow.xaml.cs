@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Text.RegularExpressions;
+using CynoTecVMware;
 
 namespace Thinshell_Three.Citrix
 {

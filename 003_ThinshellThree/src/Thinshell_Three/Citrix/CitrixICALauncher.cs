@@ -6,7 +6,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Xml.XPath;
 using System.Security.Cryptography;
 using System.Threading;
-using EasyShell;
 using System.ComponentModel;
 
 

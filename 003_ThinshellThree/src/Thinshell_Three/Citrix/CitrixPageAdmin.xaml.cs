@@ -7,7 +7,6 @@ using System.IO;
 using System.Xml.XPath;
 using System.Windows.Threading;
 using CShellApp;
-using CShell;
 using System.Security.Cryptography.X509Certificates;
 
 

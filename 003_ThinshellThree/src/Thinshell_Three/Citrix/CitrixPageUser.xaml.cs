@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 using System.Xml.XPath;
 using System.Windows.Threading;
 using CShellApp;
-using CShell;
 using System.Security.Cryptography.X509Certificates;
 
 

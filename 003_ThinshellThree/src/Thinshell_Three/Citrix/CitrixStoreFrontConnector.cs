@@ -14,6 +14,7 @@ using System.Xml;
 using System.ComponentModel;
 using System.Threading;
 using CShellApp;
+using CynoTecVMware;
 using System.Windows;
 using System.Windows.Controls;
 using System.Security;

@@ -1,0 +1,29 @@
+namespace ZalveVo
+{
+    using System.Windows;
+    using System.Windows.Controls;
+    using System.Windows.Threading;
+
+    /// <summary>
+    /// Interaction logic for TileContainer.xaml
+    /// </summary>
+    public partial class TileContainer : UserControl
+    {
+        /// <summary>
+        /// True when the inner ItemsControl shows any items, whether added directly or bound
+        /// through ItemsSource.
+        /// </summary>
+        public bool hasItems
+        {
+            get
+            {
+                return this.tileContainerControl.HasItems;
+            }
+        }
+
+        public TileContainer()
+        {
+            InitializeComponent();
+        }
+    }
+}
