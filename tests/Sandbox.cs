@@ -25,7 +25,6 @@ namespace Tests
             Environment.SetEnvironmentVariable("TEMP", Temp);
             Environment.SetEnvironmentVariable("HOME", Path.Combine(Dir, "home"));
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Dir, "registry"));
-            Environment.SetEnvironmentVariable("MONO_IOMAP", "all");
             // Mono reads the registry folders once and caches its key handlers: point them at this sandbox.
             Type handler = typeof(object).Assembly.GetType("Microsoft.Win32.KeyHandler");
             BindingFlags flags = BindingFlags.Static | BindingFlags.NonPublic;
