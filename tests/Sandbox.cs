@@ -7,8 +7,8 @@ using System.Reflection;
 namespace Tests
 {
     /// <summary>
-    /// A test's own temp folder and its own Mono-emulated registry (HKLM under MONO_REGISTRY_PATH, HKCU under HOME),
-    /// both in a fresh folder, seen by this process and by every program the test starts.
+    /// A test's own temp folder, emptied, and its own Mono-emulated registry (HKLM under MONO_REGISTRY_PATH, HKCU under
+    /// HOME) in it, seen by this process and by every program the test starts.
     /// </summary>
     public class Sandbox : IDisposable
     {
@@ -18,11 +18,15 @@ namespace Tests
 
         public Sandbox()
         {
-            Dir = Path.Combine(Path.GetTempPath().Split(new[] { "/sandbox-" }, StringSplitOptions.None)[0], "sandbox-" + Guid.NewGuid().ToString("N"));
-            Temp = Path.Combine(Dir, "temp") + "/";
-            Directory.CreateDirectory(Temp);
-            Environment.SetEnvironmentVariable("TMPDIR", Temp);
-            Environment.SetEnvironmentVariable("TEMP", Temp);
+            // test.runsettings gives the test host a temp folder of its own; nothing else is ever emptied.
+            Temp = Path.GetTempPath();
+            if (!Temp.EndsWith("/thinclient tests/"))
+            {
+                throw new InvalidOperationException("Run the tests through tests/test.runsettings, not with the temp folder " + Temp);
+            }
+            Empty();
+            Dir = Path.Combine(Temp, "sandbox");
+            Directory.CreateDirectory(Dir);
             Environment.SetEnvironmentVariable("HOME", Path.Combine(Dir, "home"));
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Dir, "registry"));
             // Mono reads the registry folders once and caches its key handlers: point them at this sandbox.
@@ -32,6 +36,19 @@ namespace Tests
             handler.GetField("machine_store", flags).SetValue(null, Path.Combine(Dir, "registry"));
             ((Hashtable)handler.GetField("key_to_handler", flags).GetValue(null)).Clear();
             ((Hashtable)handler.GetField("dir_to_handler", flags).GetValue(null)).Clear();
+        }
+
+        void Empty()
+        {
+            Directory.CreateDirectory(Temp);
+            foreach (string dir in Directory.GetDirectories(Temp))
+            {
+                Directory.Delete(dir, true);
+            }
+            foreach (string file in Directory.GetFiles(Temp))
+            {
+                File.Delete(file);
+            }
         }
 
         /// <summary>Copies a built program (or the stand-in, under another name) into the sandbox.</summary>
@@ -55,7 +72,7 @@ namespace Tests
 
         public void Dispose()
         {
-            try { Directory.Delete(Dir, true); } catch (IOException) { }
+            Empty();
         }
     }
 }
