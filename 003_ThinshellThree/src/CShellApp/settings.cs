@@ -367,12 +367,12 @@ namespace CShellApp
         /// </summary>
         void _child_NotifySettingsEvent()
         {
-            NotifyParentEvent();
+            NotifyMainWindowChange();
         }
 
         void BehaviorsNotifiedEvent(object sender, EventArgs e)
         {
-            NotifyParentEvent();
+            NotifyMainWindowChange();
         }
 
         void debug_Message(String message)
@@ -418,11 +418,11 @@ namespace CShellApp
                     log.Log(Resources.errorAdminIdentify, 2);
             }
 
+            this.readOnly = false; 
             // log is still null here, so commandLine's messages are not written. The "admin" flag
             // throws adminException out of the constructor when the user is not an administrator.
             commandLine(args);
 
-            this.readOnly = false; 
             String root = "software\\HP\\ZalbeVio";
             rootPath = root;
 
