@@ -38,46 +38,65 @@ namespace Tests
         }
 
         [Fact]
-        public void An_application_in_AppPlugin_form_reads_back_with_the_keys_the_shell_reads()
+        public void The_application_plugin_and_the_shell_read_each_others_application_file()
         {
             using (new Sandbox())
             {
-                AppPlugin.KIniSection written = new AppPlugin.KIniSection();
-                written.SetSectionName("Editor");
+                string path = Path.GetTempPath() + @"\\appTemp.ini";
                 string[] keys = { "Path", "Args", "Delay", "AdminOnly", "AutoLaunch", "WaitForNetwork", "WaitForInternet", "Persistent", "windowMaximized", "exitAction", "customIcon", "iconPath" };
                 string[] values = { @"C:\Tools\edit.exe", "/n", "5", "False", "True", "True", "False", "True", "False", "3", "True", @"C:\Icons\edit.ico" };
+                AppPlugin.KIniSection written = new AppPlugin.KIniSection();
+                written.SetSectionName("Editor");
                 for (int i = 0; i < keys.Length; i++)
                 {
                     written.AddKeyValue(keys[i], values[i]);
                 }
-                new AppPlugin.KRegParser().writeToFileCustom(Path.GetTempPath() + @"\\appTemp.ini", false, written);
+                new AppPlugin.KRegParser().writeToFileCustom(path, false, written);
 
-                ZalveVo.KIniSection read = ReadByShell(Path.GetTempPath() + @"\\appTemp.ini");
+                CShellApp.app read = CShellApp.app.FromIniSection(ReadByShell(path));
 
-                Assert.Equal("Editor", read.GetSectionName());
-                Assert.Equal(values, keys.Select(read.GetValue).ToArray());
+                Assert.Equal(new object[] { "Editor", @"C:\Tools\edit.exe", "/n", 5, false, true, true, false, true, false, 3, true, @"C:\Icons\edit.ico" },
+                    new object[] { read.name, read.location, read.args, read.delayLaunch, read.adminOnly, read.autoLaunch, read.WaitForNetwork, read.WaitForInternet,
+                        read.persistent, read.windowMaximized, read.exitAction, read.isCustomIcon, read.iconPath });
+
+                // The shell hands the application back to the plug-in to edit it.
+                new ZalveVo.KRegParser().writeToFileCustom(path, false, read.ToIniSection());
+                AppPlugin.KRegParser plugin = new AppPlugin.KRegParser();
+                plugin.loadFile(path);
+                AppPlugin.KIniSection edited = plugin.GetAllSections().Single();
+                Assert.Equal("Editor", edited.GetSectionName());
+                Assert.Equal(values, keys.Select(edited.GetValue).ToArray());
             }
         }
 
         [Fact]
-        public void A_website_in_WebPlugin_form_reads_back_with_the_shell_site_keys()
+        public void The_website_plugin_and_the_shell_read_each_others_website_file()
         {
             using (new Sandbox())
             {
-                WebPlugin.KIniSection written = new WebPlugin.KIniSection();
-                written.SetSectionName("Intranet");
                 string[] keys = { "Address", "UseIE", "FullscreenIE", "EmbedIE", "CloseEmbedIE", "WaitForNetwork", "WaitForInternet" };
                 string[] values = { "http://intranet/a=b", "True", "False", "True", "True", "False", "True" };
+                WebPlugin.KIniSection written = new WebPlugin.KIniSection();
+                written.SetSectionName("Intranet");
                 for (int i = 0; i < keys.Length; i++)
                 {
                     written.AddKeyValue(keys[i], values[i]);
                 }
                 new WebPlugin.KRegParser().writeToFileCustom(Path.GetTempPath() + "\\" + @"\webTemp.ini", false, written);
 
-                ZalveVo.KIniSection read = ReadByShell(Path.GetTempPath() + "\\" + @"\webTemp.ini");
+                Thinshell_Three.SiteEntry read = Thinshell_Three.SiteEntry.ReadTempIni();
 
-                Assert.Equal("Intranet", read.GetSectionName());
-                Assert.Equal(values, keys.Select(read.GetValue).ToArray());
+                Assert.Equal(new object[] { "Intranet", "http://intranet/a=b", true, false, true, true, false, true },
+                    new object[] { read.name, read.location, read.UseIE, read.FullscreenIE, read.embedIE, read.closeEmbedIE, read.WaitForNetwork, read.WaitForInternet });
+                Assert.False(File.Exists(Thinshell_Three.SiteEntry.TempIniPath));
+
+                // The shell hands the site back to the plug-in to edit it.
+                new ZalveVo.KRegParser().writeToFileCustom(Thinshell_Three.SiteEntry.TempIniPath, false, read.ToIniSection());
+                WebPlugin.KRegParser plugin = new WebPlugin.KRegParser();
+                plugin.loadFile(Path.GetTempPath() + "\\" + @"\webTemp.ini");
+                WebPlugin.KIniSection edited = plugin.GetAllSections().Single();
+                Assert.Equal("Intranet", edited.GetSectionName());
+                Assert.Equal(values, keys.Select(edited.GetValue).ToArray());
             }
         }
 

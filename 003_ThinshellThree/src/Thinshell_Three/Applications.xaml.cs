@@ -29,6 +29,9 @@ namespace Thinshell_Three
         public ApplicationsPage()
         {
             InitializeComponent();
+            AddHandler(TileApplication.DeleteAppEvent, new RoutedEventHandler(Page_EnableDeleteAppEvent));
+            AddHandler(TileApplication.EditAppEvent, new RoutedEventHandler(Page_EnableEditAppEvent));
+            AddHandler(TileApplication.EditAppEvent, new RoutedEventHandler(Page_EnableAppApplyButtonEvent));
         }
         #endregion
 
@@ -148,35 +151,8 @@ namespace Thinshell_Three
                     // notepad " count as the same tile.
                     if (!ApplicationExists(Name))
                     {
-                        app app = new app();
-                        app.name = Name;
-                        app.location = tempSection.GetValue("Path").Trim();
-                        app.args = tempSection.GetValue("Args").Trim();
-                        // Each optional key falls back to its default when it is absent or cannot
-                        // be converted. For example, a Delay of "abc" gives 0, and an AdminOnly of
-                        // "yes" gives false, because Convert.ToBoolean accepts only "True" or
-                        // "False".
-                        try { app.delayLaunch = Convert.ToInt32(tempSection.GetValue("Delay")); }
-                        catch { app.delayLaunch = 0; }
-                        try { app.adminOnly = Convert.ToBoolean(tempSection.GetValue("AdminOnly")); }
-                        catch { app.adminOnly = false; }
-                        try { app.autoLaunch = Convert.ToBoolean(tempSection.GetValue("AutoLaunch")); }
-                        catch { app.autoLaunch = false; }
-                        try { app.WaitForNetwork = Convert.ToBoolean(tempSection.GetValue("WaitForNetwork")); }
-                        catch { app.WaitForNetwork = false; }
-                        try { app.WaitForInternet = Convert.ToBoolean(tempSection.GetValue("WaitForInternet")); }
-                        catch { app.WaitForInternet = false; }
-                        try { app.persistent = Convert.ToBoolean(tempSection.GetValue("Persistent")); }
-                        catch { app.persistent = false; }
-                        try { app.windowMaximized = Convert.ToBoolean(tempSection.GetValue("windowMaximized")); }
-                        catch { app.windowMaximized = false; }
-                        try { app.exitAction = Convert.ToInt32(tempSection.GetValue("exitAction")); }
-                        catch { app.exitAction = 0; }
-                        try { app.isCustomIcon = Convert.ToBoolean(tempSection.GetValue("customIcon")); }
-                        catch { app.isCustomIcon = false; }
-                        try { app.iconPath = tempSection.GetValue("iconPath"); }
-                        catch { app.iconPath = ""; }
-                    
+                        app app = app.FromIniSection(tempSection);
+
                         // These flags are set to match the tiles prepared in SetUpTiles, so a new
                         // tile looks and behaves like the existing ones on this page.
                         app.isAdmin = true;
@@ -186,6 +162,7 @@ namespace Thinshell_Three
                         // app has to be added to both lists to keep them in step.
                         appViewModel.AppList.Add(app);
                         cShellSettings.apps.Add(app);
+                        this.RaiseEvent(new RoutedEventArgs(AddAppEvent, app));
                         this.RaiseEvent(new RoutedEventArgs(ApplicationsEnableApplyEvent));
                     }
                     else

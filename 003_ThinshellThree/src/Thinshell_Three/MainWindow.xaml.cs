@@ -40,12 +40,17 @@ namespace Thinshell_Three
 
         private settingsPage settingsPage;
         private ApplicationsPage applicationsPage;
+        private WebsitesPage websitesPage;
         private connections connectionsPage;
         private CitrixPageAdmin citrixPage;
 
         private Battery battery;
         private DispatcherTimer clock;
         private SplashWindow splash;
+        /// <summary>
+        /// An Internet Explorer embedded in the browser page that closes when the page is left.
+        /// </summary>
+        private bool closeEmbeddedOnLeave;
 
         public MainWindow()
         {
@@ -81,6 +86,8 @@ namespace Thinshell_Three
                 settingsPage.SetCurrentPro += SetCurrentPro;
                 applicationsPage = new ApplicationsPage();
                 applicationsPage.ApplicationsEnableApply += EnableApply;
+                websitesPage = new WebsitesPage();
+                websitesPage.WebsitesEnableApply += EnableApply;
                 connectionsPage = new connections();
                 connectionsPage.AddHandler(connections.ConnectionApplyEnableEvent, new RoutedEventHandler(EnableApply));
                 citrixPage = new CitrixPageAdmin();
@@ -121,6 +128,10 @@ namespace Thinshell_Three
                 {
                     StartWait(Behavior.BehaviorType.Network);
                 }
+                if (currentSettings.autoStart != null)
+                {
+                    StartAutoStart(currentSettings.autoStart);
+                }
             }
         }
 
@@ -135,7 +146,7 @@ namespace Thinshell_Three
             ShellSettings ui = currentSettings.UI;
             if (adminMode)
             {
-                foreach (Page page in new Page[] { settingsPage, applicationsPage, connectionsPage, citrixPage })
+                foreach (Page page in new Page[] { settingsPage, applicationsPage, websitesPage, connectionsPage, citrixPage })
                 {
                     page.DataContext = null;
                     page.DataContext = currentSettings;
@@ -221,6 +232,12 @@ namespace Thinshell_Three
 
         private void ShowPage(Page page)
         {
+            if (closeEmbeddedOnLeave && page != userPageWeb)
+            {
+                // launchSite closes the embedded browser before it navigates.
+                userPageWeb.launchSite("");
+                closeEmbeddedOnLeave = false;
+            }
             MainFrame.Navigate(page);
             BrowserBar.Visibility = (page == userPageWeb && (currentSettings.UI.addressBar || currentSettings.UI.NavButton || currentSettings.UI.homeButton)) ? Visibility.Visible : Visibility.Collapsed;
         }
@@ -232,6 +249,48 @@ namespace Thinshell_Three
         {
             ShowPage(userPageWeb);
             userPageWeb.launchSite(url);
+        }
+
+        /// <summary>
+        /// Shows an Internet Explorer started for a website inside the browser page.
+        /// </summary>
+        public void EmbedWebsite(Process browser, bool closeOnLeave)
+        {
+            ShowPage(userPageWeb);
+            userPageWeb.EmbedIE(browser);
+            closeEmbeddedOnLeave = closeOnLeave;
+        }
+
+        /// <summary>
+        /// The application the shell starts with (Apps\AutoStart); when it exits, the exit behaviour of the
+        /// settings follows.
+        /// </summary>
+        private void StartAutoStart(app application)
+        {
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.DoWork += (s, e) => TileApplication.StartAndWait(application);
+            worker.RunWorkerCompleted += (s, e) =>
+            {
+                using (clr_hpwinapi.Managedhpwinapi api = new clr_hpwinapi.Managedhpwinapi())
+                {
+                    switch (currentSettings.exitBehavior)
+                    {
+                        case activeAppExitBehavior.restartApp:
+                            StartAutoStart(application);
+                            break;
+                        case activeAppExitBehavior.restartSystem:
+                            api.reboot();
+                            break;
+                        case activeAppExitBehavior.logout:
+                            api.logOff();
+                            break;
+                        case activeAppExitBehavior.shutdown:
+                            api.shutDown();
+                            break;
+                    }
+                }
+            };
+            worker.RunWorkerAsync();
         }
 
         /// <summary>
@@ -281,6 +340,9 @@ namespace Thinshell_Three
             {
                 case "applications":
                     MainFrame.Navigate(applicationsPage);
+                    break;
+                case "websites":
+                    MainFrame.Navigate(websitesPage);
                     break;
                 case "connections":
                     MainFrame.Navigate(connectionsPage);

@@ -72,6 +72,7 @@ namespace Thinshell_Three
         {
             InitializeComponent();
             UserPageLoadedCounter = 0;
+            AddHandler(TileApplication.AppLoadedEvent, new RoutedEventHandler(Page_EnableAppLoadedEvent));
         }
 
         #region DataContext Functions
