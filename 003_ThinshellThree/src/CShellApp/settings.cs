@@ -2970,12 +2970,12 @@ namespace CShellApp
                 try
                 {
                     protocol_exe = protocolCurr.GetValue("protocol_exe");
-                    edit = protocolCurr.GetValue("edit");
-                    launch = protocolCurr.GetValue("launch");
+                    edit = protocolCurr.GetValue("edit") ?? "/edit";
+                    launch = protocolCurr.GetValue("launch") ?? "/launch";
                     icon = protocolCurr.GetValue("pluginIcon");
-                    delete = protocolCurr.GetValue("delete");
+                    delete = protocolCurr.GetValue("delete") ?? "/delete";
                     exe = protocolCurr.GetValue("pluginEXE");
-                    create = protocolCurr.GetValue("create");
+                    create = protocolCurr.GetValue("create") ?? "/create";
                 }
                 catch { continue; }
 
@@ -4320,34 +4320,32 @@ namespace CShellApp
                     RegistryKey subkey = key.OpenSubKey(name);
                     if (subkey != null)
                     {
-                        // GetValue returns null for a missing value, so "/launch" and the other
-                        // defaults remain only when the stored value is not a string and the cast
-                        // throws.
+                        // A missing value keeps the default verb.
                         String launch = "/launch";
                         try
                         {
-                            launch = (string)subkey.GetValue("Launch");
+                            launch = (string)subkey.GetValue("Launch", launch);
                         }
                         catch { };
 
                         String create = "/create";
                         try
                         {
-                            create = (string)subkey.GetValue("Create");
+                            create = (string)subkey.GetValue("Create", create);
                         }
                         catch { };
 
                         String edit = "/edit";
                         try
                         {
-                            edit = (string)subkey.GetValue("Edit");
+                            edit = (string)subkey.GetValue("Edit", edit);
                         }
                         catch { };
 
                         String delete = "/delete";
                         try
                         {
-                            delete = (string)subkey.GetValue("Delete");
+                            delete = (string)subkey.GetValue("Delete", delete);
                         }
                         catch { };
 

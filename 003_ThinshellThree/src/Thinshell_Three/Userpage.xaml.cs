@@ -73,6 +73,7 @@ namespace Thinshell_Three
             InitializeComponent();
             UserPageLoadedCounter = 0;
             AddHandler(TileApplication.AppLoadedEvent, new RoutedEventHandler(Page_EnableAppLoadedEvent));
+            AddHandler(Tile.ConnectionLoadedEvent, new RoutedEventHandler(Page_EnableConnectionLoadedEvent));
         }
 
         #region DataContext Functions

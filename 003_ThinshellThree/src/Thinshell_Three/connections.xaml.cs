@@ -45,6 +45,15 @@ namespace Thinshell_Three
         {
             InitializeComponent();
             conTypeList = new List<ConnectionType>();
+            AddHandler(Tile.ConnectionUpdateIndexEvent, new RoutedEventHandler(Page_EnableConnectionUpdateIndexEvent));
+            AddHandler(ProtocolButton.ConnectionCreateEvent, new RoutedEventHandler(Page_EnableConnectionCreateEvent));
+            AddHandler(Tile.ConnectionEditEvent, new RoutedEventHandler(Page_EnableConnectionEditEvent));
+            AddHandler(Tile.ConnectionDropEvent, new RoutedEventHandler(Page_EnableConnectionDropEvent));
+            AddHandler(Tile.ConnectionDeleteEvent, new RoutedEventHandler(Page_EnableConnectionDeleteEvent));
+            AddHandler(Tile.UserEditEvent, new RoutedEventHandler(Page_EnableUserEditEvent));
+            AddHandler(Tile.AddProtocolExeEvent, new RoutedEventHandler(Page_EnableAddProtocolExeEvent));
+            AddHandler(Tile.AddPluginExeEvent, new RoutedEventHandler(Page_EnableAddPluginExeEvent));
+            AddHandler(Tile.PanningEvent, new RoutedEventHandler(Page_PanningEnableEvent));
 
         }
 
@@ -74,10 +83,9 @@ namespace Thinshell_Three
                 if (this.DataContext != null)
                 {
                     //Get the protocol exes
+                    conTypeList.Clear();
                     foreach (object key in cSettings.Types.Keys)
                     {
-                        // The list is appended to, not replaced, so each call adds the current
-                        // types again after any already present.
                         conTypeList.Add((ConnectionType)cSettings.Types[key]);
                     }
                     this.xProtocolContainer.protocolContainerControl.DataContext = conTypeList;
@@ -516,6 +524,7 @@ namespace Thinshell_Three
                 // The profile window works on the cynotec settings, not on the page's whole
                 // settings object.
                 assignProfile.DataContext = ((settings)DataContext).cynoTecSettings;
+                assignProfile.SaveUser += Page_EnableUserSaveEvent;
                     //Open the drag window
                     assignProfile.Show();
             }
@@ -526,6 +535,7 @@ namespace Thinshell_Three
 
         public void Page_EnableUserSaveEvent(object sender, RoutedEventArgs e)
         {
+            RaiseEvent(new RoutedEventArgs(connections.ConnectionApplyEnableEvent));
         }
 
         /// <summary>

@@ -125,7 +125,7 @@ namespace ZalveVo
 
         #region Save Event to return objects
         /// <summary>
-        /// Bubbling routed event registered as "SaveUser"; nothing in this window raises it.
+        /// Bubbling routed event registered as "SaveUser", raised when the assignment is saved.
         /// </summary>
         public static readonly RoutedEvent UserSaveEvent = EventManager.RegisterRoutedEvent(
             "SaveUser", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(AssignProfileWindow));
@@ -155,6 +155,7 @@ namespace ZalveVo
             // Save runs before Close so the connection's list is updated while userCollection is
             // still filled.
             Save();
+            RaiseEvent(new RoutedEventArgs(UserSaveEvent));
             Close();
         }
 

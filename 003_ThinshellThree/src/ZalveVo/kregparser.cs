@@ -529,6 +529,8 @@ namespace ZalveVo
         {
             try
             {
+                // The file may be the first in its folder, such as the connection files under the temp folder.
+                Directory.CreateDirectory(Path.GetDirectoryName(filePath));
                 StreamWriter sw = new StreamWriter(filePath, append, Encoding.Unicode);
 
                 writeSectionsToFile(sw, this.m_Sections,null);
@@ -549,6 +551,8 @@ namespace ZalveVo
         {
             try
             {
+                // The file may be the first in its folder, such as the connection files under the temp folder.
+                Directory.CreateDirectory(Path.GetDirectoryName(filePath));
                 StreamWriter sw = new StreamWriter(filePath, append, Encoding.Unicode);
 
                 List<KIniSection> sections = new List<KIniSection>();

@@ -110,6 +110,7 @@ namespace ZalveVo
             LoadConnectionTypes();
             LoadConnections();
             LoadConnectionGroupings();
+            LoadUsers();
         }
 
         /// <summary>
@@ -119,11 +120,9 @@ namespace ZalveVo
         {
             try
             {
-                // The protocols path is fixed and does not follow registry_root, unlike
-                // connections and groups.
                 RegistryKey key = settings.openBaseKey(settings.regHive.localMachine);
 
-                String path_2 = "software\\IXVEVO\\IXVEVO Easy Shell\\Protocols";
+                String path_2 = registry_root + getKeyName(CynoTecionKeys.types);
                 key = key.OpenSubKey(path_2);
 
                 if (key == null)
@@ -138,30 +137,29 @@ namespace ZalveVo
                     RegistryKey type = key.OpenSubKey(type_name);
                     if (type != null)
                     {
-                        // These defaults only hold when GetValue throws. A missing value returns
-                        // null, so the field ends up null, not the default.
+                        // A missing value keeps the default verb.
                         string launch = "/launch";
                         try
                         {
-                            launch = (string)type.GetValue("Launch");
+                            launch = (string)type.GetValue("Launch", launch);
                         }
                         catch { }
                         string create = "/create";
                         try
                         {
-                            create = (string)type.GetValue("Create");
+                            create = (string)type.GetValue("Create", create);
                         }
                         catch { }
                         string edit = "/edit";
                         try
                         {
-                            edit = (string)type.GetValue("Edit");
+                            edit = (string)type.GetValue("Edit", edit);
                         }
                         catch { }
                         string delete = "/delete";
                         try
                         {
-                            delete = (string)type.GetValue("Delete");
+                            delete = (string)type.GetValue("Delete", delete);
                         }
                         catch { }
                         string path_to_exe = "";
@@ -298,6 +296,14 @@ namespace ZalveVo
                                         exitAction = 0,
                                     };
                                 }
+                                // The stored values are what the plug-in wrote; they go back to it on launch,
+                                // edit and export. oldName is the name the connection is stored under.
+                                Connection loaded = (Connection)Connections[conn_name];
+                                KRegParser stored = new KRegParser();
+                                stored.loadRegistryKey(conn_type, conn_name, conn_name);
+                                loaded.RegValues = stored.GetAllSections()[0];
+                                loaded.oldName = conn_name;
+                                loaded.UserCollection = new ObservableCollection<String>(((string)conn.GetValue("UserAssignment", "")).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
                             }
                         }
                     }
@@ -473,6 +479,7 @@ namespace ZalveVo
             deleteConnections();
             saveConnections();
             saveConnectionProtocolPath();
+            saveUsers();
         }
         /// <summary>
         /// save users.
@@ -482,10 +489,10 @@ namespace ZalveVo
             try
             {
                 String path1 = @"Software\IXVEVO\CynoTec\";
-                RegistryKey key = (RegistryKey)Microsoft.Win32.Registry.LocalMachine.OpenSubKey(path1, true);
+                RegistryKey key = (RegistryKey)Microsoft.Win32.Registry.LocalMachine.CreateSubKey(path1);
 
                 //Delete the user key values first
-                key.DeleteSubKeyTree("Users");
+                key.DeleteSubKeyTree("Users", false);
 
                 //Create new User key 
                 key = key.CreateSubKey("Users");
@@ -583,7 +590,7 @@ namespace ZalveVo
         {
             try
             {
-                String path2 = @"Software\IXVEVO\IXVEVO Easy Shell\Protocols\";
+                String path2 = registry_root + getKeyName(CynoTecionKeys.types) + @"\";
 
                 RegistryKey key = (RegistryKey)Microsoft.Win32.Registry.LocalMachine.CreateSubKey(path2);
 
