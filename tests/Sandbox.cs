@@ -27,13 +27,22 @@ namespace Tests
             Empty();
             Dir = Path.Combine(Temp, "sandbox");
             Directory.CreateDirectory(Dir);
-            Environment.SetEnvironmentVariable("HOME", Path.Combine(Dir, "home"));
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Dir, "registry"));
+            UseRegistry("registry");
+        }
+
+        /// <summary>
+        /// Switches this process and the programs it starts to an emulated registry in another folder of the
+        /// sandbox; a new name gives an empty registry.
+        /// </summary>
+        public void UseRegistry(string name)
+        {
+            Environment.SetEnvironmentVariable("HOME", Path.Combine(Dir, name, "home"));
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Dir, name));
             // Mono reads the registry folders once and caches its key handlers: point them at this sandbox.
             Type handler = typeof(object).Assembly.GetType("Microsoft.Win32.KeyHandler");
             BindingFlags flags = BindingFlags.Static | BindingFlags.NonPublic;
-            handler.GetField("user_store", flags).SetValue(null, Path.Combine(Dir, "home", ".mono", "registry"));
-            handler.GetField("machine_store", flags).SetValue(null, Path.Combine(Dir, "registry"));
+            handler.GetField("user_store", flags).SetValue(null, Path.Combine(Dir, name, "home", ".mono", "registry"));
+            handler.GetField("machine_store", flags).SetValue(null, Path.Combine(Dir, name));
             ((Hashtable)handler.GetField("key_to_handler", flags).GetValue(null)).Clear();
             ((Hashtable)handler.GetField("dir_to_handler", flags).GetValue(null)).Clear();
         }

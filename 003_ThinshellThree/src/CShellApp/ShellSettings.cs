@@ -752,7 +752,7 @@ namespace CShellApp
             _displayThinbar = true;
         }
             try {
-            _displayThinbarPermanent = getBool((string)section.GetValue("DisplayPermament"));
+            _displayThinbarPermanent = getBool((string)section.GetValue("DisplayThinbarPermanent"));
         }catch {
             _displayThinbarPermanent = false;
         }
@@ -811,6 +811,11 @@ namespace CShellApp
         }catch {
             _displayKeyboardButton = false;
         }
+            try {
+            _waitForNetwork = getBool((string)section.GetValue("WaitForNetwork"));
+        }catch {
+            _waitForNetwork = false;
+        }
     }
         /// <summary>
         /// A null section writes nothing. The section name mirrors the registry layout: headerbase
@@ -865,6 +870,7 @@ namespace CShellApp
                 section.AddKeyValue("InteractWifi", _interactWifi.ToString());
                 section.AddKeyValue("InteractMobile", _interactMobile.ToString());
                 section.AddKeyValue("DisplayKeyboardButton", _displayKeyboardButton.ToString());
+                section.AddKeyValue("WaitForNetwork", _waitForNetwork.ToString());
 
             }
         }
@@ -933,6 +939,7 @@ namespace CShellApp
                 keyMain.SetValue("InteractWifi", _interactWifi.ToString());
                 keyMain.SetValue("InteractMobile", _interactMobile.ToString());
                 keyMain.SetValue("DisplayKeyboardButton", _displayKeyboardButton.ToString());
+                keyMain.SetValue("WaitForNetwork", _waitForNetwork.ToString());
             }
             catch (Exception)
             {

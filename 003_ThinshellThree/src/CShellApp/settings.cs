@@ -1746,7 +1746,14 @@ namespace CShellApp
                 }
                 catch { citrixExitAction = 0; }
             }
+            applyPowerOptions(exit, exitCitrix);
+        }
 
+        /// <summary>
+        /// Sets the exit behaviours from their stored names.
+        /// </summary>
+        private void applyPowerOptions(string exit, string exitCitrix)
+        {
             // Compared lowercased, which matches the enum names writePowerOptions writes
             // ("restartApp" is read as "restartapp"). Any other value, including "none" and a
             // missing value, gives restartApp.
@@ -2243,9 +2250,8 @@ namespace CShellApp
                 }
 
                 siteInner = new ZalveVo.KIniSection();
-                // The name carries a "site\" prefix. loadSiteSettingsCS looks for a child section
-                // named "site" before listing entries.
-                siteInner.SetSectionName("site\\" + sIndex.ToString());
+                // Named as the registry names the site's key, and as DefaultSite names it.
+                siteInner.SetSectionName("site" + sIndex.ToString());
 
                 siteInner.AddKeyValue("DisplayName", currsite.name);
                 siteInner.AddKeyValue("Address", currsite.location);
@@ -2875,9 +2881,8 @@ namespace CShellApp
             }
         }
         /// <summary>
-        /// After LoadSettingsFile the "Root" section carries only KioskMode, so
-        /// UseVirtualKeyboardNetBrowser and DefaultUserInit are read as absent in that case. The
-        /// full-path section is consulted only when no "Root" section exists.
+        /// After LoadSettingsFile the "Root" section carries the values stored directly under the
+        /// configuration key. The full-path section is consulted only when no "Root" section exists.
         /// </summary>
         private void loadCShellCS()
         {
@@ -3000,7 +3005,17 @@ namespace CShellApp
             {
                 powerHeader = CurrentSettings.getSection("HKEY_LOCAL_MACHINE\\" + RootPath + "\\PowerOptions");
             }
+            if (powerHeader == null)
+            {
+                return;
+            }
 
+            applyPowerOptions(powerHeader.GetValue("ActiveAppExitBehavior") ?? "none", powerHeader.GetValue("exitCitrixBehavior") ?? "none");
+            try
+            {
+                citrixExitAction = Convert.ToInt32(powerHeader.GetValue("CitrixExitAction"));
+            }
+            catch { citrixExitAction = 0; }
         }
         private void loadUISettingsCS()
         {
@@ -3053,7 +3068,9 @@ namespace CShellApp
 
             try
             {
-                siteHeader = siteHeader.GetChildSection("site");
+                // Files of an earlier form hold the sites below a child "site"; the registry's form
+                // holds them directly.
+                siteHeader = siteHeader.GetChildSection("site") ?? siteHeader;
             }
             catch { }
        
@@ -3275,11 +3292,11 @@ namespace CShellApp
                                 // first.
                                 CurrentSettings.setSection(child);
                             }
-                            // Only KioskMode is carried over from the root section. Any other
-                            // value stored directly under the configuration key in the file is not
-                            // loaded.
+                            // Every value stored directly under the configuration key in the file is
+                            // carried over: KioskMode, UseVirtualKeyboardNetBrowser, DefaultUserInit,
+                            // and a group's Users and Domains.
                             ZalveVo.KIniSection rootSection = new ZalveVo.KIniSection();
-                            rootSection.AddKeyValue("KioskMode", targetSection.GetValue("KioskMode"));
+                            rootSection.SetAllKeyValues(targetSection.GetAllKeyValues());
                             rootSection.SetSectionName("Root");
                             CurrentSettings.setSection(rootSection);
 

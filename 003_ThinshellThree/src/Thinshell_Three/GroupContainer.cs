@@ -198,7 +198,7 @@ namespace Thinshell_Three
                     {
                         // A failure for one group is shown, and that group's settings are still
                         // written below.
-                        MessageBox.Show(e.Message);
+                        System.Windows.Forms.MessageBox.Show(e.Message);
                     }
                     groupSettingsList[i].WriteCurrentSettings(path);
                 }
@@ -214,6 +214,25 @@ namespace Thinshell_Three
         /// <param name="path"></param>
         public void LoadFromFile(string path)
         {
+            // The groups the file holds join those of the registry, with the members the file gives them.
+            KRegParser file = new KRegParser();
+            file.loadFileRegForm(path);
+            KIniSection profiles = file.getSection("HKEY_LOCAL_MACHINE");
+            foreach (string key in profilesPath.TrimEnd('\\').Split('\\'))
+            {
+                profiles = profiles == null ? null : profiles.GetChildSection(key);
+            }
+            if (profiles != null)
+            {
+                foreach (KIniSection group in profiles.GetAllChildSections())
+                {
+                    string name = group.GetSectionName();
+                    groupListUI.Remove(groupListUI.FirstOrDefault(g => g.GroupName == name));
+                    gGroupList.Remove(gGroupList.FirstOrDefault(g => g.GroupName == name));
+                    AddGroup(name, group.GetValue("Domains"), group.GetValue("Users"));
+                }
+            }
+
             //load group settings
             foreach (Group g in gGroupList)
             {
@@ -477,74 +496,82 @@ namespace Thinshell_Three
                 RegistryKey rk1 = rk.OpenSubKey(s);
                 if (rk1 != null)
                 {
-                    List<GroupUser> domainList = new List<GroupUser>();
-                    // A missing value and a non-string value both count as no members.
-                    if (!string.IsNullOrEmpty(rk1.GetValue("Domains") as string))
-                    {
-                        // Names are lowercased and trailing commas dropped, e.g. "Corp,Lab," gives
-                        // "corp" and "lab". An inner empty item, as in "a,,b", stays as an empty
-                        // entry.
-                        string x = (rk1.GetValue("Domains") as string).ToLower().TrimEnd(',');
-                        string[] strArr = x.Split(',');
-                        int count = strArr.Length;
-                        for (int v = 0; v < count; v++)
-                        {
-                            domainList.Add(new GroupUser(strArr[v], GroupUser.accountType.domain));
-                        }
-                    }
-                    List<GroupUser> userList = new List<GroupUser>();
-                    if (!string.IsNullOrEmpty(rk1.GetValue("Users") as string))
-                    {
-                        string y = (rk1.GetValue("Users") as string).ToLower().TrimEnd(',');
-                        string[] strArr = y.Split(',');
-                        int count = strArr.Length;
-                        for (int va = 0; va < count; va++)
-                        {
-                            userList.Add(new GroupUser(strArr[va], GroupUser.accountType.user));
-                        }
-                    }
-                    //combine domain and user lists
-                    List<GroupUser> comboList = new List<GroupUser>(domainList);
-                    comboList.AddRange(userList);
-
-                    //Do groups for UI
-                    ObservableCollection<GroupUser> gcombo = new ObservableCollection<GroupUser>(comboList);
-                    if (domainList.Count() > 0 || userList.Count() > 0)
-                    {
-                        Group gUI = new Group()
-                        {
-                            GroupName = s,
-                            OldGroupName = s,
-                            UserDomainList = gcombo
-                        };
-
-                        groupListUI.Add(gUI);
-                    }
-                    else
-                    {
-                        // A group without members keeps Group's default UserDomainList.
-                        Group gUI = new Group()
-                        {
-                            GroupName = s,
-                            OldGroupName = s
-                        };
-
-                        groupListUI.Add(gUI);
-                    }
-
-                    //Do teh groups for admin purposes
-                    Group g = new Group()
-                    {
-                        GroupName = s,
-                        OldGroupName = s,
-                        DomainList = new ObservableCollection<GroupUser>(domainList),
-                        UserList = new ObservableCollection<GroupUser>(userList),
-                    };
-                    // The admin copy and the UI copy are separate collections holding the same
-                    // GroupUser objects.
-                    gGroupList.Add(g);
+                    AddGroup(s, rk1.GetValue("Domains") as string, rk1.GetValue("Users") as string);
                 }
             }
+        }
+
+        /// <summary>
+        /// Adds a group, with its members as stored in Domains and Users, to both group lists.
+        /// </summary>
+        private void AddGroup(string s, string domains, string users)
+        {
+            List<GroupUser> domainList = new List<GroupUser>();
+            // A missing value and a non-string value both count as no members.
+            if (!string.IsNullOrEmpty(domains))
+            {
+                // Names are lowercased and trailing commas dropped, e.g. "Corp,Lab," gives
+                // "corp" and "lab". An inner empty item, as in "a,,b", stays as an empty
+                // entry.
+                string x = domains.ToLower().TrimEnd(',');
+                string[] strArr = x.Split(',');
+                int count = strArr.Length;
+                for (int v = 0; v < count; v++)
+                {
+                    domainList.Add(new GroupUser(strArr[v], GroupUser.accountType.domain));
+                }
+            }
+            List<GroupUser> userList = new List<GroupUser>();
+            if (!string.IsNullOrEmpty(users))
+            {
+                string y = users.ToLower().TrimEnd(',');
+                string[] strArr = y.Split(',');
+                int count = strArr.Length;
+                for (int va = 0; va < count; va++)
+                {
+                    userList.Add(new GroupUser(strArr[va], GroupUser.accountType.user));
+                }
+            }
+            //combine domain and user lists
+            List<GroupUser> comboList = new List<GroupUser>(domainList);
+            comboList.AddRange(userList);
+
+            //Do groups for UI
+            ObservableCollection<GroupUser> gcombo = new ObservableCollection<GroupUser>(comboList);
+            if (domainList.Count() > 0 || userList.Count() > 0)
+            {
+                Group gUI = new Group()
+                {
+                    GroupName = s,
+                    OldGroupName = s,
+                    UserDomainList = gcombo
+                };
+
+                groupListUI.Add(gUI);
+            }
+            else
+            {
+                // A group without members keeps Group's default UserDomainList.
+                Group gUI = new Group()
+                {
+                    GroupName = s,
+                    OldGroupName = s
+                };
+
+                groupListUI.Add(gUI);
+            }
+
+            //Do teh groups for admin purposes
+            Group g = new Group()
+            {
+                GroupName = s,
+                OldGroupName = s,
+                DomainList = new ObservableCollection<GroupUser>(domainList),
+                UserList = new ObservableCollection<GroupUser>(userList),
+            };
+            // The admin copy and the UI copy are separate collections holding the same
+            // GroupUser objects.
+            gGroupList.Add(g);
         }
     }
 }

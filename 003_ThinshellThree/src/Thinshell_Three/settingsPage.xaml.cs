@@ -452,6 +452,37 @@ namespace Thinshell_Three
         }
 
         /// <summary>
+        /// Writes the settings of every group to a file.
+        /// </summary>
+        private void Export_Click(object sender, RoutedEventArgs e)
+        {
+            Microsoft.Win32.SaveFileDialog dialog = new Microsoft.Win32.SaveFileDialog();
+            dialog.Filter = "Registry files (*.reg)|*.reg";
+            if (dialog.ShowDialog() == true)
+            {
+                settingsGroupContainer.WriteAllSettingsToFile(dialog.FileName);
+            }
+        }
+
+        /// <summary>
+        /// Loads the settings of every group from a file; like any change, they reach the registry on Apply.
+        /// </summary>
+        private void Import_Click(object sender, RoutedEventArgs e)
+        {
+            Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog();
+            dialog.Filter = "Registry files (*.reg)|*.reg";
+            if (dialog.ShowDialog() == true)
+            {
+                settingsGroupContainer.LoadFromFile(dialog.FileName);
+                // Loading passes through every group; the page shows the default settings again.
+                CurrentProfile.Text = Properties.Resources.Default;
+                settingsGroupContainer.LoadGroupSettings("Default");
+                this.RaiseEvent(new RoutedEventArgs(settingsPage.SetCurrentProEvent));
+                RaiseEvent(new RoutedEventArgs(settingsPage.SettingsApplyEnableEvent));
+            }
+        }
+
+        /// <summary>
         /// The events below bubble, so an ancestor of this page can handle them without a direct
         /// reference to it.
         /// </summary>

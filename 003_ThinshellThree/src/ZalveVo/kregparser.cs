@@ -400,20 +400,9 @@ namespace ZalveVo
                     }
                     else
                     {
-
-                        // Only rewrites when no doubled backslash is present, so a value already
-                        // in escaped form is not escaped twice; a value that mixes single and
-                        // doubled backslashes is written as it stands. This also changes the
-                        // stored strValue, so a later write sees the escaped text.
-                        if (val.strValue.Contains('\\') && (!val.strValue.Contains(@"\\")))
-                        {
-                            // Example: C:\dir\file becomes C:\\dir\\file; loading it back with
-                            // loadFileRegForm keeps the doubled form, since the reader never
-                            // unescapes.
-                            val.strValue = val.strValue.Replace(@"\",@"\\");
-                        }
-                        
-                        sw.WriteLine("\"" + val.strKey + "\"=\""+ val.strValue + "\"");
+                        // Every backslash is doubled, as in a .reg file: C:\dir\file becomes
+                        // C:\\dir\\file. loadFileRegForm halves them again.
+                        sw.WriteLine("\"" + val.strKey + "\"=\""+ val.strValue.Replace(@"\",@"\\") + "\"");
                     }
                 }
                 catch (Exception)
@@ -717,6 +706,9 @@ namespace ZalveVo
 
                                 }
                             }
+
+                            // Undoes the doubling of backslashes that writeSectionsToFileRegForm does.
+                            valueString = valueString.Replace(@"\\", @"\");
 
                             // If no section header came before this line, m_pCurSection is null
                             // and the line is dropped by the catch. Keys always get the "string"

@@ -1,0 +1,86 @@
+using System.Linq;
+using CShellApp;
+using Microsoft.Win32;
+using Thinshell_Three;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The admin's export of the settings to a file and their import, as the settings page runs them.
+    /// </summary>
+    public class SettingsFileTests
+    {
+        [Fact]
+        public void Settings_exported_to_a_file_and_imported_reach_the_registry_unchanged()
+        {
+            using (Sandbox box = new Sandbox())
+            {
+                ShellSettingsTests.CreateWinlogonKey();
+                settings shell = new settings(false, new string[0]);
+                shell.apps.Add(new app(@"C:\Program Files\Tool\tool.exe", "Tool", @"/log C:\logs\", 0, false));
+                shell.apps.Add(new app(@"\\server\share\app.exe", "Share", "", 2, true));
+                shell.sites.Add(new SiteEntry("http://intranet/", "Intranet"));
+                shell.sites.Add(new SiteEntry("http://portal/", "Portal"));
+                shell.defaultSite = shell.sites[1];
+                shell.exitBehavior = activeAppExitBehavior.shutdown;
+                shell.citrixExitBehavior = activeAppExitBehavior.logout;
+                shell.citrixExitAction = 2;
+                shell.UI.displayThinbarPermanent = true;
+                shell.UI.waitForNetwork = true;
+                shell.writeToReg();
+
+                settings stored = new settings(false, new string[0]);
+                stored.GatherCurrentSettings();
+                stored.WriteCurrentSettings(box.Temp + "settings.reg");
+                box.UseRegistry("empty");
+                ShellSettingsTests.CreateWinlogonKey();
+                settings imported = new settings(false, new string[0]);
+                imported.LoadSettingsFile(box.Temp + "settings.reg");
+                imported.writeToReg();
+
+                settings loaded = new settings(false, new string[0]);
+                Assert.Equal(new[] { @"C:\Program Files\Tool\tool.exe|/log C:\logs\", @"\\server\share\app.exe|" }, loaded.apps.Select(a => a.location + "|" + a.args));
+                Assert.Equal(new[] { "Intranet", "Portal" }, loaded.sites.Select(s => s.name));
+                Assert.Equal("Portal", loaded.defaultSite.name);
+                Assert.True(loaded.defaultSite.IsHome);
+                Assert.Equal(new object[] { activeAppExitBehavior.shutdown, activeAppExitBehavior.logout, 2 },
+                    new object[] { loaded.exitBehavior, loaded.citrixExitBehavior, loaded.citrixExitAction });
+                Assert.True(loaded.UI.displayThinbarPermanent);
+                Assert.True(loaded.UI.waitForNetwork);
+            }
+        }
+
+        [Fact]
+        public void Group_members_survive_the_export_and_an_import_onto_an_empty_registry()
+        {
+            using (Sandbox box = new Sandbox())
+            {
+                ShellSettingsTests.CreateWinlogonKey();
+                using (RegistryKey group = Registry.LocalMachine.CreateSubKey(@"Software\HP\ZalbeVio\Profiles\sales"))
+                {
+                    group.SetValue("Users", "ann,bob,");
+                    group.SetValue("Domains", "corp,");
+                }
+                settings main = new settings(false, new string[0]);
+                GroupContainer groups = new GroupContainer();
+                groups.setDefaultSettings(main);
+                groups.AddGroupSettings("Default", main);
+                groups.WriteAllSettingsToFile(box.Temp + "groups.reg");
+                box.UseRegistry("empty");
+                ShellSettingsTests.CreateWinlogonKey();
+
+                settings fresh = new settings(false, new string[0]);
+                GroupContainer imported = new GroupContainer();
+                imported.setDefaultSettings(fresh);
+                imported.AddGroupSettings("Default", fresh);
+                imported.LoadFromFile(box.Temp + "groups.reg");
+                imported.ApplyGroups();
+
+                Group sales = new GroupContainer().groupListUI.Single();
+                Assert.Equal("sales", sales.GroupName);
+                Assert.Equal(new[] { "corp", "ann", "bob" }, sales.UserDomainList.Select(u => u.UserName));
+            }
+        }
+    }
+}
