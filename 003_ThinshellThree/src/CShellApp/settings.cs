@@ -1953,6 +1953,10 @@ namespace CShellApp
 
             ZalveVo.KIniSection citrixHeader = new ZalveVo.KIniSection();
             citrixHeader.SetSectionName(headerBase + "\\StoreFront");
+            if (netScalerTitles != null)
+            {
+                citrixHeader.AddKeyValue("NetScalerTitles", string.Join(",", netScalerTitles));
+            }
             if (citrixProfiles != null && citrixProfiles.Count > 0)
             {
                 for (int i = 0; i < citrixProfiles.Count; i++)
@@ -3831,6 +3835,10 @@ namespace CShellApp
                 { regKey.DeleteSubKeyTree("StoreFront"); }
 
                 regKey = regKey.CreateSubKey("StoreFront");
+                if (netScalerTitles != null)
+                {
+                    regKey.SetValue("NetScalerTitles", string.Join(",", netScalerTitles));
+                }
 
                 if (citrixProfiles != null && citrixProfiles.Count > 0)
                 {

@@ -74,6 +74,8 @@ namespace Thinshell_Three
             UserPageLoadedCounter = 0;
             AddHandler(TileApplication.AppLoadedEvent, new RoutedEventHandler(Page_EnableAppLoadedEvent));
             AddHandler(Tile.ConnectionLoadedEvent, new RoutedEventHandler(Page_EnableConnectionLoadedEvent));
+            AddHandler(CitrixResourceTile.CitrixICALaunchEvent, new EventHandler<CitrixICARoutedEventArgs>(Citrix_LaunchICAEvent));
+            AddHandler(CitrixTile.CitrixLaunchICAEvent, new RoutedEventHandler(Citrix_Launch));
         }
 
         #region DataContext Functions

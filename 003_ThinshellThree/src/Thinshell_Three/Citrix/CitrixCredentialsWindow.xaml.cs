@@ -169,6 +169,8 @@ namespace Thinshell_Three.Citrix
                 profile.domain = string.Empty;
             }
 
+            // The Applications tab edits a copy of the auto-launch list.
+            profile.autoLaunchResources = autoStartApps.ToList();
             DialogResult = true;
             Close();
         }

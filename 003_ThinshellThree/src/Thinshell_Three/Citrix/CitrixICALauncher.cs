@@ -23,10 +23,17 @@ namespace Thinshell_Three.Citrix
         public CitrixICALauncher(String receiverPath)
         {
             // Path.GetTempPath already ends with a separator, so the result holds a doubled
-            // separator, which Windows path handling accepts. Launches only happen if this folder
-            // already exists, because nothing here creates it.
+            // separator, which Windows path handling accepts. Launches write their files into this
+            // folder.
             tempPath = Path.GetTempPath() + "\\DorroRel\\";
             this.receiverPath = receiverPath;
+            try
+            {
+                Directory.CreateDirectory(tempPath);
+            }
+            catch
+            {
+            }
         }
 
         public void LaunchICA123(CitrixResource citrixResource)
@@ -163,7 +170,7 @@ namespace Thinshell_Three.Citrix
 
         /// <summary>
         /// Fire-and-forget launch: it writes the file, starts the receiver and returns at once
-        /// without waiting. If the temp folder does not exist, it silently does nothing.
+        /// without waiting. If the temp folder could not be created, it silently does nothing.
         /// </summary>
         public void LaunchICA(CitrixResource citrixResource)
         {

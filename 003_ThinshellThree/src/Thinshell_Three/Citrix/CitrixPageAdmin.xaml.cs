@@ -39,6 +39,10 @@ namespace Thinshell_Three.Citrix
         public CitrixPageAdmin()
         {
             InitializeComponent();
+            AddHandler(CitrixTile.CitrixEditEvent, new RoutedEventHandler(Citrix_EditProfileEvent));
+            AddHandler(CitrixTile.CitrixDeleteEvent, new RoutedEventHandler(Citrix_DeleteProfileEvent));
+            AddHandler(CitrixResourceTile.CitrixICALaunchEvent, new EventHandler<CitrixICARoutedEventArgs>(Citrix_LaunchICAEvent));
+            AddHandler(CitrixTile.CitrixLaunchICAEvent, new RoutedEventHandler(Citrix_LaunchICAEvent2));
         }
 
         #region CitrixProfileMethods
@@ -255,8 +259,11 @@ namespace Thinshell_Three.Citrix
 
         private void ComboBoxExitAction_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // Any change of exit action is reported so the host applies it; the selection itself
-            // is not read here.
+            // The items follow activeAppExitBehavior; citrixExitAction takes the index through the binding.
+            if (cShellSettings != null && ComboBoxExitAction.SelectedIndex >= 0)
+            {
+                cShellSettings.citrixExitBehavior = (activeAppExitBehavior)ComboBoxExitAction.SelectedIndex;
+            }
             this.RaiseEvent(new RoutedEventArgs(CitrixEnableApplyEvent));
         }
     }

@@ -23,6 +23,8 @@ namespace Thinshell_Three.Citrix
         public CitrixPageUser()
         {
             InitializeComponent();
+            AddHandler(CitrixResourceTile.CitrixICALaunchEvent, new EventHandler<CitrixICARoutedEventArgs>(Citrix_LaunchICAEvent));
+            AddHandler(CitrixTile.CitrixLaunchICAEvent, new RoutedEventHandler(Citrix_Launch));
 
         }
 

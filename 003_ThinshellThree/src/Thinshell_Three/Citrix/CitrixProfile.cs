@@ -107,8 +107,7 @@ namespace Thinshell_Three.Citrix
         public bool showDesktopViewerToolbar
         {
             get { return _showDesktopViewer; }
-            // The change notice uses the name "showDesktopViewer", not the property's own name.
-            set { _showDesktopViewer= value; NotifyPropertyChanged("showDesktopViewer"); }
+            set { _showDesktopViewer= value; NotifyPropertyChanged("showDesktopViewerToolbar"); }
         }
         /// <summary>
         /// clientName, userAgent and the resource lists raise no change notice. Setting them does

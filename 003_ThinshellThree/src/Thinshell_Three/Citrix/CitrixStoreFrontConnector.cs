@@ -278,21 +278,15 @@ namespace Thinshell_Three.Citrix
         {
             connection = new CitrixProfile(_connection);
             this.passedProfile = _connection;
-            string start = "";
-            // A host shorter than 7 characters gets no scheme and no baseURL, and every later URL
-            // built from baseURL is invalid.
-            if (connection.host.Length >= 7)
+            // A host without a scheme is taken as https.
+            string start = "https://";
+            if (connection.host.StartsWith("http://"))
             {
-                start = connection.host.Substring(0, 7);
-                if (start != "http://" && connection.host.Length >= 8)
-                {
-                    start = connection.host.Substring(0, 8);
-                    if (start != "https://")
-                    {
-                        start = "https://";
-                        connection.host = start + connection.host;
-                    }
-                }
+                start = "http://";
+            }
+            else if (!connection.host.StartsWith("https://"))
+            {
+                connection.host = start + connection.host;
             }
             try
             {
@@ -909,7 +903,7 @@ namespace Thinshell_Three.Citrix
                 if (webResponse.webCode == WebEncode.HTTP500)
                 {
                     Log.Log("Failed to acquire StoreFront resources.");
-                    MessageBox.Show(Thinshell_Three.Properties.Resources.Citrix_Error_FailedToGatherResources);
+                    System.Windows.Forms.MessageBox.Show(Thinshell_Three.Properties.Resources.Citrix_Error_FailedToGatherResources);
                 }
 
 

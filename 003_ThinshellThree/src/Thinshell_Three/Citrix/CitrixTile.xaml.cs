@@ -187,6 +187,7 @@ namespace Thinshell_Three.Citrix
         public CitrixTile()
         {
             InitializeComponent();
+            AddHandler(CitrixResourceTile.CitrixICALaunchEvent, new EventHandler<CitrixICARoutedEventArgs>(Citrix_LaunchICAEvent));
         }
 
         // edit citrix profile
@@ -438,6 +439,8 @@ namespace Thinshell_Three.Citrix
             if (e.NewValue is CitrixProfile)
             {
                 citrixProfile = e.NewValue as CitrixProfile;
+                citrixProfile.RetryEvent -= HandleRetryResource;
+                citrixProfile.RetryEvent += HandleRetryResource;
                 SetupConnection(citrixProfile);
             }
         }
