@@ -146,7 +146,10 @@ namespace Thinshell_Three
             ShellSettings ui = currentSettings.UI;
             if (adminMode)
             {
-                foreach (Page page in new Page[] { settingsPage, applicationsPage, websitesPage, connectionsPage, citrixPage })
+                // The settings page follows changes of its settings through its bindings; its control-panel
+                // toggles need settings behind them at all times. The other pages build their tiles anew.
+                settingsPage.DataContext = currentSettings;
+                foreach (Page page in new Page[] { applicationsPage, websitesPage, connectionsPage, citrixPage })
                 {
                     page.DataContext = null;
                     page.DataContext = currentSettings;

@@ -83,7 +83,8 @@ namespace Thinshell_Three
                 if (this.DataContext != null)
                 {
                     //Get the protocol exes
-                    conTypeList.Clear();
+                    // A new list, so the protocol buttons are built again from the current types.
+                    conTypeList = new List<ConnectionType>();
                     foreach (object key in cSettings.Types.Keys)
                     {
                         conTypeList.Add((ConnectionType)cSettings.Types[key]);
