@@ -451,7 +451,9 @@ namespace Thinshell_Three
             TimeText.Text = DateTime.Now.ToShortTimeString();
             try
             {
-                IPAddress address = Dns.GetHostAddresses(Dns.GetHostName()).FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a));
+                IPAddress address = NetworkInterface.GetAllNetworkInterfaces().Where(n => n.OperationalStatus == OperationalStatus.Up)
+                    .SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(u => u.Address)
+                    .FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a));
                 IPText.Text = address == null ? "" : address.ToString();
             }
             catch
