@@ -39,8 +39,6 @@ namespace Thinshell_Three
         public static readonly RoutedEvent DeleteAppEvent = EventManager.RegisterRoutedEvent("DeleteApp", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(TileApplication));
 
         private app tileApp;
-        private Behavior.BehaviorType behaviorType;
-        private Behavior tileBehavior;
 
         public TileApplication()
         {
@@ -68,32 +66,38 @@ namespace Thinshell_Three
             }
             if (!tileApp.isAdmin && tileApp.autoLaunch)
             {
-                if (tileApp.WaitForNetwork)
-                {
-                    // When both waits are set, Internet takes precedence over Network.
-                    behaviorType = tileApp.WaitForInternet ? Behavior.BehaviorType.Internet : Behavior.BehaviorType.Network;
-                    this.RaiseEvent(new RoutedEventArgs(AutoStartRoutedEvent, behaviorType));
-                    tileBehavior = ((MainWindow)Application.Current.MainWindow).mainBehavior;
-                    BackgroundWorker bg = new BackgroundWorker();
-                    bg.DoWork += WaitForSplash_DoWork;
-                    bg.RunWorkerCompleted += (s, a) => Launch(tileApp);
-                    bg.RunWorkerAsync();
-                }
-                else
-                {
-                    Launch(tileApp);
-                }
+                app application = tileApp;
+                AutoLaunch(this, application.WaitForNetwork, application.WaitForInternet, () => Launch(application));
             }
             this.RaiseEvent(new RoutedEventArgs(AppLoadedEvent, this));
             tileApp.hasLoaded = true;
         }
 
-        private void WaitForSplash_DoWork(object sender, DoWorkEventArgs e)
+        /// <summary>
+        /// Runs a tile's auto launch, after the wait it asks for, as CitrixTile.SetupConnection does: the tile raises
+        /// AutoStartRoutedEvent with the kind of wait, then waits in the background while the main window's
+        /// shared Behavior is still checking. When both waits are set, Internet takes precedence over Network.
+        /// </summary>
+        internal static void AutoLaunch(UIElement tile, bool waitForNetwork, bool waitForInternet, Action launch)
         {
-            while (behaviorType == Behavior.BehaviorType.Network ? tileBehavior.isNetworkBehaviorChecking : tileBehavior.isInternetBehaviorChecking)
+            if (!waitForNetwork)
             {
-                Thread.Sleep(1000);
+                launch();
+                return;
             }
+            Behavior.BehaviorType behaviorType = waitForInternet ? Behavior.BehaviorType.Internet : Behavior.BehaviorType.Network;
+            tile.RaiseEvent(new RoutedEventArgs(AutoStartRoutedEvent, behaviorType));
+            Behavior tileBehavior = ((MainWindow)Application.Current.MainWindow).mainBehavior;
+            BackgroundWorker bg = new BackgroundWorker();
+            bg.DoWork += (s, a) =>
+            {
+                while (behaviorType == Behavior.BehaviorType.Network ? tileBehavior.isNetworkBehaviorChecking : tileBehavior.isInternetBehaviorChecking)
+                {
+                    Thread.Sleep(1000);
+                }
+            };
+            bg.RunWorkerCompleted += (s, a) => launch();
+            bg.RunWorkerAsync();
         }
 
         private void TileButton_Click(object sender, RoutedEventArgs e)

@@ -1,8 +1,6 @@
 using System;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -36,8 +34,6 @@ namespace ZalveVo
 
         private Connection connection;
         private Point dragStart;
-        private Behavior.BehaviorType behaviorType;
-        private Behavior tileBehavior;
 
         private static RoutedEvent Register(string name)
         {
@@ -74,27 +70,8 @@ namespace ZalveVo
             }
             if (!connection.isAdmin && connection.autoLaunch)
             {
-                if (connection.WaitForNetwork)
-                {
-                    // When both waits are set, Internet takes precedence over Network.
-                    behaviorType = connection.WaitForInternet ? Behavior.BehaviorType.Internet : Behavior.BehaviorType.Network;
-                    RaiseEvent(new RoutedEventArgs(TileApplication.AutoStartRoutedEvent, behaviorType));
-                    tileBehavior = ((MainWindow)Application.Current.MainWindow).mainBehavior;
-                    BackgroundWorker bg = new BackgroundWorker();
-                    bg.DoWork += (s, a) =>
-                    {
-                        while (behaviorType == Behavior.BehaviorType.Network ? tileBehavior.isNetworkBehaviorChecking : tileBehavior.isInternetBehaviorChecking)
-                        {
-                            Thread.Sleep(1000);
-                        }
-                    };
-                    bg.RunWorkerCompleted += (s, a) => ProtocolHandler.ProtocolLaunch(connection);
-                    bg.RunWorkerAsync();
-                }
-                else
-                {
-                    ProtocolHandler.ProtocolLaunch(connection);
-                }
+                Connection launching = connection;
+                TileApplication.AutoLaunch(this, launching.WaitForNetwork, launching.WaitForInternet, () => ProtocolHandler.ProtocolLaunch(launching));
             }
             RaiseEvent(new RoutedEventArgs(ConnectionLoadedEvent, this));
             connection.hasLoaded = true;
