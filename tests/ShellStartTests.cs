@@ -1,7 +1,10 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Resources;
 using CShellApp;
 using Microsoft.Win32;
 using Xunit;
@@ -64,7 +67,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Import_of_an_export_gives_the_exported_tree_back()
+        public void Import_gives_an_exported_tree_back_and_the_shipped_setup_file_its_plugins_and_protocols()
         {
             using (Sandbox box = new Sandbox())
             {
@@ -86,14 +89,8 @@ namespace Tests
                 Switch("/import", box.Temp + "shell.reg");
 
                 Assert.Equal(exported, Tree(@"software\HP\ZalbeVio"));
-            }
-        }
 
-        [Fact]
-        public void The_shipped_setup_file_imports_the_plugins_and_protocols()
-        {
-            using (new Sandbox())
-            {
+                // The shipped setup file goes the same way.
                 Switch("/import", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "setup.reg"));
 
                 settings loaded = new settings(false, new string[0]);
@@ -104,6 +101,21 @@ namespace Tests
                 ZalveVo.ConnectionType rdp = (ZalveVo.ConnectionType)loaded.Types["rdp"];
                 Assert.Equal(new[] { "/create", "/edit", "/launch", "/delete" }, new[] { rdp.Create, rdp.Edit, rdp.Launch, rdp.Delete });
                 Assert.EndsWith(@"\CynoTecRDP.exe", rdp.path_to_exe);
+            }
+        }
+
+        [Theory]
+        [InlineData("AppPlugin.exe")]
+        [InlineData("WebPlugin.exe")]
+        [InlineData("AdminShellSet2.exe")]
+        [InlineData("ZalbeVio.exe")]
+        public void The_first_window_is_compiled_where_the_program_start_looks_for_it(string exe)
+        {
+            // StartupUri "MainWindow.xaml" (and the shell's new MainWindow()) load the window from the assembly's root.
+            Assembly program = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe));
+            using (ResourceReader reader = new ResourceReader(program.GetManifestResourceStream(program.GetName().Name + ".g.resources")))
+            {
+                Assert.Contains("mainwindow.baml", reader.Cast<DictionaryEntry>().Select(e => (string)e.Key));
             }
         }
 

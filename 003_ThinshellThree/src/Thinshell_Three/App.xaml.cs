@@ -30,7 +30,6 @@ namespace Thinshell_Three
             {
                 // The switch runs in the constructor; no window opens.
                 new settings(Environment.GetCommandLineArgs(), true);
-                StartupUri = null;
                 Shutdown();
                 return;
             }
@@ -41,11 +40,11 @@ namespace Thinshell_Three
             catch (adminException ex)
             {
                 MessageBox.Show(ex.Message);
-                StartupUri = null;
                 Shutdown();
                 return;
             }
             adminMode = shellSettings.isAdministrator && e.Args.Any(a => a.ToLower() == "admin");
+            new MainWindow().Show();
         }
 
         void CurrentDomain_UnhandledException(object sender, System.UnhandledExceptionEventArgs e)
