@@ -28,6 +28,8 @@ namespace Tests
                 shell.citrixExitAction = 2;
                 shell.UI.displayThinbarPermanent = true;
                 shell.UI.waitForNetwork = true;
+                shell.behaviors.onSmartCardRemoval = 2;
+                shell.behaviors.enableSmartCardActions = true;
                 shell.writeToReg();
 
                 settings stored = new settings(false, new string[0]);
@@ -48,6 +50,7 @@ namespace Tests
                     new object[] { loaded.exitBehavior, loaded.citrixExitBehavior, loaded.citrixExitAction });
                 Assert.True(loaded.UI.displayThinbarPermanent);
                 Assert.True(loaded.UI.waitForNetwork);
+                Assert.Equal(new object[] { 2, true }, new object[] { loaded.behaviors.onSmartCardRemoval, loaded.behaviors.enableSmartCardActions });
             }
         }
 
@@ -80,6 +83,37 @@ namespace Tests
                 Group sales = new GroupContainer().groupListUI.Single();
                 Assert.Equal("sales", sales.GroupName);
                 Assert.Equal(new[] { "corp", "ann", "bob" }, sales.UserDomainList.Select(u => u.UserName));
+            }
+        }
+
+        [Fact]
+        public void ApplyGroups_writes_the_default_kiosk_mode_over_a_stale_profile_and_nothing_with_readonly()
+        {
+            using (Sandbox box = new Sandbox())
+            {
+                ShellSettingsTests.CreateWinlogonKey();
+                Registry.LocalMachine.CreateSubKey(@"Software\HP\ZalbeVio\Profiles\sales").Close();
+                settings main = new settings(false, new string[0]);
+                GroupContainer groups = new GroupContainer();
+                groups.setDefaultSettings(main);
+                groups.AddGroupSettings("Default", main);
+                groups.LoadGroupSettings("sales");
+                // The kiosk toggle sets the default; the profile visited before keeps kiosk mode off.
+                main.kioskMode = true;
+                main.writeToReg();
+                groups.ApplyGroups();
+                Assert.True(new settings(false, new string[0]).kioskMode);
+
+                box.UseRegistry("readonly");
+                ShellSettingsTests.CreateWinlogonKey();
+                settings readOnly = new settings(false, new[] { "readonly" });
+                GroupContainer readOnlyGroups = new GroupContainer();
+                readOnlyGroups.setDefaultSettings(readOnly);
+                readOnlyGroups.AddGroupSettings("Default", readOnly);
+                readOnlyGroups.LoadGroupSettings("sales");
+                readOnlyGroups.ApplyGroups();
+                // Loading a profile creates its key; ApplyGroups would write its settings below it.
+                Assert.Null(Registry.LocalMachine.OpenSubKey(@"Software\HP\ZalbeVio\Profiles\sales\UI"));
             }
         }
     }

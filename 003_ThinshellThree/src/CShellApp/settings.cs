@@ -273,7 +273,7 @@ namespace CShellApp
         /// <summary>
         /// When true, writeToReg returns before touching the registry.
         /// </summary>
-        private bool readOnly;
+        internal bool readOnly;
 
         public Logger log;
         Hashtable pluginTypes;
@@ -3021,6 +3021,20 @@ namespace CShellApp
             }
             catch { citrixExitAction = 0; }
         }
+        private void loadBehaviorsCS()
+        {
+            ZalveVo.KIniSection behaviorsHeader = CurrentSettings.getSection("Behaviors");
+            if (behaviorsHeader == null)
+            {
+                behaviorsHeader = CurrentSettings.getSection("HKEY_LOCAL_MACHINE\\" + RootPath + "\\Behaviors");
+            }
+            if (behaviorsHeader == null)
+            {
+                return;
+            }
+            behaviors.onSmartCardRemoval = Convert.ToInt32(behaviorsHeader.GetValue("OnSmartCardRemoval") ?? "1");
+            behaviors.enableSmartCardActions = Convert.ToBoolean(behaviorsHeader.GetValue("EnableSmartCardActions") ?? "false");
+        }
         private void loadUISettingsCS()
         {
             ZalveVo.KIniSection uiHeader = CurrentSettings.getSection("UI");
@@ -3425,11 +3439,21 @@ namespace CShellApp
             {
                 log.Log("Failed loading Connection Settings error:" + e.Message, 1);
             } 
+            try
+            {
+                loadBehaviorsCS();
+            }
+            catch (Exception e)
+            {
+                log.Log("Failed loading Behaviors Settings error:" + e.Message, 1);
+            }
 
 
             // Rebuilds CurrentSettings from memory, so a following WriteCurrentSettings writes
             // exactly what was loaded, under full-path section names.
             GatherCurrentSettings();
+            // Pages bound to this object show every imported value, the kiosk and control-panel flags too.
+            NotifyPropertyChanged("");
             
 
         }

@@ -277,11 +277,18 @@ namespace Thinshell_Three
         /// </summary>
         public void ApplyGroups()
         {
+            // Started with readonly, every change stays in memory: no profile, member or deletion is written.
+            if (DefaultSetting.readOnly)
+            {
+                return;
+            }
             // Deletions run first, so a group deleted and re-added under the same name is
             // recreated by the writes that follow.
             RemoveGroupsFromReg();
             foreach (settings s in groupSettingsList)
             {
+                // Each profile writes the machine-wide KioskMode and Winlogon shell: all write the default's.
+                s.kioskMode = DefaultSetting.kioskMode;
                 s.writeToReg();
             }
 

@@ -82,7 +82,7 @@ namespace Thinshell_Three
             {
                 settingsPage = new settingsPage(groupContainer);
                 settingsPage.SettingsApplyEnable += EnableApply;
-                settingsPage.SettingsThemeEnable += (s, a) => ApplyTheme();
+                settingsPage.SettingsThemeEnable += (s, a) => { ApplyTheme(); EnableApply(s, a); };
                 settingsPage.SetCurrentPro += SetCurrentPro;
                 applicationsPage = new ApplicationsPage();
                 applicationsPage.ApplicationsEnableApply += EnableApply;
@@ -331,9 +331,13 @@ namespace Thinshell_Three
 
         private void ApplyButton_Click(object sender, RoutedEventArgs e)
         {
-            currentSettings.writeToReg();
-            groupContainer.ApplyGroups();
-            currentSettings.updateSettings();
+            // With readonly nothing is written, and the changes stay in memory instead of being reloaded.
+            if (!groupContainer.getDefaultSettings().readOnly)
+            {
+                currentSettings.writeToReg();
+                groupContainer.ApplyGroups();
+                currentSettings.updateSettings();
+            }
             ShowSettings();
         }
 
