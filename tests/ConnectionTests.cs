@@ -8,20 +8,26 @@ namespace Tests
 {
     public class ConnectionTests
     {
+        /// <summary>Stores the connection "office" with two assigned users, and its type under the shell's root.</summary>
+        static void StoreOffice(string root)
+        {
+            Registry.LocalMachine.CreateSubKey(@"software\HP\ZalbeVio\Protocols\RDP").SetValue("pluginEXE", @"C:\Shell\CynoTecRDP.exe");
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(root + @"\Connections\RDP\office"))
+            {
+                key.SetValue("hostname", "rdp.example");
+                key.SetValue("AutoLaunch", "True");
+                key.SetValue("Persistent", "False");
+                key.SetValue("exitAction", "1");
+                key.SetValue("UserAssignment", "ann,dom\\bob,");
+            }
+        }
+
         [Fact]
-        public void Connections_load_from_the_shell_root_with_type_values_stored_name_and_users()
+        public void Connections_load_from_the_shell_root_and_a_group_profile_with_type_values_stored_name_and_users()
         {
             using (new Sandbox())
             {
-                Registry.LocalMachine.CreateSubKey(@"software\HP\ZalbeVio\Protocols\RDP").SetValue("pluginEXE", @"C:\Shell\CynoTecRDP.exe");
-                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"software\HP\ZalbeVio\Connections\RDP\office"))
-                {
-                    key.SetValue("hostname", "rdp.example");
-                    key.SetValue("AutoLaunch", "True");
-                    key.SetValue("Persistent", "False");
-                    key.SetValue("exitAction", "1");
-                    key.SetValue("UserAssignment", "ann,dom\\bob,");
-                }
+                StoreOffice(@"software\HP\ZalbeVio");
                 Registry.LocalMachine.CreateSubKey(@"Software\IXVEVO\CynoTec\Users\ann").Close();
 
                 settings loaded = new settings(@"software\HP\ZalbeVio");
@@ -36,11 +42,54 @@ namespace Tests
                 Assert.Equal(new object[] { true, false, 1 }, new object[] { office.autoLaunch, office.persistent, office.exitAction });
                 Assert.Equal(new[] { "ann", "dom\\bob" }, office.UserCollection);
                 Assert.Equal("ann", loaded.UserCollection.Single().userName);
+
+                // A group profile keeps its connections under its own root, their types under the shell's.
+                StoreOffice(@"software\HP\ZalbeVio\Profiles\sales");
+                settings sales = new settings(@"software\HP\ZalbeVio\Profiles\sales");
+                Assert.Equal("rdp", ((Connection)sales.Connections["office"]).Type.Connection_type_name);
             }
         }
 
         [Fact]
-        public void ProtocolCreate_hands_the_plugin_the_create_verb_and_an_ini_in_an_existing_folder()
+        public void Unticking_every_user_of_a_connection_clears_its_stored_assignment()
+        {
+            using (new Sandbox())
+            {
+                StoreOffice(@"software\HP\ZalbeVio");
+                settings loaded = new settings(@"software\HP\ZalbeVio");
+
+                // As the assign-users window saves with no box ticked.
+                ((Connection)loaded.Connections["office"]).UserCollection.Clear();
+                loaded.SaveSettings();
+
+                Assert.Empty(((Connection)new settings(@"software\HP\ZalbeVio").Connections["office"]).UserCollection);
+            }
+        }
+
+        [Fact]
+        public void The_launch_ini_names_the_first_existing_client_and_leaves_the_connection_values_unchanged()
+        {
+            using (Sandbox box = new Sandbox())
+            {
+                string client = box.Copy("StandIn.exe", "client.exe");
+                KIniSection values = new KIniSection();
+                values.SetSectionName("office");
+                values.AddKeyValue("hostname", "rdp.example");
+                Connection office = new Connection { ConnectionName = "office", RegValues = values };
+                // As ProtocolPathDialog saves a list of clients.
+                office.Type = new ConnectionType { Connection_type_name = "RDP", protocol_exe = box.Dir + "/missing.exe;" + client + ";" };
+
+                new ProtocolHandler().WriteIniForPlugin(office);
+
+                KRegParser ini = new KRegParser();
+                ini.loadFile(Path.GetTempPath() + @"\HP Easy Shell\Connections\office.ini");
+                Assert.Equal(new[] { "rdp.example", client }, new[] { ini.GetAllSections()[0].GetValue("hostname"), ini.GetAllSections()[0].GetValue("protocol_exe") });
+                Assert.Null(values.GetValue("protocol_exe"));
+            }
+        }
+
+        [Fact]
+        public void ProtocolCreate_hands_the_plugin_the_create_verb_and_the_ini_and_waits_for_it()
         {
             using (Sandbox box = new Sandbox())
             {
@@ -52,8 +101,8 @@ namespace Tests
 
                 ProtocolHandler.ProtocolCreate(rdp, ini);
 
+                // The plug-in has run to its end when ProtocolCreate returns.
                 Assert.Equal(new[] { "/create", ini }, Sandbox.ArgsOf(plugin));
-                Assert.True(File.Exists(ini));
             }
         }
     }

@@ -93,7 +93,7 @@ namespace Thinshell_Three
                     // Throws if there is no "CitrixICA" type; the empty catch then leaves the
                     // launcher unset, and Citrix launches later fail.
                     ConnectionType ctpye = cShellsettings.Types["CitrixICA"] as ZalveVo.ConnectionType;
-                    citrixICALauncher = new CitrixICALauncher(ctpye.protocol_exe);
+                    citrixICALauncher = new CitrixICALauncher(ctpye.protocolClient);
                 }
                 catch { }
 

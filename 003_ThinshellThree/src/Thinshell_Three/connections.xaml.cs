@@ -582,14 +582,19 @@ namespace Thinshell_Three
         /// <param name="e"></param>
         public void Page_EnableAddPluginExeEvent(object sender, RoutedEventArgs e)
         {
+            ConnectionType type = (ConnectionType)e.OriginalSource;
+
             //Instantiate file name dialog
-            ProtocolPathDialog curDailog = new ProtocolPathDialog();
+            ProtocolPathDialog curDailog = new ProtocolPathDialog(type.path_to_exe ?? "");
 
             //Position file name dialog
             curDailog.Owner = Application.Current.MainWindow;
             if (curDailog.ShowDialog() == true)
             {
+                // The plug-in is one program: the first entry of the list; Apply writes it as the type's pluginEXE.
                 string name = curDailog.proExePath;
+                type.path_to_exe = name.Split(';')[0];
+                RaiseEvent(new RoutedEventArgs(connections.ConnectionApplyEnableEvent));
             }
         }
 

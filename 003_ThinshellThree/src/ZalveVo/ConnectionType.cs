@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using System.Linq;
 using Microsoft.Win32;
 
 namespace ZalveVo
@@ -170,6 +173,19 @@ namespace ZalveVo
         {
             get { return _protocol_exe; }
             set { _protocol_exe = value; }
+        }
+
+        /// <summary>
+        /// The client handed on to the plug-in: the first program of the protocol_exe list ("a.exe;b.exe;") that
+        /// exists, or the first one named when none does, so a name the system looks up still starts.
+        /// </summary>
+        public string protocolClient
+        {
+            get
+            {
+                string[] clients = (protocol_exe ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                return clients.FirstOrDefault(File.Exists) ?? clients.FirstOrDefault() ?? "";
+            }
         }
 
 

@@ -385,7 +385,7 @@ namespace ZalveVo
                 oRegObj.loadRegistryKey(regKey, myCon.ConnectionName, myCon.ConnectionName);
                 // protocol_exe and exitAction are added to the first section so the helper
                 // receives them with the stored settings.
-                oRegObj.addSectionToSec(0, "protocol_exe", myCon.Type.protocol_exe);
+                oRegObj.addSectionToSec(0, "protocol_exe", myCon.Type.protocolClient);
                 oRegObj.addSectionToSec(0, "exitAction", myCon.exitAction.ToString());
                 string tempPath = Path.GetTempPath() + @"\HP Easy Shell\Connections\" + myCon.ConnectionName + ".ini";
                 oRegObj.writeToFile(tempPath, false);
@@ -403,8 +403,12 @@ namespace ZalveVo
             {
                 KRegParser oRegObj = new KRegParser();
                 KIniSection oSecObj = new KIniSection();
-                oRegObj.setSection(con.RegValues);
-                oRegObj.addSectionToSec(0, "protocol_exe", con.Type.protocol_exe);
+                // A copy of the stored values: the client and exit action go into the ini, not into the connection.
+                oSecObj.SetSectionName(con.RegValues.GetSectionName());
+                oSecObj.SetAllKeyValues(new List<KEY_VALUE>(con.RegValues.GetAllKeyValues()));
+                con.RegValues.GetAllChildSections().ForEach(oSecObj.AddChildSection);
+                oRegObj.setSection(oSecObj);
+                oRegObj.addSectionToSec(0, "protocol_exe", con.Type.protocolClient);
                 oRegObj.addSectionToSec(0, "exitAction", con.exitAction.ToString());
                 string tempPath = Path.GetTempPath() + @"\HP Easy Shell\Connections\" + con.ConnectionName + ".ini";
                 oRegObj.writeToFile(tempPath, false);

@@ -154,7 +154,10 @@ namespace ZalveVo
             dragStart = e.GetPosition(this);
         }
 
-        private void Tile_PreviewMouseMove(object sender, MouseEventArgs e)
+        /// <summary>
+        /// The move bubbles from the innermost tile under the mouse, so a failover drags itself, not its parent.
+        /// </summary>
+        private void Tile_MouseMove(object sender, MouseEventArgs e)
         {
             if (connection == null || !connection.isAdmin || e.LeftButton != MouseButtonState.Pressed)
             {
@@ -163,6 +166,7 @@ namespace ZalveVo
             Vector moved = e.GetPosition(this) - dragStart;
             if (Math.Abs(moved.X) > SystemParameters.MinimumHorizontalDragDistance || Math.Abs(moved.Y) > SystemParameters.MinimumVerticalDragDistance)
             {
+                e.Handled = true;
                 DragDrop.DoDragDrop(this, new DataObject("Connection", connection), DragDropEffects.Move);
             }
         }

@@ -67,11 +67,11 @@ namespace ZalveVo
             {
                 foreach (User users in userCollection)
                 {
-                    // Exact, case-sensitive name match; duplicate names in the connection list
-                    // just set the tick again.
+                    // The names are loaded lower-cased, so the match ignores case; duplicate names in
+                    // the connection list just set the tick again.
                     for (int i = 0; i < myConnection.UserCollection.Count(); i++)
                     {
-                        if (users.userName == myConnection.UserCollection[i])
+                        if (string.Equals(users.userName, myConnection.UserCollection[i], StringComparison.OrdinalIgnoreCase))
                         {
                             users.assignConnection = true;
                         }
@@ -198,6 +198,7 @@ namespace ZalveVo
                         // adding to only one would lose it on save or hide it from view.
                         asswinsettings.UserCollection.Add(addingUser);
                         UserCollection.Add(addingUser);
+                        asswinsettings.usersEdited = true;
                     }
 
                 }
@@ -226,6 +227,7 @@ namespace ZalveVo
                     User deleteUser = deletebutton.DataContext as User;
                     asswinsettings.UserCollection.Remove(deleteUser);
                     UserCollection.Remove(deleteUser);
+                    asswinsettings.usersEdited = true;
                 }
             }
             catch (Exception newex) { }

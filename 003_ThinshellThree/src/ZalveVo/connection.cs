@@ -149,7 +149,7 @@ namespace ZalveVo
                         if (hklm != null)
                             hklm.DeleteSubKeyTree(this.ConnectionName, false);
                     } catch (Exception ex) {
-                        MessageBox.Show(ex.Message);
+                        System.Windows.Forms.MessageBox.Show(ex.Message);
                     }
 
                     //parsing Connection's Attributes
@@ -160,8 +160,8 @@ namespace ZalveVo
                     //write user assignment
                     if (this.UserCollection != null) {
                         // This joins non-empty names with a trailing comma, e.g. {"ann", "",
-                        // "bob"} gives "ann,bob,". It stays null if no name is kept.
-                        String assigned_Users = null;
+                        // "bob"} gives "ann,bob,". It stays empty if no name is kept.
+                        String assigned_Users = "";
                         foreach (String tempStr in this.UserCollection) {
                             if (tempStr != "")
                                 assigned_Users += tempStr + ",";

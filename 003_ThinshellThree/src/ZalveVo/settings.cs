@@ -69,6 +69,15 @@ namespace ZalveVo
         /// </summary>
         public string registry_root = @"SOFTWARE\IXVEVO\IXVEVO Easy Shell\";
         /// <summary>
+        /// The connection types are the shell's: every profile reads and writes them under the shell's root.
+        /// </summary>
+        private const string shell_root = @"software\HP\ZalbeVio";
+        /// <summary>
+        /// Set by the assign-users window when it adds or deletes a user. The user list is machine-wide, so only
+        /// the copy that the window edited writes it.
+        /// </summary>
+        public bool usersEdited;
+        /// <summary>
         /// Loads straight away and wraps any failure in a single exception. Each loader catches its
         /// own errors, though, so a missing key leaves the table empty and raises nothing.
         /// </summary>
@@ -122,7 +131,7 @@ namespace ZalveVo
             {
                 RegistryKey key = settings.openBaseKey(settings.regHive.localMachine);
 
-                String path_2 = registry_root + getKeyName(CynoTecionKeys.types);
+                String path_2 = shell_root + getKeyName(CynoTecionKeys.types);
                 key = key.OpenSubKey(path_2);
 
                 if (key == null)
@@ -479,7 +488,10 @@ namespace ZalveVo
             deleteConnections();
             saveConnections();
             saveConnectionProtocolPath();
-            saveUsers();
+            if (usersEdited)
+            {
+                saveUsers();
+            }
         }
         /// <summary>
         /// save users.
@@ -590,7 +602,7 @@ namespace ZalveVo
         {
             try
             {
-                String path2 = registry_root + getKeyName(CynoTecionKeys.types) + @"\";
+                String path2 = shell_root + getKeyName(CynoTecionKeys.types) + @"\";
 
                 RegistryKey key = (RegistryKey)Microsoft.Win32.Registry.LocalMachine.CreateSubKey(path2);
 
@@ -602,6 +614,7 @@ namespace ZalveVo
                         // return null, and that ends the loop.
                         RegistryKey key1 = (RegistryKey)Microsoft.Win32.Registry.LocalMachine.OpenSubKey(path2 + ct.Connection_type_name, true);
                         key1.SetValue("protocol_exe", ct.protocol_exe);
+                        key1.SetValue("pluginEXE", ct.path_to_exe ?? "");
                     }
                 }
             }

@@ -71,7 +71,7 @@ namespace Thinshell_Three.Citrix
                 try
                 {
                     ZalveVo.ConnectionType cType = (ZalveVo.ConnectionType)cShellSettings.Types[(Object)"CitrixICA"];
-                    citrixICALauncher = new CitrixICALauncher(cType.protocol_exe);
+                    citrixICALauncher = new CitrixICALauncher(cType.protocolClient);
                 }
                 catch { }
             }
