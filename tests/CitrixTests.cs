@@ -24,7 +24,7 @@ namespace Tests
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             return new StoreFrontServer(StoreDescription.Parse(new[] { "user=ann", "password=Secret1", "domain=corp", "gateway=" + (gateway ? "yes" : "no"),
-                "resource=Notepad", "resource=Office Desktop|Desktop" }), port);
+                "resource=Mail & Calendar", "resource=Office Desktop|Desktop" }), port);
         }
 
         /// <summary>
@@ -79,10 +79,10 @@ namespace Tests
                 connector.Call("GetResources");
 
                 List<CitrixResource> resources = (List<CitrixResource>)connector.Call("GetResourcesList");
-                Assert.Equal(new[] { "Notepad", "Office Desktop" }, resources.Select(r => r.id));
+                Assert.Equal(new[] { "Mail & Calendar", "Office Desktop" }, resources.Select(r => r.id));
                 Assert.All(resources, r => Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, r.imageData.Take(4)));
                 connector.Call("GetICA", resources[0]);
-                Assert.Contains("InitialProgram=#Notepad", resources[0].icaData);
+                Assert.Contains("InitialProgram=#Mail & Calendar", resources[0].icaData);
                 Assert.DoesNotContain("ConnectionBar", resources[0].icaData);
             }
         }

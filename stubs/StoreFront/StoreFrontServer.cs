@@ -16,11 +16,12 @@ using System.Web;
 namespace StoreFront
 {
     /// <summary>
-    /// What the store holds, read from lines of key=value: user, password, domain, gateway (yes or no), and one
-    /// resource=Title or resource=Title|Desktop line per published resource.
+    /// What the store holds, read from lines of key=value: the store's name, user, password, domain, gateway (yes or
+    /// no), and one resource=Title or resource=Title|Desktop line per published resource.
     /// </summary>
     public class StoreDescription
     {
+        public string Name = "Store";
         public string User = "";
         public string Password = "";
         public string Domain = "";
@@ -36,6 +37,7 @@ namespace StoreFront
                 string value = pair.Length > 1 ? pair[1].Trim() : "";
                 switch (pair[0].Trim().ToLower())
                 {
+                    case "store": store.Name = value; break;
                     case "user": store.User = value; break;
                     case "password": store.Password = value; break;
                     case "domain": store.Domain = value; break;
@@ -186,12 +188,13 @@ namespace StoreFront
             }
             if (path == "/Citrix/Roaming/accounts")
             {
-                Send(response, "text/xml", "<accounts><account><Service><SRID>1</SRID><Name>Store</Name><Address>" + StoreUrl + "/discovery</Address></Service></account></accounts>");
+                string name = SecurityElement.Escape(store.Name);
+                Send(response, "text/xml", "<accounts><account><Service><SRID>" + name.Replace(" ", "") + "</SRID><Name>" + name + "</Name><Address>" + StoreUrl + "/discovery</Address></Service></account></accounts>");
             }
             else if (path == Store + "/resources/v2")
             {
                 Send(response, "text/xml", "<resources>" + string.Concat(store.Resources.Select((r, i) =>
-                    "<resource><title>" + SecurityElement.Escape(r[0]) + "</title><resourcetype>" + r[1] + "</resourcetype><publisherresourceid>" + PublisherId(i)
+                    "<resource><title>" + SecurityElement.Escape(r[0]) + "</title><resourcetype>" + SecurityElement.Escape(r[1]) + "</resourcetype><publisherresourceid>" + SecurityElement.Escape(PublisherId(i))
                     + "</publisherresourceid><image>" + StoreUrl + "/resources/v2/" + i + "/image</image><launchica>" + StoreUrl + "/resources/v2/" + i + "/launch/ica</launchica></resource>")) + "</resources>");
             }
             else if (path.StartsWith(Store + "/resources/v2/") && path.EndsWith("/image"))
@@ -200,7 +203,7 @@ namespace StoreFront
             }
             else if (path.StartsWith(Store + "/resources/v2/") && path.EndsWith("/launch/ica"))
             {
-                Send(response, "text/xml", "<launchdata><ica>" + SecurityElement.Escape(Ica(ResourceIndex(path), body)) + "</ica></launchdata>");
+                Send(response, "text/xml", "<launchdata><ica>" + SecurityElement.Escape(Ica(ResourceIndex(path), body, request.Url.Host)) + "</ica></launchdata>");
             }
             else if (path == Store + "/sessions/v1/disconnect")
             {
@@ -241,9 +244,10 @@ namespace StoreFront
         }
 
         /// <summary>
-        /// The launch file of a resource, for the client the launch parameters name.
+        /// The launch file of a resource, for the client the launch parameters name; the session runs on the host the
+        /// store was asked on.
         /// </summary>
-        private string Ica(int index, string launchParams)
+        private string Ica(int index, string launchParams, string host)
         {
             string title = store.Resources[index][0];
             string client = "";
@@ -254,7 +258,7 @@ namespace StoreFront
                 client = launchParams.Substring(start, launchParams.IndexOf("</clientName>", start) - start);
             }
             return "[Encoding]\r\nInputEncoding=UTF8\r\n\r\n[WFClient]\r\nVersion=2\r\nConnectionBar=0\r\n\r\n[ApplicationServers]\r\n" + title + "=\r\n\r\n["
-                + PublisherId(index) + "]\r\nAddress=127.0.0.1:1494\r\nInitialProgram=#" + title + "\r\nTitle=" + title + "\r\nClientName=" + client
+                + PublisherId(index) + "]\r\nAddress=" + host + ":1494\r\nInitialProgram=#" + title + "\r\nTitle=" + title + "\r\nClientName=" + client
                 + "\r\nDesktopViewer-ForceFullScreenStartup=" + (store.Resources[index][1] == "Desktop" ? "On" : "Off") + "\r\n";
         }
 

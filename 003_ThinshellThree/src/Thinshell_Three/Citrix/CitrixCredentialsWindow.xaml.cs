@@ -190,7 +190,7 @@ namespace Thinshell_Three.Citrix
 
         /// <summary>
         /// Uses a throwaway profile so the credentials typed into the prompt are never written into
-        /// the edited profile. Only the host is taken from the edited profile.
+        /// the edited profile. Only the host and the gateway titles are taken from the edited profile.
         /// </summary>
         private void LoadAccounts_Click(object sender, RoutedEventArgs e)
         {
@@ -212,6 +212,7 @@ namespace Thinshell_Three.Citrix
                 tempProfile.password = citrixCredentialsPrompt.password;
                 tempProfile.domain = citrixCredentialsPrompt.domain;
                 tempProfile.host = profile.host;
+                tempProfile.netScalerTitles = profile.netScalerTitles;
                 try
                 {
                     var citrixConnector = new CitrixStoreFrontConnector(tempProfile);
@@ -233,9 +234,16 @@ namespace Thinshell_Three.Citrix
 
         #endregion
 
+        /// <summary>
+        /// The chosen account's address becomes the profile's host, as the store wizard hands it back.
+        /// </summary>
         private void accountsListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-
+            StoreFrontAccount account = ((ListView)sender).SelectedItem as StoreFrontAccount;
+            if (account != null)
+            {
+                profile.host = account.address;
+            }
         }
 
 
