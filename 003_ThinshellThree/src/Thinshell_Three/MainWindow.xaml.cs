@@ -334,7 +334,7 @@ namespace Thinshell_Three
             // With readonly nothing is written, and the changes stay in memory instead of being reloaded.
             if (!groupContainer.getDefaultSettings().readOnly)
             {
-                currentSettings.writeToReg();
+                // The group container holds every settings object opened in admin mode, the current one among them.
                 groupContainer.ApplyGroups();
                 currentSettings.updateSettings();
             }

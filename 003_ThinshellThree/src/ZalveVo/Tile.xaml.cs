@@ -52,8 +52,7 @@ namespace ZalveVo
             {
                 IconBox.Child = TileIcon.Load(connection.Type.path_to_icon);
                 // A client is named for the protocol but none of the listed paths exists.
-                string clients = connection.Type.protocol_exe;
-                WarningButton.Visibility = !string.IsNullOrEmpty(clients) && !clients.TrimEnd(';').Split(';').Any(File.Exists)
+                WarningButton.Visibility = !string.IsNullOrEmpty(connection.Type.protocol_exe) && !File.Exists(connection.Type.protocolClient)
                     ? Visibility.Visible : Visibility.Collapsed;
             }
         }
