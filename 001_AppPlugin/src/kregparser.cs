@@ -243,11 +243,13 @@ namespace AppPlugin
                         case RegistryValueKind.Binary: { strValueType = "binary"; break; }
                         default: { strValueType = "string"; break; }
                     }
-                    // Each value is stored as its ToString() text, so it is caught on its own and
-                    // one unreadable value does not stop the rest.
+                    // Each value is stored as its text, so it is caught on its own and one
+                    // unreadable value does not stop the rest. A multi-string is kept as its
+                    // strings joined by "\0" and binary data as hex bytes such as "01-FF".
                     try
                     {
-                        String strValue = rKey.GetValue(strValueName).ToString();
+                        Object data = rKey.GetValue(strValueName);
+                        String strValue = data is String[] ? String.Join("\0", (String[])data) : data is byte[] ? BitConverter.ToString((byte[])data) : data.ToString();
                         section.AddKeyValue(strValueName, strValue, strValueType);
                     }
                     catch (Exception ex)
@@ -306,7 +308,13 @@ namespace AppPlugin
                     {
                         valueKind = RegistryValueKind.Binary;
                     }
-                    rKey.SetValue(_value.strKey, _value.strValue, valueKind);
+                    // Multi-strings and binary data go back from the text populateSectionValues made.
+                    Object data = _value.strValue;
+                    if (valueKind == RegistryValueKind.MultiString)
+                        data = _value.strValue.Split('\0');
+                    else if (valueKind == RegistryValueKind.Binary)
+                        data = _value.strValue.Length == 0 ? new byte[0] : Array.ConvertAll(_value.strValue.Split('-'), b => Convert.ToByte(b, 16));
+                    rKey.SetValue(_value.strKey, data, valueKind);
                 }
                 catch (Exception ex)
                 {
@@ -432,8 +440,10 @@ namespace AppPlugin
                 writeSectionsToFile(sw, m_Sections, null);
                 sw.Close();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
+                // The caller reports a file that could not be written.
+                throw;
             }
         }
 
@@ -451,8 +461,10 @@ namespace AppPlugin
                 writeSectionsToFile(sw, temp, null);
                 sw.Close();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
+                // The caller reports a file that could not be written.
+                throw;
             }
         }
  

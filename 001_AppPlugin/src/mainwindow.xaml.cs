@@ -395,14 +395,12 @@ namespace AppPlugin
         {
             Microsoft.Win32.RegistryKey rkey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + Properties.Resources.Company_name + @"\IXVEVO Easy Shell\UI");
 
-            // If the UI key is absent, rkey is null and every read below throws and is caught. The
-            // field then stays null and the defaults are not used. The defaults apply only when
-            // the key exists without that value.
+            // If the UI key or a value is absent, the default colour applies.
             try
             {
                 // The format is #AARRGGBB in hex. "#FF183C77" means alpha FF (opaque), red 18,
                 // green 3C and blue 77.
-                _bgColor1 = (String)rkey.GetValue("backgroundColor1", "#FF183C77");
+                _bgColor1 = (String)(rkey?.GetValue("backgroundColor1") ?? "#FF183C77");
             }
             catch
             {
@@ -410,7 +408,7 @@ namespace AppPlugin
 
             try
             {
-                _bgColor2 = (String)rkey.GetValue("backgroundColor2", "#FF0096D6");
+                _bgColor2 = (String)(rkey?.GetValue("backgroundColor2") ?? "#FF0096D6");
             }
             catch
             {
@@ -418,7 +416,7 @@ namespace AppPlugin
 
             try
             {
-                fgColor1 = (String)rkey.GetValue("foregroundColor1", "#FFFFFFFF");
+                fgColor1 = (String)(rkey?.GetValue("foregroundColor1") ?? "#FFFFFFFF");
             }
             catch
             {
@@ -426,11 +424,12 @@ namespace AppPlugin
 
             try
             {
-                _fgColor2 = (String)rkey.GetValue("foregroundColor2", "#FF00FF00");
+                _fgColor2 = (String)(rkey?.GetValue("foregroundColor2") ?? "#FF00FF00");
             }
             catch
             {
             }
+            rkey?.Close();
         }
 
         private void LoadNewTheme()
