@@ -77,8 +77,8 @@ namespace WebPlugin
             {
                 string[] valueNames = rKey.GetValueNames();
 
-                // Every value is stored as its ToString text, so a multistring or binary value
-                // keeps only the text of the array object, not its contents.
+                // Every value is stored as text: a multistring as its strings joined by "\0" and a
+                // binary value as hex bytes such as "01-FF", which writeValueToReg turns back.
                 foreach (String valueName in valueNames)
                 {
                     RegistryValueKind valKind = rKey.GetValueKind(valueName);
@@ -101,7 +101,8 @@ namespace WebPlugin
                     {
                         // A value that cannot be read or converted to text is skipped and does not
                         // stop the remaining values.
-                        String value = rKey.GetValue(valueName).ToString();
+                        Object data = rKey.GetValue(valueName);
+                        String value = data is String[] ? String.Join("\0", (String[])data) : data is byte[] ? BitConverter.ToString((byte[])data) : data.ToString();
                         section.AddKeyValue(valueName, value, typeOfValue);
                     }
                     catch (Exception ex)
@@ -155,7 +156,12 @@ namespace WebPlugin
                         vType = RegistryValueKind.Binary;
                     }
 
-                    rKey.SetValue(kv.strKey, kv.strValue, vType);
+                    Object data = kv.strValue;
+                    if (vType == RegistryValueKind.MultiString)
+                        data = kv.strValue.Split('\0');
+                    else if (vType == RegistryValueKind.Binary)
+                        data = kv.strValue.Length == 0 ? new byte[0] : Array.ConvertAll(kv.strValue.Split('-'), b => Convert.ToByte(b, 16));
+                    rKey.SetValue(kv.strKey, data, vType);
                 }
                 catch (Exception ex)
                 {
@@ -274,8 +280,10 @@ namespace WebPlugin
                 this.writeSectionsToFile(sw, m_Sections, null);
                 sw.Close();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
+                // The caller reports a file that could not be written.
+                throw;
             }
         }
         /// <summary>
@@ -291,8 +299,10 @@ namespace WebPlugin
                 this.writeSectionsToFile(sw, lksec, null);
                 sw.Close();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
+                // The caller reports a file that could not be written.
+                throw;
             }
         }
 

@@ -210,10 +210,12 @@ namespace WebPlugin
         {
             //Read colors from registry and use as references
             RegistryKey colorKey = Registry.LocalMachine.OpenSubKey(@"Software\" + WebPlugin.Properties.Resources.company_name + @"\IXVEVO Easy Shell\UI");
-            try { _bgColor1 = (string)colorKey.GetValue("backgroundColor1", "#FF183C77"); } catch { }
-            try { _bgColor2 = (string)colorKey.GetValue("backgroundColor2", "#FF0096D6"); } catch { }
-            try { fgColor1 = (string)colorKey.GetValue("foregroundColor1", "#FFFFFFFF"); } catch { }
-            try { _fgColor2 = (string)colorKey.GetValue("foregroundColor2", "#FF00FF00"); } catch { }
+            // A missing key or value gives the default colour.
+            try { _bgColor1 = (string)(colorKey?.GetValue("backgroundColor1") ?? "#FF183C77"); } catch { }
+            try { _bgColor2 = (string)(colorKey?.GetValue("backgroundColor2") ?? "#FF0096D6"); } catch { }
+            try { fgColor1 = (string)(colorKey?.GetValue("foregroundColor1") ?? "#FFFFFFFF"); } catch { }
+            try { _fgColor2 = (string)(colorKey?.GetValue("foregroundColor2") ?? "#FF00FF00"); } catch { }
+            colorKey?.Close();
         }
 
         private void LoadNewTheme()
