@@ -221,7 +221,10 @@ namespace CitrixPlugin
 
                     try
                     {
-                        string value = rKey.GetValue(valName).ToString();
+                        // A multi-string is kept as its strings joined by "\0" and binary data as
+                        // hex bytes such as "01-FF"; writeValueToReg turns them back.
+                        object data = rKey.GetValue(valName);
+                        string value = data is string[] ? string.Join("\0", (string[])data) : data is byte[] ? BitConverter.ToString((byte[])data) : data.ToString();
                         section.AddKeyValue(valName, value, val_type);
                     }
                     catch (Exception)
@@ -260,7 +263,12 @@ namespace CitrixPlugin
                     else if(string.Compare(val.strValueType, "binary", true) == 0)
                         valKind = RegistryValueKind.Binary;
 
-                    rKey.SetValue(val.strKey, val.strValue, valKind);
+                    object data = val.strValue;
+                    if (valKind == RegistryValueKind.MultiString)
+                        data = val.strValue.Split('\0');
+                    else if (valKind == RegistryValueKind.Binary)
+                        data = val.strValue.Length == 0 ? new byte[0] : Array.ConvertAll(val.strValue.Split('-'), b => Convert.ToByte(b, 16));
+                    rKey.SetValue(val.strKey, data, valKind);
 
                 }
                 catch(Exception)

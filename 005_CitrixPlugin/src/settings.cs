@@ -920,7 +920,8 @@ namespace CitrixPlugin
                 section.AddKeyValue("autologonAllowed", autoLogonAllowed.ToString());
                 section.AddKeyValue("smartCardAllowed", smartCardAllowed.ToString());
                 section.AddKeyValue("username", userName);
-                section.AddKeyValue("password", password);
+                // The password is stored encrypted, as the other connection plug-ins store theirs.
+                section.AddKeyValue("password", string.IsNullOrEmpty(password) ? password : new CynoTecVMware.ThinShellAES().Encrypt(password));
                 section.AddKeyValue("connectionName", connectionName);
                 section.AddKeyValue("domain", domain);
                 section.AddKeyValue("ICAPortNumber", ICAPortNumber.ToString());
@@ -1158,7 +1159,9 @@ namespace CitrixPlugin
                 data = section.GetValue("password");
                 if (data != null)
                 {
-                    password = data.ToString();
+                    // A password saved in plain text before it was encrypted is taken as it is.
+                    try { password = data.ToString() == "" ? "" : new CynoTecVMware.ThinShellAES().Decrypt(data.ToString()); }
+                    catch { password = data.ToString(); }
                 }
                 else
                 {
@@ -1209,7 +1212,11 @@ namespace CitrixPlugin
                 else
                 {
                     string resolution = desiredHRES + "x" + desiredVRES;
-                    desktop_selected_size = resolutions.FindIndex(x => (x == resolution));
+                    // A resolution not in the list, such as one saved on a larger screen, keeps its
+                    // stored size.
+                    int index = resolutions.FindIndex(x => (x == resolution));
+                    if (index >= 0)
+                        desktop_selected_size = index;
                 }
 			}
 			catch(System.Exception)
