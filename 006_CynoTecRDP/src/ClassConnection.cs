@@ -180,10 +180,11 @@ namespace CynoTecRDP {
 
             foreach (string x in options_names)
             {
-                // Each registry value must read "type:value"; only the first two colon-separated
-                // fields are used, so a value containing a colon is cut at that colon, and a value
-                // with no colon throws here and stops the loop.
-                string[] type_and_value = key.GetValue(x).ToString().Split(':');
+                // Each registry value must read "type:value"; the value is everything after the
+                // first colon, colons included, and a value with no colon is skipped.
+                string[] type_and_value = key.GetValue(x).ToString().Split(new[] { ':' }, 2);
+                if (type_and_value.Length < 2)
+                    continue;
                 _template_options = new ConnectionOption();
                 _template_options.type = getType(type_and_value[0]);
                 _template_options.value = type_and_value[1];
@@ -220,10 +221,10 @@ namespace CynoTecRDP {
                  //Store each ovariable option into the hashtable
                     try
                     {
-                        // Each line must read "name:type:value"; only the third field is kept, so
-                        // a value holding a colon is truncated, and lines with fewer fields throw
-                        // and are skipped by the empty catch.
-                        string[] arr = x.Split(':');
+                        // Each line must read "name:type:value"; the value is everything after the
+                        // second colon, colons included, and lines with fewer fields throw and are
+                        // skipped by the empty catch.
+                        string[] arr = x.Split(new[] { ':' }, 3);
                         ConnectionOption _template_options = new ConnectionOption();
                         _template_options.type = getType(arr[1].ToLower());
                         _template_options.value = arr[2];

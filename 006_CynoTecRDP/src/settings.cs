@@ -884,16 +884,16 @@ namespace CynoTecRDP
         private void setupAdvancedUI()
         {
                                 /**** General Settings ****/
-            if ( _gatewayUsageMethod == 4 )
+            // Each pair sets one flag, as the flags' setters store them: usage 4 alone is auto
+            // detect, profile usage 1 alone the server settings, and both together do not use.
+            if ( _gatewayUsageMethod == 4 && _gatewayProfileUsageMethod != 1 )
             {
                 _auto_detect = true;
             }
-            if (_gatewayProfileUsageMethod == 1)
+            if (_gatewayProfileUsageMethod == 1 && _gatewayUsageMethod != 4)
             {
                 _use_rd_gateway_server_settings = true;
             }
-            // Usage method 4 with profile usage 1 sets all three flags above. For any other pair,
-            // do_not_use_rd_gateway_server keeps its current value.
             if (_gatewayUsageMethod == 4 && _gatewayProfileUsageMethod == 1)
             {
                 _do_not_use_rd_gateway_server = true;
@@ -2356,18 +2356,15 @@ namespace CynoTecRDP
 
         /// <summary>
         /// Builds one .rdp line in key:type:value form, with i for integers and s for strings:
-        /// ("desktopwidth", "i", 1280) gives "desktopwidth:i:1280". A value whose text is empty
-        /// yields an empty string, so the caller writes a blank line and the key is left out.
-        /// option_value must not be null.
+        /// ("desktopwidth", "i", 1280) gives "desktopwidth:i:1280". A null value or one whose text
+        /// is empty yields an empty string, so the caller writes a blank line and the key is left
+        /// out.
         /// </summary>
         public string concatOption(string key, string option_type, object option_value)
         {
-            if (option_value != null)
+            if (option_value == null || option_value.ToString().Length == 0)
             {
-                if (option_value.ToString().Length == 0)
-                {
-                    return "";
-                }
+                return "";
             }
             return key + ":" + option_type + ":" + option_value.ToString();
 
