@@ -19,13 +19,14 @@ namespace CynoTecVMware
             //registry key that contains all resource locations
             String path = "Software\\" + Resources.company_name + "\\CynoTec\\";
 
-            //open registry path as read/write for local machine
-            RegistryKey cynoTecRoot = Registry.LocalMachine.OpenSubKey(path, true);
+            //open registry path read-only for local machine: a normal user may read it
+            using (RegistryKey cynoTecRoot = Registry.LocalMachine.OpenSubKey(path))
+            {
+                //from root registry, get plugin path
+                String plugin_path = (String)cynoTecRoot.GetValue("pluginEXE");
 
-            //from root registry, get plugin path
-            String plugin_path = (String)cynoTecRoot.GetValue("pluginEXE");
-
-            return plugin_path;
+                return plugin_path;
+            }
         }
 
         public static void tcRename(String old_name, String new_name)

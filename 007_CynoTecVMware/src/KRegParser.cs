@@ -93,10 +93,11 @@ namespace CynoTecVMware
                     }
                     try
                     {
-                        // Values go through ToString, so a binary or multistring value is stored
-                        // as its .NET type name rather than its contents. A null value throws here
-                        // and is skipped.
-                        string val = rKey.GetValue(valueName).ToString();
+                        // A multistring value is stored as its strings joined by "\0" and a binary
+                        // value as hex bytes such as "01-FF"; writeValueToReg turns them back. A
+                        // null value throws here and is skipped.
+                        object data = rKey.GetValue(valueName);
+                        string val = data is string[] ? string.Join("\0", (string[])data) : data is byte[] ? System.BitConverter.ToString((byte[])data) : data.ToString();
                         section.AddKeyValue(valueName, val, strValueType);
                     }
                     catch (System.Exception)
@@ -138,7 +139,12 @@ namespace CynoTecVMware
 
                     // Values are strings here, so a dword needs numeric text, e.g. "5". A failed
                     // conversion skips only this value.
-                    rKey.SetValue(kPair.strKey, kPair.strValue, regValueType);
+                    object data = kPair.strValue;
+                    if (regValueType == RegistryValueKind.MultiString)
+                        data = kPair.strValue.Split('\0');
+                    else if (regValueType == RegistryValueKind.Binary)
+                        data = kPair.strValue.Length == 0 ? new byte[0] : System.Array.ConvertAll(kPair.strValue.Split('-'), b => System.Convert.ToByte(b, 16));
+                    rKey.SetValue(kPair.strKey, data, regValueType);
 
                 }
                 catch (System.Exception)
