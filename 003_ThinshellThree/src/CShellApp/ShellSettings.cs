@@ -127,8 +127,9 @@ namespace CShellApp
         }
         /// <summary>
         /// Fields not assigned here keep the C# default of false: the battery, sound, wifi, mobile
-        /// and keyboard buttons, interactMobile and waitForNetwork. rootPath stays null and
-        /// backgroundLocation stays empty, so writeSettings() uses its fixed path.
+        /// and keyboard buttons, interactMobile and waitForNetwork. rootPath stays null, so
+        /// writeSettings() uses its fixed path. backgroundLocation is the default image that load
+        /// falls back to, since writeSettings() cannot store a null one.
         /// </summary>
         public ShellSettings()
         {
@@ -171,6 +172,7 @@ namespace CShellApp
             _interactBattery = true;
             _interactSound = true;
             _interactWifi = true;
+            _backgroundLocation = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "defaultBackground.jpg");
         }
         public void load()
         {
@@ -876,8 +878,8 @@ namespace CShellApp
         }
         /// <summary>
         /// Writing below HKEY_LOCAL_MACHINE normally needs administrator rights. Any exception,
-        /// including a refused write, is swallowed, so the caller gets no sign of failure. Values
-        /// set before the throw stay written and later ones keep their old stored values.
+        /// including a refused write, goes to the caller, which logs and reports it. Values set
+        /// before the throw stay written and later ones keep their old stored values.
         /// </summary>
         public void writeSettings()
         {
@@ -943,7 +945,7 @@ namespace CShellApp
             }
             catch (Exception)
             {
-                
+                throw;
             }
         }
 

@@ -530,8 +530,12 @@ namespace CShellApp
             }
             else if (gallarex == true)
             {
-                loadPlugInCS();
-                loadProtocolSettings();
+                // A fresh object has no CurrentSettings to read the sections from.
+                if (CurrentSettings != null)
+                {
+                    loadPlugInCS();
+                    loadProtocolSettings();
+                }
             }
             else
             {

@@ -281,8 +281,8 @@ namespace Thinshell_Three
         {
             var scrollViewer = (ScrollViewer)sender;
             // The 30 pixels left over keep the container height below the viewport. For example, a
-            // viewport 500 high gives a MaxHeight of 470.
-            xTileApplicationContainer.MaxHeight = scrollViewer.ActualHeight - 30;
+            // viewport 500 high gives a MaxHeight of 470, one under 30 high gives 0.
+            xTileApplicationContainer.MaxHeight = Math.Max(0, scrollViewer.ActualHeight - 30);
 
         }
     }

@@ -86,6 +86,7 @@ namespace Thinshell_Three
             {
                 _enableSmartCardActions = false;
             }
+            rk?.Close();
         }
 
         public void WriteToRegistry()
@@ -109,10 +110,12 @@ namespace Thinshell_Three
                 // Convert.ToBoolean in LoadFromRegistry parse these back.
                 rk.SetValue("OnSmartCardRemoval", _onSmartCardRemoval.ToString());
                 rk.SetValue("EnableSmartCardActions", _enableSmartCardActions.ToString());
+                rk.Close();
             }
             catch
             {
-
+                // The caller logs and reports a failed write.
+                throw;
             }
 
         }

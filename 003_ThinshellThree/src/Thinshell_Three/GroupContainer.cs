@@ -403,8 +403,9 @@ namespace Thinshell_Three
                     RegistryKey rk = Registry.LocalMachine.OpenSubKey(profilesPath, true);
                     if (rk == null) { return; }
                     // Each name deletes its whole key tree under Profiles, including its Users and
-                    // Domains values.
-                    rk.DeleteSubKeyTree(groupName);
+                    // Domains values. A name with no key, such as a group added and deleted before
+                    // Apply, is skipped.
+                    rk.DeleteSubKeyTree(groupName, false);
                 }
             }
             catch (Exception)
@@ -435,7 +436,7 @@ namespace Thinshell_Three
         {
             // Unlike AddGroupSettings, this leaves currentGroup and CurrentSetting unchanged.
             groupList.Add(groupName);
-            groupSettingsList.Add(new settings(profilesPath + groupName, this.CheckGroupExistsReg(), isGALLAREX));
+            groupSettingsList.Add(new settings(profilesPath + groupName, this.CheckGroupExistsReg(groupName), isGALLAREX));
         }
         #endregion
 
@@ -474,16 +475,16 @@ namespace Thinshell_Three
         /// Checks if a specific group exists
         /// </summary>
         /// <returns></returns>
-        private bool CheckGroupExistsReg()
+        private bool CheckGroupExistsReg(string groupName = null)
         {
-            // The key is opened read-only. Subkey names are compared with currentGroup exactly,
-            // case-sensitively.
+            // The key is opened read-only. Subkey names are compared with the given group, or
+            // else currentGroup, exactly, case-sensitively.
             RegistryKey rk = Registry.LocalMachine.OpenSubKey(profilesPath);
             if (rk == null) { return false; }
             string[] subKeys = rk.GetSubKeyNames();
             foreach (string s in subKeys)
             {
-                if (s == currentGroup) { return true; }
+                if (s == (groupName ?? currentGroup)) { return true; }
             }
             return false;
         }

@@ -19,10 +19,12 @@ namespace Thinshell_Three
             // signal that anything failed.
             try
             {
-                Process proc = new Process();
-                proc.StartInfo = info;
-                proc.Start();
-                proc.WaitForExit();
+                using (Process proc = new Process())
+                {
+                    proc.StartInfo = info;
+                    proc.Start();
+                    proc.WaitForExit();
+                }
             }
             catch (Exception) { }
         }          

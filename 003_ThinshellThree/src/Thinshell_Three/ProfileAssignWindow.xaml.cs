@@ -73,7 +73,7 @@ namespace Thinshell_Three {
         private void LoadProfiles() {
             try {
                 // This only binds the groups when DataContext is already non-null. Window_Loaded
-                // calls this before it sets DataContext = this. Any exception leaves
+                // sets DataContext = this before calling this. Any exception leaves
                 // groupViewModel as it was.
                 if (DataContext != null) {
                     groupViewModel = new GroupViewModel();
@@ -100,8 +100,8 @@ namespace Thinshell_Three {
             try {
                 // LoadProfiles has to run before the loop below, because the loop reads
                 // groupViewModel.
-                LoadProfiles();
                 DataContext = this;
+                LoadProfiles();
                 UserAssignDockPanel.Visibility = Visibility.Hidden ; //Initialize the visibility of UserAssignDockPanel as hidden
                 // Every group leaves edit mode here. If several groups are marked selected,
                 // currentGroup ends up as the last of them.

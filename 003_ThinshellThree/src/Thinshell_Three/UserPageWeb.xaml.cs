@@ -223,6 +223,12 @@ namespace Thinshell_Three
                 if( (IEembedProcess.MainWindowHandle.ToInt32() != 0) && (IEembedProcess.MainWindowHandle != appHandle ))
                 {
 
+                    // The host of a window that was closed (close button or launchSite) goes.
+                    if (myWinFormHost != null && procLocal == null)
+                    {
+                        EmbedDockPanel.Children.Remove(myWinFormHost);
+                        myWinFormHost.Dispose();
+                    }
                     procLocal = IEembedProcess;
                     appHandle = IEembedProcess.MainWindowHandle;
 
@@ -235,8 +241,9 @@ namespace Thinshell_Three
                     
 
                     // The host joins the dock panel before reparenting, so the adopted window sits
-                    // inside the panel's area.
+                    // inside the panel's area, which the close button may have hidden.
                     EmbedDockPanel.Children.Add(myWinFormHost);
+                    EmbedDockPanelParent.Visibility = Visibility.Visible;
 
                     SetParent(procLocal.MainWindowHandle, hostPanel.Handle);
 

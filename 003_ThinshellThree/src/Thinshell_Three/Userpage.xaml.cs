@@ -148,14 +148,18 @@ namespace Thinshell_Three
                     {
                         #region Configure the Citrix setttings
 
-                        // The retry handler is attached only when the counter is one or more, and
-                        // it is attached again on each later setup.
+                        // Every setup attaches the retry handler once to each profile; the other
+                        // flags are set only when the counter is one or more.
+                        foreach (CitrixProfile profile in cShellsettings.citrixProfiles)
+                        {
+                            profile.RetryEvent -= HandleRetryEvent;
+                            profile.RetryEvent += new EventHandler<CitrixResourceEventArgs>(HandleRetryEvent);
+                        }
                         if (UserPageLoadedCounter >= 1)
                         {
                             foreach (CitrixProfile profile in cShellsettings.citrixProfiles)
                             {
                                 profile.isAdmin = false;
-                                profile.RetryEvent += new EventHandler<CitrixResourceEventArgs>(HandleRetryEvent);
                                 profile.hasLoaded = true;
                             }
                         }

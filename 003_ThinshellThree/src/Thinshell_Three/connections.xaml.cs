@@ -164,6 +164,7 @@ namespace Thinshell_Three
                     if(u.userName == user)
                     {
                         con.isVisible = true;
+                        break;
                     }
                     else
                     {
@@ -618,7 +619,7 @@ namespace Thinshell_Three
         {
             ScrollViewer sv = (ScrollViewer)sender;
             // 30 pixels below the viewer's height are left for the panel.
-            this.xTileContainer.MaxHeight = sv.ActualHeight - 30; //Height of the panel
+            this.xTileContainer.MaxHeight = Math.Max(0, sv.ActualHeight - 30); //Height of the panel
         }
 
         private void Page_TouchUp(object sender, TouchEventArgs e)

@@ -214,16 +214,19 @@ namespace ZalveVo
 
             // This clears the connection actually launched, which may be a failover.
             con.Status = false;
-            // The result is always the original connection, so its exitAction and persistent flag
-            // decide what happens after the session.
-            e.Result = e.Argument;
+            // The result is the original connection, so its exitAction and persistent flag decide
+            // what happens after the session. With no host resolved no session ran: the result is
+            // null.
+            e.Result = canConnect ? e.Argument : null;
         }
 
         public void ConnectionWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            Connection con = (Connection)e.Result;
-            // Admin sessions skip the exit action and only get the shell back.
-            if (con.isAdmin == false)
+            // A worker that failed ran no session either.
+            Connection con = e.Error == null ? (Connection)e.Result : null;
+            // Admin sessions skip the exit action and only get the shell back, as does a
+            // connection that ran no session.
+            if (con != null && con.isAdmin == false)
             {
                 using (Managedhpwinapi hpAPI = new Managedhpwinapi())
                 {
@@ -244,7 +247,9 @@ namespace ZalveVo
                         default:
                             if (con.persistent)
                             {
+                                // The relaunched session keeps the shell hidden.
                                 ProtocolHandler.ProtocolLaunch(con);
+                                return;
                             }
                             break;
                     }
@@ -430,8 +435,9 @@ namespace ZalveVo
             string hostname = "";
 
 
-            // Only the first section is searched; the key is matched case-insensitively.
-            foreach (KEY_VALUE keyValue in list.ElementAt(0).GetAllKeyValues())
+            // Only the first section is searched; the key is matched case-insensitively. A
+            // missing file has no section and gives no host.
+            foreach (KEY_VALUE keyValue in list.DefaultIfEmpty(new KIniSection()).First().GetAllKeyValues())
             {
                 if (keyValue.strKey.ToLower().Equals("hostname"))
                 {

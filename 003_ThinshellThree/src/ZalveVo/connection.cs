@@ -137,7 +137,7 @@ namespace ZalveVo
                     //1. create ConnectionType subkey
                     RegistryKey hklm = Registry.LocalMachine;
                     // This creates or opens HKLM\<regRoot>\Connections\<type name>. Writing to
-                    // HKLM may need admin rights, and any failure is swallowed by the outer catch.
+                    // HKLM may need admin rights, and any failure goes to the caller.
                     hklm = hklm.CreateSubKey(regRoot + "\\Connections\\" + this.Type.Connection_type_name);
 
                     //2. create connection subkey
@@ -168,12 +168,15 @@ namespace ZalveVo
                         }
 
                         // OpenSubKey returns null if the connection key does not exist. That case
-                        // ends in the outer catch.
-                        hklm.OpenSubKey(this.ConnectionName, true).SetValue("UserAssignment", assigned_Users);
+                        // ends in the outer catch, which passes it on.
+                        using (RegistryKey connectionKey = hklm.OpenSubKey(this.ConnectionName, true))
+                            connectionKey.SetValue("UserAssignment", assigned_Users);
                     } else {
-                        hklm.OpenSubKey(this.ConnectionName, true).DeleteValue("UserAssignment");
+                        using (RegistryKey connectionKey = hklm.OpenSubKey(this.ConnectionName, true))
+                            connectionKey.DeleteValue("UserAssignment");
                     }
-                } catch (Exception) { }
+                    hklm.Close();
+                } catch (Exception) { throw; }
             } else {
                 // Without RegValues only the user assignment is updated. The connection key is
                 // neither deleted nor rewritten.

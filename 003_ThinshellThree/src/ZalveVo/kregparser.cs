@@ -248,9 +248,10 @@ namespace ZalveVo
 
                     try
                     {
-                        // ToString turns a multi-string into its array type name and binary data
-                        // into the byte array type name, not the content.
-                        string valueBeingRead = rKey.GetValue(valueName).ToString();
+                        // A multi-string is kept as its strings joined by "\0" and binary data as
+                        // hex bytes such as "01-FF"; writeValueToReg turns them back.
+                        object data = rKey.GetValue(valueName);
+                        string valueBeingRead = data is string[] ? string.Join("\0", (string[])data) : data is byte[] ? BitConverter.ToString((byte[])data) : data.ToString();
                         section.AddKeyValue(valueName, valueBeingRead, valueType);
                     }
                     catch (Exception)
@@ -305,9 +306,14 @@ namespace ZalveVo
                     {
                         kind = RegistryValueKind.Binary;
                     }
-                    // The value is always passed as a string. A DWord or QWord given a non-numeric
-                    // string throws, and the catch skips just that value.
-                    rKey.SetValue(val.strKey, val.strValue, kind);
+                    // A DWord or QWord given a non-numeric string throws, and the catch skips just
+                    // that value.
+                    object data = val.strValue;
+                    if (kind == RegistryValueKind.MultiString)
+                        data = val.strValue.Split('\0');
+                    else if (kind == RegistryValueKind.Binary)
+                        data = val.strValue.Length == 0 ? new byte[0] : Array.ConvertAll(val.strValue.Split('-'), b => Convert.ToByte(b, 16));
+                    rKey.SetValue(val.strKey, data, kind);
                 }
                 catch (Exception)
                 {
@@ -352,7 +358,7 @@ namespace ZalveVo
                     {
                         writeSubkeyToReg(subReg, childSubs);
                     }
-                    
+                    subReg?.Close();
 
                 }
 

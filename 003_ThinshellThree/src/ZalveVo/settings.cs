@@ -364,10 +364,8 @@ namespace ZalveVo
                                 // A missing "index" value converts to 0.
                                 int index = Convert.ToInt32(val.GetValue("index"));
 
-                                // A grouped member whose connection isn't loaded makes the lookup
-                                // null and throws. The catch below then ends the whole groupings
-                                // load.
-                                if (Types.ContainsValue(((Connection)Connections[grouped]).Type))
+                                // A grouped member whose connection isn't loaded is skipped.
+                                if (Connections.Contains(grouped) && Types.ContainsValue(((Connection)Connections[grouped]).Type))
                                 {
                                     ((Connection)Connections[grouped]).index = index;
                                     ((Connection)Connections[group_name]).Failover.Add(Connections[grouped] as Connection);
@@ -480,17 +478,24 @@ namespace ZalveVo
 
         /// <summary>
         /// Groups are written first and from in-memory state, then deletions run, then connections
-        /// are saved.
+        /// are saved. The protocol paths and users are saved even when a connection failed, whose
+        /// error then goes to the caller.
         /// </summary>
         public void SaveSettings()
         {
             SaveConnectionGroupings();
             deleteConnections();
-            saveConnections();
-            saveConnectionProtocolPath();
-            if (usersEdited)
+            try
             {
-                saveUsers();
+                saveConnections();
+            }
+            finally
+            {
+                saveConnectionProtocolPath();
+                if (usersEdited)
+                {
+                    saveUsers();
+                }
             }
         }
         /// <summary>
@@ -522,7 +527,7 @@ namespace ZalveVo
 
                     }
 
-                    String path2 = path1 + "\\" + user;
+                    String path2 = path1 + "Users\\" + user.userName;
                     RegistryKey key1 = (RegistryKey)Microsoft.Win32.Registry.LocalMachine.OpenSubKey(path2, true);
 
                     using (key1)
@@ -582,16 +587,23 @@ namespace ZalveVo
         /// </summary>
         public void saveConnections()
         {
-            try
+            // A connection that fails to save does not stop the rest; the first failure goes to
+            // the caller once all have been tried.
+            Exception failure = null;
+            foreach (Connection conn in Connections.Values)
             {
-                // The first connection that throws stops the save for all the rest.
-                foreach (Connection conn in Connections.Values)
+                try
                 {
                     conn.save(registry_root);
                 }
+                catch (Exception e)
+                {
+                    failure = failure ?? e;
+                }
             }
-            catch (Exception)
+            if (failure != null)
             {
+                throw failure;
             }
         }
 

@@ -133,8 +133,9 @@ namespace Thinshell_Three.Citrix
         private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
             // The user name and domain arrive through bindings on every keystroke. PasswordBox
-            // does not bind, so its value is read directly.
-            if (string.IsNullOrWhiteSpace(username) || string.IsNullOrWhiteSpace(passwordBox.Password) || string.IsNullOrEmpty(domain))
+            // does not bind, so its value is read directly. Update mode needs a new password too.
+            if (string.IsNullOrWhiteSpace(username) || string.IsNullOrWhiteSpace(passwordBox.Password) || string.IsNullOrEmpty(domain)
+                || (promptType == PromptType.UpdatePassword && string.IsNullOrEmpty(passwordBoxNew.Password)))
             {
                 MessageBox.Show(Properties.Resources.Error_RequiredFields);
                 return;

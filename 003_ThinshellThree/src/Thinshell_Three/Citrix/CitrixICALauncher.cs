@@ -98,11 +98,10 @@ namespace Thinshell_Three.Citrix
                                     //If this process has started later than the main receiver process, and it contains a window handle, use it
                                     try
                                     {
-                                        // An exited candidate ends the scan of this snapshot, not
-                                        // just this one entry. The outer loop then sleeps and
-                                        // re-reads the process list.
+                                        // An exited candidate is skipped; the rest of the snapshot
+                                        // is still scanned.
                                         if (wfIca.HasExited)
-                                            break;
+                                            continue;
                                         IntPtr handle = wfIca.MainWindowHandle;
                                         // A candidate qualifies only if it already has a window
                                         // and started at or after the receiver. Reading StartTime

@@ -68,19 +68,21 @@ namespace Thinshell_Three.Citrix
                     Boolean isUnique = true;
                     foreach (CitrixProfile current in cShellSettings.citrixProfiles)
                     {
-                        // Uniqueness is a case-insensitive match without trimming.
-                        // ConnectionExists below also trims, so names differing only in
-                        // surrounding spaces pass this check but fail there.
-                        if (string.Equals(current.connectionName, profile.connectionName, StringComparison.OrdinalIgnoreCase))
+                        // Uniqueness is a case-insensitive match of the trimmed names, as in
+                        // ConnectionExists below.
+                        if (string.Equals(current.connectionName?.Trim(), profile.connectionName?.Trim(), StringComparison.OrdinalIgnoreCase))
                         {
                             isUnique = false;
                             break;
                         }
                     }
 
-                    //if unique, add it
+                    //if unique, add it, with the retry handler SetUpTiles gives the others
                     if (isUnique)
+                    {
                         cShellSettings.citrixProfiles.Add(profile);
+                        profile.RetryEvent += new EventHandler<CitrixResourceEventArgs>(HandleRetryEvent);
+                    }
                     else
                         MessageBox.Show(Properties.Resources.Mbox_ApplicationWName + profile.connectionName);
 
@@ -251,8 +253,8 @@ namespace Thinshell_Three.Citrix
         {
             ScrollViewer scrollViewer = (ScrollViewer)sender;
             // The 30-unit margin keeps the tile container shorter than the viewer. A viewer under
-            // 30 units tall gives a negative MaxHeight, which WPF rejects.
-            this.citrixTileContainer.MaxHeight = scrollViewer.ActualHeight - 30;
+            // 30 units tall gives 0, since WPF rejects a negative MaxHeight.
+            this.citrixTileContainer.MaxHeight = Math.Max(0, scrollViewer.ActualHeight - 30);
         }
 
 

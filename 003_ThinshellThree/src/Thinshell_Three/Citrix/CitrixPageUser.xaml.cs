@@ -82,9 +82,9 @@ namespace Thinshell_Three.Citrix
         private void userScrollViewer_resized(object sender, SizeChangedEventArgs e)
         {
             ScrollViewer userScrollViewer = (ScrollViewer)sender;
-            // The same 30-unit margin as the admin page. A viewer shorter than that gives a
-            // negative MaxHeight, which WPF rejects.
-            this.citrixTileContainer.MaxHeight = userScrollViewer.ActualHeight - 30;
+            // The same 30-unit margin as the admin page. A viewer shorter than that gives 0, since
+            // WPF rejects a negative MaxHeight.
+            this.citrixTileContainer.MaxHeight = Math.Max(0, userScrollViewer.ActualHeight - 30);
         }
 
         //This event is registered when a Citrix Resource is Double Clicked

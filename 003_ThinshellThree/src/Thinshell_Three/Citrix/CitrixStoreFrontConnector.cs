@@ -1906,8 +1906,8 @@ namespace Thinshell_Three.Citrix
             string serviceRootHint = "";
             string webExceptionText = response.webEx.Message;
             // Status is found by looking for the code digits in the message text, so the checks
-            // run in order 401, 403, unresolved host, 300, 500. Any other failure keeps the
-            // default SUCCESS webCode.
+            // run in order 401, 403, unresolved host, 300, 500. Any other failure, such as a
+            // timeout, a refused connection, a 404 or a 502, is HTTP400.
             if (webExceptionText.IndexOf(@"401") != -1)
             {
                 string responseHeaders = response.webEx.Response.Headers.ToString();
@@ -2008,6 +2008,10 @@ namespace Thinshell_Three.Citrix
             else if (response.webEx.Message.IndexOf("500") != -1)
             {
                 response.webCode = WebEncode.HTTP500;
+            }
+            else
+            {
+                response.webCode = WebEncode.HTTP400;
             }
                 
             // The error body is read because StoreFront returns its XML, such as the 300 choice
@@ -2170,7 +2174,11 @@ namespace Thinshell_Three.Citrix
                 }
 
                 // Password-change posts are logged as "Private post" so old and new passwords
-                // never reach the log. Other bodies go through RedactPass.
+                // never reach the log. Other bodies go through RedactPass. The replies to token,
+                // logon and launch posts carry tokens or the logon ticket and are logged as
+                // "Private reply".
+                string logReply = xmlFunction == xmlEncode.ResourceRequest || xmlFunction == xmlEncode.Credentials ||
+                    xmlFunction == xmlEncode.LaunchParams ? "Private reply" : webResponse.responseXML;
                 if (xmlFunction == xmlEncode.CredentialsUpdate ||
                     xmlFunction == xmlEncode.CredentialsUpdateNetScaler ||
                     xmlFunction == xmlEncode.CredentialsUpdateConfirmation)
@@ -2178,7 +2186,7 @@ namespace Thinshell_Three.Citrix
                     webResponse.responseText = GetResponseData(httpWebResponse, httpWebRequest, xml, webResponse.responseXML, true);
                 }
                 else
-                webResponse.responseText = GetResponseData(httpWebResponse, httpWebRequest, xml, webResponse.responseXML);
+                webResponse.responseText = GetResponseData(httpWebResponse, httpWebRequest, xml, logReply);
 
 
                 requestStream.Close();
@@ -2378,7 +2386,7 @@ namespace Thinshell_Three.Citrix
             }
             catch (Exception e)
             {
-                Uri storeFrontURI = new Uri("URLERROR");
+                Uri storeFrontURI = new Uri("http://URLERROR/");
                 httpWebRequest = (HttpWebRequest)WebRequest.Create(storeFrontURI);
             }
         }
