@@ -65,7 +65,7 @@ namespace Tests
         [InlineData(true)]
         public void Resources_come_with_titles_and_icons_and_launch_with_their_ICA_file(bool gateway)
         {
-            using (new Sandbox())
+            using (Sandbox box = new Sandbox())
             using (StoreFrontServer server = Store(gateway))
             {
                 Connector connector = new Connector(server, "Secret1");
@@ -84,20 +84,38 @@ namespace Tests
                 connector.Call("GetICA", resources[0]);
                 Assert.Contains("InitialProgram=#Mail & Calendar", resources[0].icaData);
                 Assert.DoesNotContain("ConnectionBar", resources[0].icaData);
+
+                // Tokens and the launch file stay out of the log.
+                string log = Log(box);
+                Assert.Contains("Private reply", log);
+                Assert.DoesNotContain("<token>", log);
+                Assert.DoesNotContain("InitialProgram", log);
             }
         }
 
+        static string Log(Sandbox box)
+        {
+            return string.Concat(Directory.GetFiles(box.Temp + "ZalbeVioLogs", "*.log", SearchOption.AllDirectories).Select(File.ReadAllText));
+        }
+
         [Fact]
-        public void A_wrong_password_takes_the_authentication_failure_path_and_stays_out_of_the_log()
+        public void A_wrong_password_or_an_unreachable_store_fails_the_sign_in_and_the_password_stays_out_of_the_log()
         {
             using (Sandbox box = new Sandbox())
-            using (StoreFrontServer server = Store(false))
             {
-                Assert.Equal(WebEncode.NoAuthToken, new Connector(server, "Wrong1").SignIn());
+                using (StoreFrontServer server = Store(false))
+                {
+                    Assert.Equal(WebEncode.NoAuthToken, new Connector(server, "Wrong1").SignIn());
+                }
 
-                string log = string.Concat(Directory.GetFiles(box.Temp + "ZalbeVioLogs", "*.log", SearchOption.AllDirectories).Select(File.ReadAllText));
+                string log = Log(box);
                 Assert.Contains("password=&", log);
                 Assert.DoesNotContain("Wrong1", log);
+
+                // The store is gone now: its refused connection is no success.
+                StoreFrontServer closed = Store(false);
+                closed.Dispose();
+                Assert.NotEqual(WebEncode.SUCCESS, new Connector(closed, "Secret1").SignIn());
             }
         }
     }

@@ -51,6 +51,51 @@ namespace Tests
         }
 
         [Fact]
+        public void A_failover_group_skips_a_member_that_is_not_stored()
+        {
+            using (new Sandbox())
+            {
+                StoreOffice(@"software\HP\ZalbeVio");
+                Registry.LocalMachine.CreateSubKey(@"software\HP\ZalbeVio\Connections\RDP\backup").SetValue("hostname", "rdp2.example");
+                foreach (string member in new[] { "absent", "backup", "gone" })
+                {
+                    Registry.LocalMachine.CreateSubKey(@"software\HP\ZalbeVio\groups\office\" + member).SetValue("index", "1");
+                }
+
+                settings loaded = new settings(@"software\HP\ZalbeVio");
+
+                Assert.Equal(new[] { "backup" }, ((Connection)loaded.Connections["office"]).Failover.Select(c => c.ConnectionName));
+            }
+        }
+
+        [Fact]
+        public void Saving_connections_keeps_multi_string_and_binary_values_and_reports_one_that_fails()
+        {
+            using (new Sandbox())
+            {
+                StoreOffice(@"software\HP\ZalbeVio");
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"software\HP\ZalbeVio\Connections\RDP\office", true))
+                {
+                    key.SetValue("servers", new[] { "rdp1", "rdp2" }, RegistryValueKind.MultiString);
+                    key.SetValue("blob", new byte[] { 1, 2, 255 }, RegistryValueKind.Binary);
+                }
+                settings loaded = new settings(@"software\HP\ZalbeVio");
+                KIniSection values = new KIniSection();
+                values.SetSectionName("broken");
+                // A connection whose type is gone cannot be saved.
+                loaded.Connections["broken"] = new Connection { ConnectionName = "broken", RegValues = values };
+
+                Assert.ThrowsAny<System.Exception>(() => loaded.SaveSettings());
+
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"software\HP\ZalbeVio\Connections\RDP\office"))
+                {
+                    Assert.Equal(new[] { "rdp1", "rdp2" }, (string[])key.GetValue("servers"));
+                    Assert.Equal(new byte[] { 1, 2, 255 }, (byte[])key.GetValue("blob"));
+                }
+            }
+        }
+
+        [Fact]
         public void Unticking_every_user_of_a_connection_clears_its_stored_assignment()
         {
             using (new Sandbox())
@@ -85,6 +130,24 @@ namespace Tests
                 ini.loadFile(Path.GetTempPath() + @"\HP Easy Shell\Connections\office.ini");
                 Assert.Equal(new[] { "rdp.example", client }, new[] { ini.GetAllSections()[0].GetValue("hostname"), ini.GetAllSections()[0].GetValue("protocol_exe") });
                 Assert.Null(values.GetValue("protocol_exe"));
+            }
+        }
+
+        [Fact]
+        public void Launching_a_connection_that_has_no_stored_values_ends_and_frees_it()
+        {
+            using (Sandbox box = new Sandbox())
+            {
+                string plugin = box.Copy("StandIn.exe", "CynoTecRDP.exe");
+                Connection ghost = new Connection { ConnectionName = "ghost", Status = true };
+                ghost.Type = new ConnectionType { Connection_type_name = "RDP", Launch = "/launch", path_to_exe = plugin };
+                System.ComponentModel.DoWorkEventArgs work = new System.ComponentModel.DoWorkEventArgs(ghost);
+
+                // As the launch worker runs it: no ini can be written, so none is read.
+                new ProtocolHandler().ConnectionWorker_DoWork(null, work);
+
+                Assert.False(ghost.Status);
+                Assert.Same(ghost, work.Result);
             }
         }
 

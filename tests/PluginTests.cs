@@ -66,6 +66,9 @@ namespace Tests
                 AppPlugin.KIniSection edited = plugin.GetAllSections().Single();
                 Assert.Equal("Editor", edited.GetSectionName());
                 Assert.Equal(values, keys.Select(edited.GetValue).ToArray());
+
+                // A file that cannot be written reaches the save button's message.
+                Assert.ThrowsAny<IOException>(() => new AppPlugin.KRegParser().writeToFileCustom(Path.GetTempPath() + "missing/appTemp.ini", false, written));
             }
         }
 
@@ -97,6 +100,9 @@ namespace Tests
                 WebPlugin.KIniSection edited = plugin.GetAllSections().Single();
                 Assert.Equal("Intranet", edited.GetSectionName());
                 Assert.Equal(values, keys.Select(edited.GetValue).ToArray());
+
+                // A file that cannot be written reaches the save button's message.
+                Assert.ThrowsAny<IOException>(() => new WebPlugin.KRegParser().writeToFileCustom(Path.GetTempPath() + "missing/webTemp.ini", false, written));
             }
         }
 
@@ -111,12 +117,16 @@ namespace Tests
                 Assert.False(conn.settings.saveEnabled);
                 conn.settings.hostName = "ctx.example";
                 conn.settings.exitAction = 2;
+                conn.settings.password = "S3cret pw";
                 Assert.True(conn.settings.saveEnabled);
 
                 conn.save();
 
                 ZalveVo.KIniSection read = ReadByShell(ini);
                 Assert.Equal(new[] { "Citrix Desk", "ctx.example", "2" }, new[] { read.GetSectionName(), read.GetValue("hostname"), read.GetValue("exitAction") });
+                // The shell stores the password encrypted; the plug-in reads it back.
+                Assert.NotEqual("S3cret pw", read.GetValue("password"));
+                Assert.Equal("S3cret pw", new CitrixPlugin.connection(ini, CitrixPlugin.actions.edit).settings.password);
             }
         }
 
@@ -195,6 +205,27 @@ namespace Tests
                 Assert.Contains("desktopheight:i:768", rdp);
                 Assert.Contains("alternate full address:s:rdp2.example", rdp);
                 Assert.Contains("smart sizing:i:1", rdp);
+            }
+        }
+
+        [Fact]
+        public void Rdp_options_keep_the_colons_in_their_values_and_skip_a_value_without_a_type()
+        {
+            using (Sandbox box = new Sandbox())
+            {
+                CynoTecRDP.ConnectionFile saved = new CynoTecRDP.ConnectionFile();
+                File.WriteAllLines(box.Temp + "saved.rdp", new[] { @"alternate shell:s:C:\Tools\run.exe" });
+                saved.readConnectionFile(box.Temp + "saved.rdp");
+                using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("rdp options"))
+                {
+                    key.SetValue("bare", "novalue");
+                    key.SetValue("full address", "s:rdp.example:3390");
+                    saved.Options.LoadOptions(key);
+                }
+
+                Assert.Equal(@"C:\Tools\run.exe", ((CynoTecRDP.ConnectionOption)saved.Options.templateOptions["alternate shell"]).value);
+                Assert.Equal("rdp.example:3390", ((CynoTecRDP.ConnectionOption)saved.Options.templateOptions["full address"]).value);
+                Assert.False(saved.Options.templateOptions.ContainsKey("bare"));
             }
         }
 

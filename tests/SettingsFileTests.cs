@@ -87,6 +87,40 @@ namespace Tests
         }
 
         [Fact]
+        public void A_stored_group_added_while_another_is_current_loads_and_a_deletion_of_a_group_never_stored_spares_the_rest()
+        {
+            using (new Sandbox())
+            {
+                ShellSettingsTests.CreateWinlogonKey();
+                settings stored = new settings(@"Software\HP\ZalbeVio\Profiles\sales");
+                stored.apps.Add(new app(@"C:\Apps\crm.exe", "CRM", "", 0, false));
+                stored.writeToReg();
+                // A new profile's display settings are written whole.
+                Assert.Equal("False", Registry.LocalMachine.OpenSubKey(@"Software\HP\ZalbeVio\Profiles\sales\UI").GetValue("WaitForNetwork"));
+                settings main = new settings(false, new string[0]);
+                GroupContainer groups = new GroupContainer();
+                groups.setDefaultSettings(main);
+                groups.AddGroupSettings("Default", main);
+
+                // As the assign window adds a group while Default is current.
+                groups.AddNewGroupSetting("sales");
+                groups.LoadGroupSettings("sales");
+                Assert.Equal("CRM", groups.getCurrentSettings().apps.Single().name);
+
+                // A new group, never stored, gets fresh settings in either mode.
+                groups.isGALLAREX = true;
+                groups.LoadGroupSettings("temp");
+                Assert.Empty(groups.getCurrentSettings().apps);
+
+                groups.groupsToDelete.Add("temp");
+                groups.groupsToDelete.Add("sales");
+                groups.DeleteGroups();
+                groups.ApplyGroups();
+                Assert.Null(Registry.LocalMachine.OpenSubKey(@"Software\HP\ZalbeVio\Profiles\sales"));
+            }
+        }
+
+        [Fact]
         public void ApplyGroups_writes_the_default_kiosk_mode_over_a_stale_profile_and_nothing_with_readonly()
         {
             using (Sandbox box = new Sandbox())
