@@ -154,10 +154,7 @@ namespace Thinshell_Three
                         {
                             profile.RetryEvent -= HandleRetryEvent;
                             profile.RetryEvent += new EventHandler<CitrixResourceEventArgs>(HandleRetryEvent);
-                        }
-                        if (UserPageLoadedCounter >= 1)
-                        {
-                            foreach (CitrixProfile profile in cShellsettings.citrixProfiles)
+                            if (UserPageLoadedCounter >= 1)
                             {
                                 profile.isAdmin = false;
                                 profile.hasLoaded = true;
