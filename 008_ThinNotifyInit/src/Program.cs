@@ -42,9 +42,9 @@ namespace ThinNotifyInit
 
                 // If the key is missing, OpenSubKey returns null and this call throws; the outer
                 // catch then skips the whole key.
-                string[] list1 = rkLM.GetValueNames();
+                string[] listLM = rkLM.GetValueNames();
 
-                foreach (var item in list1)
+                foreach (var item in listLM)
                 {
                     try
                     {
@@ -161,11 +161,11 @@ namespace ThinNotifyInit
 
                 // Files in the shared folder are started before those in the personal folder.
                 // Shortcut files start through the shell because FileName ends in ".lnk".
-                var LM = Directory.GetFiles(sp_lm).ToList();
+                var files = Directory.GetFiles(sp_lm).ToList();
 
-                LM.AddRange(Directory.GetFiles(sp_cu).ToList());
+                files.AddRange(Directory.GetFiles(sp_cu));
 
-                foreach (var file_temp in LM)
+                foreach (var file_temp in files)
                 {
                     try
                     {
@@ -284,18 +284,18 @@ namespace ThinNotifyInit
                 //Parameter Parse space
 
                 //Parameter
-                string[] dd = subValueT.Split(' ');
+                string[] parameters = subValueT.Split(' ');
 
                 //Regist
                 StringBuilder sb = new StringBuilder();
 
-                for (int j = 0; j < dd.Length; j++)
+                for (int j = 0; j < parameters.Length; j++)
                 {
                     // Empty tokens from repeated spaces and lone quote tokens are dropped, so
                     // quoting inside the arguments is not kept as written.
-                    if (dd[j] != "" && dd[j] != " " && dd[j] != "\"")
+                    if (parameters[j] != "" && parameters[j] != " " && parameters[j] != "\"")
                     {
-                        sb.Append(dd[j] + " ");
+                        sb.Append(parameters[j] + " ");
                         cnt++;
 
                     }
