@@ -19,7 +19,7 @@ namespace WebPlugin
     /// </summary>
     public partial class MainWindow : Window
     {
-        String tempPath = Path.GetTempPath() + "\\" + @"\webTemp.ini";
+        String tempPath = Path.GetTempPath() + @"\\webTemp.ini";
         public string siteName { get; set; }
         public string siteAddress { get; set; }
 
@@ -139,7 +139,7 @@ namespace WebPlugin
             SaveButton.IsEnabled = false;
         }
 
-        private void TextBoxAppName_TextChanged(object sender, TextChangedEventArgs e)
+        private void TextBoxSite_TextChanged(object sender, TextChangedEventArgs e)
         {
             // Save is enabled only when both the name and the address hold more than whitespace.
             if (!String.IsNullOrWhiteSpace(TextBoxSiteName.Text) && !String.IsNullOrWhiteSpace(TextBoxSiteAddress.Text))
