@@ -125,15 +125,12 @@ namespace CitrixPlugin
         //For use when launching a connection
         private void launch()
         {
-            string arg = "";
             Process proc = null;
             bool processAcquired = false;
             try
             {
                 proc = new Process();
-                arg = this.conn.getConnectionFile();
-                string args = arg;
-                proc.StartInfo.Arguments = args;
+                proc.StartInfo.Arguments = this.conn.getConnectionFile();
                 proc.StartInfo.FileName = this.conn.settings.protocol_exe;
                 proc.Start();
                 DateTime startTime = proc.StartTime;
@@ -198,8 +195,7 @@ namespace CitrixPlugin
                                     // The first 8 bytes hold the handle as an Int64. It is kept in
                                     // a field so the mapping lives until the window closes.
                                     mmf = MemoryMappedFile.CreateOrOpen(this.conn.settings.connectionName, 9L);
-                                    Int64 hWnd = 0;
-                                    hWnd = winproc.MainWindowHandle.ToInt64();
+                                    Int64 hWnd = winproc.MainWindowHandle.ToInt64();
 
                                     using (MemoryMappedViewAccessor accessor = mmf.CreateViewAccessor(0L, 8L))
                                     {

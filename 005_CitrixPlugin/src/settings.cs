@@ -946,15 +946,14 @@ namespace CitrixPlugin
 				KRegParser KRP = new KRegParser();
 				KRP.loadFile(connection_name);
 
-				System.Collections.Generic.List<KIniSection> sections = new System.Collections.Generic.List<KIniSection>();
-				sections = KRP.GetAllSections();
+				List<KIniSection> sections = KRP.GetAllSections();
 				KIniSection section = sections.ElementAt(0);
 				connectionName = sections.ElementAt(0).GetSectionName();
 
 				string data = section.GetValue("clientAudio");
 				if (data != null)
 				{
-					clientAudio = data.ToString().ToLower() == "true" ? true : false;
+					clientAudio = data.ToLower() == "true";
 				}
 				else
 				{
@@ -963,7 +962,7 @@ namespace CitrixPlugin
                 data = section.GetValue("comAllowed");
                 if (data != null)
                 {
-                    comAllowed = data.ToString().ToLower() == "true" ? true : false;
+                    comAllowed = data.ToLower() == "true";
                 }
                 else
                 {
@@ -972,7 +971,7 @@ namespace CitrixPlugin
 				data = section.GetValue("proxyType");
 				if (data != null)
 				{
-					proxyType = data.ToString();
+					proxyType = data;
 				}
 				else
 				{
@@ -981,7 +980,7 @@ namespace CitrixPlugin
                 data = section.GetValue("proxyHost");
                 if (data != null)
                 {
-                    proxyHost = data.ToString();
+                    proxyHost = data;
                 }
                 else
                 {
@@ -990,7 +989,7 @@ namespace CitrixPlugin
                 data = section.GetValue("proxyPort");
                 if (data != null)
                 {
-                    proxyPort = int.Parse(data.ToString());
+                    proxyPort = int.Parse(data);
                 }
                 else
                 {
@@ -999,7 +998,7 @@ namespace CitrixPlugin
                 data = section.GetValue("speedscreenMMA");
                 if (data != null)
                 {
-                    speedScreenMMA = data.ToString().ToLower() == "true" ? true : false;
+                    speedScreenMMA = data.ToLower() == "true";
                 }
                 else
                 {
@@ -1008,7 +1007,7 @@ namespace CitrixPlugin
                 data = section.GetValue("persistent");
                 if (data != null)
                 {
-                    persistent = data.ToString().ToLower() == "true" ? true : false;
+                    persistent = data.ToLower() == "true";
                 }
                 else
                 {
@@ -1026,7 +1025,7 @@ namespace CitrixPlugin
                 data = section.GetValue("autoLaunch");
                 if (data != null)
                 {
-                    autoLaunch = data.ToString().ToLower() == "true" ? true : false;
+                    autoLaunch = data.ToLower() == "true";
                 }
                 else
                 {
@@ -1036,7 +1035,7 @@ namespace CitrixPlugin
 
                 if (data != null)
                 {
-                    WaitForNetwork = data.ToString().ToLower() == "true" ? true : false;
+                    WaitForNetwork = data.ToLower() == "true";
                 }
                 else
                 {
@@ -1045,7 +1044,7 @@ namespace CitrixPlugin
                 data = section.GetValue("WaitForInternet");
                 if (data != null)
                 {
-                    WaitForInternet = data.ToString().ToLower() == "true" ? true : false;
+                    WaitForInternet = data.ToLower() == "true";
                 }
                 else
                 {
@@ -1054,7 +1053,7 @@ namespace CitrixPlugin
                 data = section.GetValue("transparentKeyPassthrough");
                 if (data != null)
                 {
-                    transparentKeyPassthrough = data.ToString();
+                    transparentKeyPassthrough = data;
                 }
                 else
                 {
@@ -1063,7 +1062,7 @@ namespace CitrixPlugin
                 data = section.GetValue("initialProgram");
                 if (data != null)
                 {
-                    initialProgram = data.ToString();
+                    initialProgram = data;
                 }
                 else
                 {
@@ -1072,7 +1071,7 @@ namespace CitrixPlugin
                 data = section.GetValue("hostname");
                 if (data != null)
                 {
-                    hostName = data.ToString();
+                    hostName = data;
                 }
                 else
                 {
@@ -1081,7 +1080,7 @@ namespace CitrixPlugin
                 data = section.GetValue("clipBoardAllowed");
                 if (data != null)
                 {
-                    clipBoardAllowed = data.ToString().ToLower() == "true" ? true : false;
+                    clipBoardAllowed = data.ToLower() == "true";
                 }
                 else
                 {
@@ -1090,7 +1089,7 @@ namespace CitrixPlugin
                 data = section.GetValue("desiredColor");
                 if (data != null)
                 {
-                    dcolorConvert = int.Parse(data.ToString());
+                    dcolorConvert = int.Parse(data);
                 }
                 else
                 {
@@ -1100,7 +1099,7 @@ namespace CitrixPlugin
                 if (data != null)
                 {
 					if(data.Length>0)
-						desiredHRES = data.ToString();
+						desiredHRES = data;
 					else
 						desiredHRES = "640";
                 }
@@ -1112,7 +1111,7 @@ namespace CitrixPlugin
                 if (data != null)
                 {
                     if (data.Length > 0)
-                        desiredVRES = data.ToString();
+                        desiredVRES = data;
                     else
                         desiredVRES = "480";
                 }
@@ -1123,7 +1122,7 @@ namespace CitrixPlugin
                 data = section.GetValue("initialProgramCommandLineArgs");
                 if (data != null)
                 {
-                    initialProgramCommandLineArgs = data.ToString();
+                    initialProgramCommandLineArgs = data;
                 }
                 else
                 {
@@ -1132,7 +1131,7 @@ namespace CitrixPlugin
                 data = section.GetValue("autoLogonAllowed");
                 if (data != null)
                 {
-                    autoLogonAllowed = data.ToString().ToLower() == "true" ? true : false;
+                    autoLogonAllowed = data.ToLower() == "true";
                 }
                 else
                 {
@@ -1141,7 +1140,7 @@ namespace CitrixPlugin
                 data = section.GetValue("smartCardAllowed");
                 if (data != null)
                 {
-                    smartCardAllowed = data.ToString().ToLower() == "true" ? true : false;
+                    smartCardAllowed = data.ToLower() == "true";
                 }
                 else
                 {
@@ -1150,7 +1149,7 @@ namespace CitrixPlugin
                 data = section.GetValue("username");
                 if (data != null)
                 {
-                    userName = data.ToString();
+                    userName = data;
                 }
                 else
                 {
@@ -1160,8 +1159,8 @@ namespace CitrixPlugin
                 if (data != null)
                 {
                     // A password saved in plain text before it was encrypted is taken as it is.
-                    try { password = data.ToString() == "" ? "" : new CynoTecVMware.ThinShellAES().Decrypt(data.ToString()); }
-                    catch { password = data.ToString(); }
+                    try { password = data == "" ? "" : new CynoTecVMware.ThinShellAES().Decrypt(data); }
+                    catch { password = data; }
                 }
                 else
                 {
@@ -1170,7 +1169,7 @@ namespace CitrixPlugin
                 data = section.GetValue("domain");
                 if (data != null)
                 {
-                    domain = data.ToString();
+                    domain = data;
                 }
                 else
                 {
@@ -1181,7 +1180,7 @@ namespace CitrixPlugin
                 bool portNumberresult = false;
                 if (data != null)
                 {
-                    portNumberresult = int.TryParse(data.ToString(), out portNumber);
+                    portNumberresult = int.TryParse(data, out portNumber);
                 }
                 if (portNumberresult)
                 {
