@@ -43,8 +43,7 @@ namespace CynoTecRDP {
             iniPath = ini_path;
             KRegParser parser = new KRegParser();
             parser.loadFile(iniPath); //load the specified ini file
-            List<KIniSection> sections = new List<KIniSection>();
-            sections = parser.GetAllSections();
+            List<KIniSection> sections = parser.GetAllSections();
             // ElementAt(0) throws when the file has no sections, so the ini file must hold at
             // least one section before any action runs.
             string sectionName = sections.ElementAt(0).GetSectionName(); //the section name is where the connection is stored. 

@@ -12,13 +12,13 @@ namespace CynoTecRDP
 
     /// <summary>
     /// One option the admin adds to a connection beyond the built-in ones. The .rdp and the profile hold it as
-    /// xString:vString:yString, that is key:type:value.
+    /// keyString:typeString:valueString, that is key:type:value.
     /// </summary>
     public class CustomOption
     {
-        public string xString { get; set; }
-        public string vString { get; set; }
-        public string yString { get; set; }
+        public string keyString { get; set; }
+        public string typeString { get; set; }
+        public string valueString { get; set; }
 
         /// <summary>
         /// Lets the options grid add a row.
@@ -29,9 +29,9 @@ namespace CynoTecRDP
 
         public CustomOption(string key, string value, string type)
         {
-            xString = key;
-            yString = value;
-            vString = type;
+            keyString = key;
+            valueString = value;
+            typeString = type;
         }
     }
 }

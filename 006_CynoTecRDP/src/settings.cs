@@ -46,7 +46,7 @@ namespace CynoTecRDP
         private int _enable_full_window_drag = 1;
         private int _disable_menu_anims = 1;
         private int _disable_themes = 1;
-        private int _bitmapCachcePersistEnable = 1;
+        private int _bitmapCachePersistEnable = 1;
         private int _redirectPrinters = 1;
         private int _redirectComPorts = 1;
         private int _redirectSmartCards = 1;
@@ -259,93 +259,92 @@ namespace CynoTecRDP
                 KRegParser kp = new KRegParser();
                 kp.loadFile(ini_path);
 
-                List<KIniSection> my_sections = new List<KIniSection>();
-                my_sections = kp.GetAllSections();
+                List<KIniSection> my_sections = kp.GetAllSections();
 
 
                 // Only the first section of the profile is read. An empty profile makes ElementAt
                 // throw, and, like any parse error below, that lands in the catch.
-                KIniSection test = (KIniSection)my_sections.ElementAt(0);
-                string ss = test.GetValue("use multimon");
+                KIniSection section = my_sections.ElementAt(0);
+                string ss = section.GetValue("use multimon");
                 if (ss != null)
                 {
                     // write stores bool.ToString(), which is "True" or "False", hence the
                     // lower-case comparison. Any other text reads as false.
-                    use_multimon = (ss.ToString().ToLower() == "true");
+                    use_multimon = (ss.ToLower() == "true");
                 }
                 else
                 {
                     use_multimon = false;
                 }
-                ss = test.GetValue("desktopheight");
+                ss = section.GetValue("desktopheight");
                 if (ss != null)
                 {
                     // int.Parse throws on empty or non-numeric text, and the catch then resets
                     // every field, not just this one.
-                    desktopHeight = int.Parse(ss.ToString());
+                    desktopHeight = int.Parse(ss);
                 }
                 else
                 {
                     desktopHeight = 600;
                 }
-                ss = test.GetValue("desktopwidth");
+                ss = section.GetValue("desktopwidth");
                 if (ss != null)
                 {
-                    desktopWidth = int.Parse(ss.ToString());
+                    desktopWidth = int.Parse(ss);
                 }
                 else
                 {
                     desktopWidth = 800;
                 }
-                ss = test.GetValue("displayconnectionbar");
+                ss = section.GetValue("displayconnectionbar");
                 if (ss != null)
                 {
-                    displayConnectionBar = (ss.ToString().ToLower() == "true");
+                    displayConnectionBar = (ss.ToLower() == "true");
                 }
                 else
                 {
                     displayConnectionBar = true;
                 }
-                ss = test.GetValue("username");
+                ss = section.GetValue("username");
                 if (ss != null)
                 {
-                    username = ss.ToString();
+                    username = ss;
                 }
                 else
                 {
                     username = "";
                 }
-                ss = test.GetValue("username");
+                ss = section.GetValue("username");
                 if (ss != null)
                 {
-                    username = ss.ToString();
+                    username = ss;
                 }
                 else
                 {
                     username = "";
                 }
-                ss = test.GetValue("hostname");
+                ss = section.GetValue("hostname");
                 if (ss != null)
                 {
-                    full_address = ss.ToString();
+                    full_address = ss;
                 }
                 else
                 {
                     full_address = "";
                 }
-                ss = test.GetValue("screen_mode_id");
+                ss = section.GetValue("screen_mode_id");
                 if (ss != null)
                 {
-                    screen_mode_id = int.Parse(ss.ToString());
+                    screen_mode_id = int.Parse(ss);
                 }
                 else
                 {
                     screen_mode_id = 2;
                 }
-                ss = test.GetValue("session bpp");
+                ss = section.GetValue("session bpp");
                 if (ss != null)
                 {
-                    session_bpp = int.Parse(ss.ToString());
+                    session_bpp = int.Parse(ss);
                 }
                 else
                 {
@@ -369,46 +368,46 @@ namespace CynoTecRDP
                         session_bpp_item = 3;
                         break;
                 }
-                ss = test.GetValue("winposstr");
+                ss = section.GetValue("winposstr");
                 if (ss != null)
                 {
-                    winposstr = ss.ToString();
+                    winposstr = ss;
                 }
                 else
                 {
                     winposstr = "";
                 }
-                ss = test.GetValue("compression");
+                ss = section.GetValue("compression");
                 if (ss != null)
                 {
-                    compression = int.Parse(ss.ToString());
+                    compression = int.Parse(ss);
                 }
                 else
                 {
                     compression = 1;
                 }
-                ss = test.GetValue("keyboardhook");
+                ss = section.GetValue("keyboardhook");
                 if (ss != null)
                 {
-                    keyboardHook = int.Parse(ss.ToString());
+                    keyboardHook = int.Parse(ss);
                 }
                 else
                 {
                     keyboardHook = 0;
                 }
-                ss = test.GetValue("audiocapturemode");
+                ss = section.GetValue("audiocapturemode");
                 if (ss != null)
                 {
-                    audioCaptureMode = int.Parse(ss.ToString());
+                    audioCaptureMode = int.Parse(ss);
                 }
                 else
                 {
                     audioCaptureMode = 0;
                 }
-                ss = test.GetValue("videoplaybackmode");
+                ss = section.GetValue("videoplaybackmode");
                 if (ss != null)
                 {
-                    videoPlaybackMode = int.Parse(ss.ToString());
+                    videoPlaybackMode = int.Parse(ss);
                 }
                 else
                 {
@@ -418,37 +417,37 @@ namespace CynoTecRDP
                 // flags, so this key has to be read before them. The reads below then replace that
                 // preset instead of being replaced by it. Reading this key later would silently
                 // discard the stored visual options.
-                ss = test.GetValue("connection type");
+                ss = section.GetValue("connection type");
                 if (ss != null)
                 {
-                    connection_type = int.Parse(ss.ToString());
+                    connection_type = int.Parse(ss);
                 }
                 else
                 {
                     connection_type = 0;
                 }
-                ss = test.GetValue("networkautodetect");
+                ss = section.GetValue("networkautodetect");
                 if (ss != null)
                 {
-                    networkAutoDetect = int.Parse(ss.ToString());
+                    networkAutoDetect = int.Parse(ss);
                 }
                 else
                 {
                     networkAutoDetect = 0;
                 }
-                ss = test.GetValue("bandwidthautodetect");
+                ss = section.GetValue("bandwidthautodetect");
                 if (ss != null)
                 {
-                    bandwidthAutoDetect = int.Parse(ss.ToString());
+                    bandwidthAutoDetect = int.Parse(ss);
                 }
                 else
                 {
                     bandwidthAutoDetect = 0;
                 }
-                ss = test.GetValue("enableworkspacereconnect");
+                ss = section.GetValue("enableworkspacereconnect");
                 if (ss != null)
                 {
-                    enableWorkspaceReconnect = int.Parse(ss.ToString());
+                    enableWorkspaceReconnect = int.Parse(ss);
                 }
                 else
                 {
@@ -457,28 +456,28 @@ namespace CynoTecRDP
                 // The key has the "disable" sense and the field the "enable" sense, so the value
                 // is inverted. A stored 0 gives enable_wallpaper 1; any other number gives 0.
                 // write and getConnectionFile invert it back.
-                ss = test.GetValue("disable wallpaper");
+                ss = section.GetValue("disable wallpaper");
                 if (ss != null)
                 {
-                    enable_wallpaper = int.Parse(ss.ToString()) == 0 ? 1 : 0;
+                    enable_wallpaper = int.Parse(ss) == 0 ? 1 : 0;
                 }
                 else
                 {
                     enable_wallpaper = 1;
                 }
-                ss = test.GetValue("allow font smoothing");
+                ss = section.GetValue("allow font smoothing");
                 if (ss != null)
                 {
-                    allow_font_smoothing = int.Parse(ss.ToString());
+                    allow_font_smoothing = int.Parse(ss);
                 }
                 else
                 {
                     allow_font_smoothing = 1;
                 }
-                ss = test.GetValue("allow desktop composition");
+                ss = section.GetValue("allow desktop composition");
                 if (ss != null)
                 {
-                    allow_desktop_composition = int.Parse(ss.ToString());
+                    allow_desktop_composition = int.Parse(ss);
                 }
                 else
                 {
@@ -486,268 +485,268 @@ namespace CynoTecRDP
                 }
                 // Same inversion as wallpaper: a stored 0 makes enable_full_window_drag 1, any
                 // other number makes it 0.
-                ss = test.GetValue("disable full window drag");
+                ss = section.GetValue("disable full window drag");
                 if (ss != null)
                 {
-                    enable_full_window_drag = int.Parse(ss.ToString()) == 0 ? 1 : 0;
+                    enable_full_window_drag = int.Parse(ss) == 0 ? 1 : 0;
                 }
                 else
                 {
                     enable_full_window_drag = 1;
                 }
-                ss = test.GetValue("disable menu anims");
+                ss = section.GetValue("disable menu anims");
                 if (ss != null)
                 {
-                    disable_menu_anims = int.Parse(ss.ToString());
+                    disable_menu_anims = int.Parse(ss);
                 }
                 else
                 {
                     disable_menu_anims = 1;
                 }
-                ss = test.GetValue("disable themes");
+                ss = section.GetValue("disable themes");
                 if (ss != null)
                 {
-                    disable_themes = int.Parse(ss.ToString());
+                    disable_themes = int.Parse(ss);
                 }
                 else
                 {
                     disable_themes = 1;
                 }
-                ss = test.GetValue("disable cursor setting");
+                ss = section.GetValue("disable cursor setting");
                 if (ss != null)
                 {
-                    disable_cursor_setting = int.Parse(ss.ToString());
+                    disable_cursor_setting = int.Parse(ss);
                 }
                 else
                 {
                     disable_cursor_setting = 0;
                 }
-                ss = test.GetValue("bitmapcachepersistenable");
+                ss = section.GetValue("bitmapcachepersistenable");
                 if (ss != null)
                 {
-                    bitmapCachePersistEnable = int.Parse(ss.ToString());
+                    bitmapCachePersistEnable = int.Parse(ss);
                 }
                 else
                 {
                     bitmapCachePersistEnable = 1;
                 }
-                ss = test.GetValue("audiomode");
+                ss = section.GetValue("audiomode");
                 if (ss != null)
                 {
-                    audioMode = int.Parse(ss.ToString());
+                    audioMode = int.Parse(ss);
                 }
                 else
                 {
                     audioMode = 0;
                 }
-                ss = test.GetValue("redirectprinters");
+                ss = section.GetValue("redirectprinters");
                 if (ss != null)
                 {
-                    redirectPrinters = int.Parse(ss.ToString());
+                    redirectPrinters = int.Parse(ss);
                 }
                 else
                 {
                     redirectPrinters = 1;
                 }
-                ss = test.GetValue("redirectcomports");
+                ss = section.GetValue("redirectcomports");
                 if (ss != null)
                 {
-                    redirectComPorts = int.Parse(ss.ToString());
+                    redirectComPorts = int.Parse(ss);
                 }
                 else
                 {
                     redirectComPorts = 1;
                 }
-                ss = test.GetValue("redirectsmartcards");
+                ss = section.GetValue("redirectsmartcards");
                 if (ss != null)
                 {
-                    redirectSmartCards = int.Parse(ss.ToString());
+                    redirectSmartCards = int.Parse(ss);
                 }
                 else
                 {
                     redirectSmartCards = 1;
                 }
-                ss = test.GetValue("redirectclipboards");
+                ss = section.GetValue("redirectclipboards");
                 if (ss != null)
                 {
-                    redirectClipBoards = int.Parse(ss.ToString());
+                    redirectClipBoards = int.Parse(ss);
                 }
                 else
                 {
                     redirectClipBoards = 1;
                 }
-                ss = test.GetValue("autoreconnection enabled");
+                ss = section.GetValue("autoreconnection enabled");
                 if (ss != null)
                 {
-                    autoReconnection_enabled = int.Parse(ss.ToString());
+                    autoReconnection_enabled = int.Parse(ss);
                 }
                 else
                 {
                     autoReconnection_enabled = 1;
                 }
-                ss = test.GetValue("authentication level");
+                ss = section.GetValue("authentication level");
                 if (ss != null)
                 {
-                    authentication_level = int.Parse(ss.ToString());
+                    authentication_level = int.Parse(ss);
                 }
                 else
                 {
                     authentication_level = 0;
                 }
-                ss = test.GetValue("prompt for credentials");
+                ss = section.GetValue("prompt for credentials");
                 if (ss != null)
                 {
-                    prompt_for_credentials = int.Parse(ss.ToString());
+                    prompt_for_credentials = int.Parse(ss);
                 }
                 else
                 {
                     prompt_for_credentials = 0;
                 }
-                ss = test.GetValue("negotiate security layer");
+                ss = section.GetValue("negotiate security layer");
                 if (ss != null)
                 {
-                    negotiate_security_layer = int.Parse(ss.ToString());
+                    negotiate_security_layer = int.Parse(ss);
                 }
                 else
                 {
                     negotiate_security_layer = 1;
                 }
-                ss = test.GetValue("alternate shell");
+                ss = section.GetValue("alternate shell");
                 if (ss != null)
                 {
-                    alternate_shell = ss.ToString();
+                    alternate_shell = ss;
                 }
                 else
                 {
                     alternate_shell = "";
                 }
-                ss = test.GetValue("startshellonconnect");
+                ss = section.GetValue("startshellonconnect");
                 if (ss != null)
                 {
-                    startShellOnConnect = (ss.ToString().ToLower() == "true");
+                    startShellOnConnect = (ss.ToLower() == "true");
                 }
                 else
                 {
                     startShellOnConnect = false;
                 }
-                ss = test.GetValue("shell working directory");
+                ss = section.GetValue("shell working directory");
                 if (ss != null)
                 {
-                    shell_working_directory = ss.ToString();
+                    shell_working_directory = ss;
                 }
                 else
                 {
                     shell_working_directory = "";
                 }
-                ss = test.GetValue("gatewayhostname");
+                ss = section.GetValue("gatewayhostname");
                 if (ss != null)
                 {
-                    gatewayHostName = ss.ToString();
+                    gatewayHostName = ss;
                 }
                 else
                 {
                     gatewayHostName = "";
                 }
-                ss = test.GetValue("gatewayusagemethod");
+                ss = section.GetValue("gatewayusagemethod");
                 if (ss != null)
                 {
-                    gatewayUsageMethod = int.Parse(ss.ToString());
+                    gatewayUsageMethod = int.Parse(ss);
                 }
                 else
                 {
                     gatewayUsageMethod = 4;
                 }
-                ss = test.GetValue("gatewaycredentialssource");
+                ss = section.GetValue("gatewaycredentialssource");
                 if (ss != null)
                 {
-                    gatewayCredentialsSource = int.Parse(ss.ToString());
+                    gatewayCredentialsSource = int.Parse(ss);
                 }
                 else
                 {
                     gatewayCredentialsSource = 4;
                 }
-                ss = test.GetValue("gatewayprofileusagemethod");
+                ss = section.GetValue("gatewayprofileusagemethod");
                 if (ss != null)
                 {
-                    gatewayProfileUsageMethod = int.Parse(ss.ToString());
+                    gatewayProfileUsageMethod = int.Parse(ss);
                 }
                 else
                 {
                     gatewayProfileUsageMethod = 0;
                 }
-                ss = test.GetValue("promptcredentialonce");
+                ss = section.GetValue("promptcredentialonce");
                 if (ss != null)
                 {
-                    promptCredentialOnce = int.Parse(ss.ToString());
+                    promptCredentialOnce = int.Parse(ss);
                 }
                 else
                 {
                     promptCredentialOnce = 1;
                 }
-                ss = test.GetValue("use redirection server name");
+                ss = section.GetValue("use redirection server name");
                 if (ss != null)
                 {
-                    use_redirection_server_name = int.Parse(ss.ToString());
+                    use_redirection_server_name = int.Parse(ss);
                 }
                 else
                 {
                     use_redirection_server_name = 0;
                 }
-                ss = test.GetValue("rdgiskdcproxy");
+                ss = section.GetValue("rdgiskdcproxy");
                 if (ss != null)
                 {
-                    rdgiskdcProxy = int.Parse(ss.ToString());
+                    rdgiskdcProxy = int.Parse(ss);
                 }
                 else
                 {
                     rdgiskdcProxy = 0;
                 }
-                ss = test.GetValue("kdcproxyname");
+                ss = section.GetValue("kdcproxyname");
                 if (ss != null)
                 {
-                    kdcProxyName = ss.ToString();
+                    kdcProxyName = ss;
                 }
                 else
                 {
                     kdcProxyName = "";
                 }
-                ss = test.GetValue("autoLaunch");
+                ss = section.GetValue("autoLaunch");
                 if (ss != null)
                 {
-                    autoLaunch = (ss.ToString().ToLower() == "true");
+                    autoLaunch = (ss.ToLower() == "true");
                 }
                 else
                 {
                     autoLaunch = false;
                 }
-                ss = test.GetValue("WaitForNetwork");
+                ss = section.GetValue("WaitForNetwork");
                 if (ss != null)
                 {
-                    WaitForNetwork = (ss.ToString().ToLower() == "true");
+                    WaitForNetwork = (ss.ToLower() == "true");
                 }
                 else
                 {
                     WaitForNetwork = false;
                 }
-                ss = test.GetValue("WaitForInternet");
+                ss = section.GetValue("WaitForInternet");
                 if (ss != null)
                 {
-                    WaitForInternet = (ss.ToString().ToLower() == "true");
+                    WaitForInternet = (ss.ToLower() == "true");
                 }
                 else
                 {
                     WaitForInternet = false;
                 }
-                ss = test.GetValue("persistent");
+                ss = section.GetValue("persistent");
                 if (ss != null)
                 {
-                    persistent = (ss.ToString().ToLower() == "true");
+                    persistent = (ss.ToLower() == "true");
                 }
                 else
                 {
                     persistent = false;
                 }
-                ss = test.GetValue("exitAction");
+                ss = section.GetValue("exitAction");
                 if (ss != null)
                 {
                     exitAction = Convert.ToInt32(ss);
@@ -756,19 +755,19 @@ namespace CynoTecRDP
                 {
                     exitAction = 0;
                 }
-                ss = test.GetValue("redirectdrives");
+                ss = section.GetValue("redirectdrives");
                 if (ss != null)
                 {
-                    redirectDrives = (ss.ToString().ToLower() == "true");
+                    redirectDrives = (ss.ToLower() == "true");
                 }
                 else
                 {
                     redirectDrives = true;
                 }
-                ss = test.GetValue("redirectdevices");
+                ss = section.GetValue("redirectdevices");
                 if (ss != null)
                 {
-                    redirectDevices = (ss.ToString().ToLower() == "true");
+                    redirectDevices = (ss.ToLower() == "true");
                 }
                 else
                 {
@@ -777,7 +776,7 @@ namespace CynoTecRDP
                 // This later read of videoplaybackmode is the one whose result is kept. When the
                 // key is absent the field ends as 1. Convert.ToInt32 throws on non-numeric text,
                 // which sends the whole load to setdefaults.
-                ss = test.GetValue("videoplaybackmode");
+                ss = section.GetValue("videoplaybackmode");
                 if (ss != null)
                 {
                     videoPlaybackMode = Convert.ToInt32(ss);
@@ -786,7 +785,7 @@ namespace CynoTecRDP
                 {
                     videoPlaybackMode = 1;
                 }
-                ss = test.GetValue("usbredirection");
+                ss = section.GetValue("usbredirection");
                 if (ss != null)
                 {
                     usb_redirection = Convert.ToInt32(ss);
@@ -795,7 +794,7 @@ namespace CynoTecRDP
                 {
                     usb_redirection = 1;
                 }
-                ss = test.GetValue("redirectposdevices");
+                ss = section.GetValue("redirectposdevices");
                 if (ss != null)
                 {
                     pos_devices = Convert.ToInt32(ss);
@@ -804,7 +803,7 @@ namespace CynoTecRDP
                 {
                     pos_devices = 1;
                 }
-                ss = test.GetValue("redirectdirectx");
+                ss = section.GetValue("redirectdirectx");
                 if (ss != null)
                 {
                     directx = Convert.ToInt32(ss);
@@ -814,7 +813,7 @@ namespace CynoTecRDP
                     directx = 1;
                 }
                 // The shell adds the client it has for this protocol; without one the system's client is used.
-                ss = test.GetValue("protocol_exe");
+                ss = section.GetValue("protocol_exe");
                 protocol_exe = string.IsNullOrEmpty(ss) ? "mstsc.exe" : ss;
                 string key;
                 string type;
@@ -823,7 +822,7 @@ namespace CynoTecRDP
                 // Custom options are entries whose key contains "customoption"; the number that
                 // write appends is not used, and order follows the section. Entries are appended
                 // to whatever the collection already holds, since it is not cleared first.
-                foreach (KEY_VALUE kv in test.GetAllKeyValues())
+                foreach (KEY_VALUE kv in section.GetAllKeyValues())
                 {
                     if (kv.strKey.Contains("customoption"))
                     {
@@ -858,7 +857,7 @@ namespace CynoTecRDP
                 }
                 // The section name is assigned last. Through EnableSave this leaves saveEnabled
                 // true after a successful load whenever the host is not blank.
-                connectionName = ((KIniSection)my_sections.ElementAt(0)).GetSectionName();
+                connectionName = my_sections.ElementAt(0).GetSectionName();
 
             }
             catch (Exception e)
@@ -1473,11 +1472,11 @@ namespace CynoTecRDP
         {
             get
             {
-                return _bitmapCachcePersistEnable;
+                return _bitmapCachePersistEnable;
             }
             set
             {
-                _bitmapCachcePersistEnable = value;
+                _bitmapCachePersistEnable = value;
                 NotifyPropertyChanged("bitmapCachePersistEnable");
                 EnableSave();
             }
@@ -1507,9 +1506,7 @@ namespace CynoTecRDP
                 {
                     // Every other entry must read WIDTHxHEIGHT: "1280x1024" gives width 1280 and
                     // height 1024, with screen_mode_id 1.
-                    string myRes = resolutions[value];
-                    String[] splitRes;
-                    splitRes = myRes.Split('x');
+                    String[] splitRes = resolutions[value].Split('x');
                     desktopHeight = Int32.Parse(splitRes[1]);
                     desktopWidth = Int32.Parse(splitRes[0]);
 
@@ -1717,7 +1714,7 @@ namespace CynoTecRDP
             {
                 _alternate_shell = value;
                 NotifyPropertyChanged("alternate_shell");
-                EnableSave(); ;
+                EnableSave();
             }
         }
 
@@ -2151,53 +2148,53 @@ namespace CynoTecRDP
         {
             resolutions = new List<string>();
             Rectangle r = Screen.PrimaryScreen.Bounds;
-            int a = r.Width;
-            if (a >= 640)
+            int width = r.Width;
+            if (width >= 640)
             {
                 resolutions.Add("640x480");
             }
-            if (a >= 800)
+            if (width >= 800)
             {
                 resolutions.Add("800x600");
             }
-            if (a >= 1024)
+            if (width >= 1024)
             {
                 resolutions.Add("1024x768");
             }
 
-            if (a >= 1080)
+            if (width >= 1080)
             {
                 resolutions.Add("1080x1920");
             }
-            if (a >= 1280)
+            if (width >= 1280)
             {
                 resolutions.Add("1280x720");
                 resolutions.Add("1280x768");
                 resolutions.Add("1280x1024");
             }
-            if (a >= 1440)
+            if (width >= 1440)
             {
                 resolutions.Add("1440x900");
                 resolutions.Add("1440x1050");
             }
-            if (a >= 1600)
+            if (width >= 1600)
             {
                 resolutions.Add("1600x1200");
             }
-            if (a >= 1680)
+            if (width >= 1680)
             {
                 resolutions.Add("1680x1050");
             }
-            if (a >= 1920)
+            if (width >= 1920)
             {
                 resolutions.Add("1920x1080");
                 resolutions.Add("1920x1200");
             }
-            if (a >= 2048)
+            if (width >= 2048)
             {
                 resolutions.Add("2048x1536");
             }
-            if (a >= 2560)
+            if (width >= 2560)
             {
                resolutions.Add("2560x1440");
                 resolutions.Add("2560x1600");
@@ -2335,11 +2332,11 @@ namespace CynoTecRDP
                     outputFile.WriteLine(concatOption("bandwidthautodetect", "i", bandwidthAutoDetect));
 
 
-                    // Custom options follow the built-in keys, each as xString:vString:yString,
+                    // Custom options follow the built-in keys, each as keyString:typeString:valueString,
                     // the same order that write uses in the profile.
                     foreach (CustomOption cu in _CustomCollection)
                     {
-                        outputFile.WriteLine(concatOption(cu.xString, cu.vString, cu.yString));
+                        outputFile.WriteLine(concatOption(cu.keyString, cu.typeString, cu.valueString));
                     }
                 }
 
@@ -2465,7 +2462,7 @@ namespace CynoTecRDP
                 {
                     keyName = string.Format("customoption{0}", count);
                     count++;
-                    value = op.xString + ":" + op.vString + ":" + op.yString;
+                    value = op.keyString + ":" + op.typeString + ":" + op.valueString;
                     n.AddKeyValue(keyName, value);
                 }
                 kw.writeToFileCustom(ini_path, false, n);
