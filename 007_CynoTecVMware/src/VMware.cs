@@ -245,7 +245,7 @@ namespace CynoTecVMware
             }
         }
 
-        public ObservableCollection<string> dl = new ObservableCollection<string>  { "fullscreen", "multimonitor", "windowLarge", "windowSmall" };
+        public ObservableCollection<string> desktopLayouts = new ObservableCollection<string>  { "fullscreen", "multimonitor", "windowLarge", "windowSmall" };
 
         public bool savable = true;
 
@@ -280,12 +280,8 @@ namespace CynoTecVMware
         public void Load()
         {
             KRegParser fileLoader = new KRegParser();
-            string strIniFilePath = connectionIni;
-
-            fileLoader.loadFile(strIniFilePath);
-            List<KIniSection> lstIniSections = new List<KIniSection>();
-
-            lstIniSections = fileLoader.GetAllSections();
+            fileLoader.loadFile(connectionIni);
+            List<KIniSection> lstIniSections = fileLoader.GetAllSections();
             KIniSection section = null;
 
             if (lstIniSections != null && lstIniSections.Count > 0)
@@ -520,8 +516,7 @@ namespace CynoTecVMware
 
         private string QuotationHelper(string stringValue)
         {
-            stringValue = "\"" + stringValue + "\"";
-            return stringValue;
+            return "\"" + stringValue + "\"";
         }
 
         protected void NotifyPropertyChanged(string propertyName) 
