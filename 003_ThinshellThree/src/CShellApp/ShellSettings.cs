@@ -539,7 +539,7 @@ namespace CShellApp
 
             try
             {
-                _displayTiles = getBool((string)section.GetValue("DisplayTiles"));
+                _displayTiles = getBool(section.GetValue("DisplayTiles"));
             }
             catch
             {
@@ -547,7 +547,7 @@ namespace CShellApp
             }
             try
             {
-                _displayCitrix = getBool((string)section.GetValue("DisplayCitrix"));
+                _displayCitrix = getBool(section.GetValue("DisplayCitrix"));
             }
             catch
             {
@@ -555,7 +555,7 @@ namespace CShellApp
             }
             try
             {
-                _autoHideBrowserAddress = getBool((string)section.GetValue("AutohideBrowserAddress"));
+                _autoHideBrowserAddress = getBool(section.GetValue("AutohideBrowserAddress"));
             }
             catch (Exception)
             {
@@ -564,7 +564,7 @@ namespace CShellApp
 
             try
             {
-                _autoHideTitleBar = getBool((string)section.GetValue("AutohideTitlebar"));
+                _autoHideTitleBar = getBool(section.GetValue("AutohideTitlebar"));
             }
             catch (Exception)
             {
@@ -573,7 +573,7 @@ namespace CShellApp
 
             try
             {
-                _autoHideToolBox = getBool((string)section.GetValue("AutohideToolbox"));
+                _autoHideToolBox = getBool(section.GetValue("AutohideToolbox"));
             }
             catch (Exception)
             {
@@ -582,7 +582,7 @@ namespace CShellApp
 
             try
             {
-                _adminButton = getBool((string)section.GetValue("DisplayAdminButton"));
+                _adminButton = getBool(section.GetValue("DisplayAdminButton"));
             }
             catch (Exception)
             {
@@ -590,7 +590,7 @@ namespace CShellApp
             }
             try
             {
-                _appsButton = getBool((string)section.GetValue("DisplayAppsButton"));
+                _appsButton = getBool(section.GetValue("DisplayAppsButton"));
             }
             catch (Exception)
             {
@@ -598,7 +598,7 @@ namespace CShellApp
             }
             try
             {
-                _navButton = getBool((string)section.GetValue("DisplayBrowserNavButton"));
+                _navButton = getBool(section.GetValue("DisplayBrowserNavButton"));
             }
             catch (Exception)
             {
@@ -607,7 +607,7 @@ namespace CShellApp
 
             try
             {
-                _userCplButton = getBool((string)section.GetValue("DisplayCPLButton"));
+                _userCplButton = getBool(section.GetValue("DisplayCPLButton"));
             }
             catch (Exception)
             {
@@ -616,7 +616,7 @@ namespace CShellApp
 
             try
             {
-                _logsButton = getBool((string)section.GetValue("DisplayLogsButton"));
+                _logsButton = getBool(section.GetValue("DisplayLogsButton"));
             }
             catch (Exception)
             {
@@ -625,7 +625,7 @@ namespace CShellApp
 
             try
             {
-                _powerButton = getBool((string)section.GetValue("DisplayPowerButton"));
+                _powerButton = getBool(section.GetValue("DisplayPowerButton"));
             }
             catch (Exception)
             {
@@ -634,7 +634,7 @@ namespace CShellApp
 
             try
             {
-                _powerButton_off = getBool((string)section.GetValue("DisplayPowerButton_Off"));
+                _powerButton_off = getBool(section.GetValue("DisplayPowerButton_Off"));
             }
             catch (Exception)
             {
@@ -643,7 +643,7 @@ namespace CShellApp
 
             try
             {
-                _powerButton_reboot = getBool((string)section.GetValue("DisplayPowerButton_Reboot"));
+                _powerButton_reboot = getBool(section.GetValue("DisplayPowerButton_Reboot"));
             }
             catch (Exception)
             {
@@ -652,7 +652,7 @@ namespace CShellApp
 
             try
             {
-                _sitesButton = getBool((string)section.GetValue("DisplaySitesButton"));
+                _sitesButton = getBool(section.GetValue("DisplaySitesButton"));
             }
             catch (Exception)
             {
@@ -660,7 +660,7 @@ namespace CShellApp
             }
             try
             {
-                _thinNotify = getBool((string)section.GetValue("DisplayThinNotify"));
+                _thinNotify = getBool(section.GetValue("DisplayThinNotify"));
             }
             catch (Exception)
             {
@@ -668,7 +668,7 @@ namespace CShellApp
             }
             try
             {
-                _powerButton_logout = getBool((string)section.GetValue("DisplayPowerButton_Logout"));
+                _powerButton_logout = getBool(section.GetValue("DisplayPowerButton_Logout"));
             }
             catch (Exception)
             {
@@ -676,7 +676,7 @@ namespace CShellApp
             }
             try
             {
-                _addressBar = getBool((string)section.GetValue("DisplayAddressBar"));
+                _addressBar = getBool(section.GetValue("DisplayAddressBar"));
             }
             catch (Exception)
             {
@@ -684,7 +684,7 @@ namespace CShellApp
             }
             try
             {
-                _homeButton = getBool((string)section.GetValue("DisplayHomeButton"));
+                _homeButton = getBool(section.GetValue("DisplayHomeButton"));
             }
             catch (Exception)
             {
@@ -692,7 +692,7 @@ namespace CShellApp
             }
             try
             {
-                _connections = getBool((string)section.GetValue("DisplayConnections"));
+                _connections = getBool(section.GetValue("DisplayConnections"));
             }
             catch (Exception)
             {
@@ -700,7 +700,7 @@ namespace CShellApp
             }
             try
             {
-                _EnableCustomBackground = getBool((string)section.GetValue("EnableCustomBackground"));
+                _EnableCustomBackground = getBool(section.GetValue("EnableCustomBackground"));
             }
             catch (Exception)
             {
@@ -709,112 +709,112 @@ namespace CShellApp
             try {
                 // When the lookup succeeds, its result replaces the default path, even if it is
                 // empty.
-                _backgroundLocation = (string)section.GetValue("backgroundImageLocation");
+                _backgroundLocation = section.GetValue("backgroundImageLocation");
             }catch {
                 _backgroundLocation = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "defaultBackground.jpg");
             }
             try {
-                _displayIPAddres = getBool((string)section.GetValue("displayIP"));
+                _displayIPAddres = getBool(section.GetValue("displayIP"));
             }catch {
                 _displayIPAddres = true;
             }
             try {
-                _displayTime = getBool((string)section.GetValue("displayTime"));
+                _displayTime = getBool(section.GetValue("displayTime"));
             }catch {
                 _displayTime = true;
             }
             try {
-            _bgColor1 = (string)section.GetValue("backgroundColor1");
+            _bgColor1 = section.GetValue("backgroundColor1");
         }catch {
             _bgColor1 = "#FF183C77";
         }
             try {
-            _bgColor2 = (string)section.GetValue("backgroundColor2");
+            _bgColor2 = section.GetValue("backgroundColor2");
         }catch {
             _bgColor2 = "#FF0096D6";
         }
             try {
-            _bgColor3 = (string)section.GetValue("backgroundColor3");
+            _bgColor3 = section.GetValue("backgroundColor3");
         }catch {
             _bgColor3 = "#FF0071AC";
         }
             try {
-            _fgColor1 = (string)section.GetValue("foregroundColor1");
+            _fgColor1 = section.GetValue("foregroundColor1");
         }catch {
             _fgColor1 = "#FFFFFFFF";
         }
             try {
-            _fgColor2 = (string)section.GetValue("foregroundColor2");
+            _fgColor2 = section.GetValue("foregroundColor2");
         }catch {
             _fgColor2 = "#FF00FF00";
         }
             try {
-            _displayThinbar = getBool((string)section.GetValue("DisplayThinbar"));
+            _displayThinbar = getBool(section.GetValue("DisplayThinbar"));
         }catch {
             _displayThinbar = true;
         }
             try {
-            _displayThinbarPermanent = getBool((string)section.GetValue("DisplayThinbarPermanent"));
+            _displayThinbarPermanent = getBool(section.GetValue("DisplayThinbarPermanent"));
         }catch {
             _displayThinbarPermanent = false;
         }
             try {
-            _displayBatteryButton = getBool((string)section.GetValue("DisplayBatteryButton"));
+            _displayBatteryButton = getBool(section.GetValue("DisplayBatteryButton"));
         }catch {
             _displayBatteryButton = true;
         }
             try {
-            _displaySoundButton = getBool((string)section.GetValue("DisplaySoundButton"));
+            _displaySoundButton = getBool(section.GetValue("DisplaySoundButton"));
         }catch {
             _displaySoundButton = true;
         }
             try {
-            _displayWifiButton = getBool((string)section.GetValue("DisplayWifiButton"));
+            _displayWifiButton = getBool(section.GetValue("DisplayWifiButton"));
         }catch {
             _displayWifiButton = true;
         }
             try {
-            _displayMobileButton = getBool((string)section.GetValue("DisplayMobileButton"));
+            _displayMobileButton = getBool(section.GetValue("DisplayMobileButton"));
         }catch {
             _displayMobileButton = true;
         }
             try {
-            interactBattery = getBool((string)section.GetValue("InteractBattery"));
+            interactBattery = getBool(section.GetValue("InteractBattery"));
         }catch {
             interactBattery = true;
         }
             try {
-            interactSound = getBool((string)section.GetValue("InteractSound"));
+            interactSound = getBool(section.GetValue("InteractSound"));
         }catch {
             interactSound = true;
         }
             try	{
-            interactWifi = getBool((string)section.GetValue("InteractWifi"));
+            interactWifi = getBool(section.GetValue("InteractWifi"));
         } catch {
             interactWifi = true;
         }
             try {
-            interactMobile = getBool((string)section.GetValue("InteractMobile"));
+            interactMobile = getBool(section.GetValue("InteractMobile"));
         }catch {
             interactMobile = true;
         }
             try {
-            _displayWebsites = getBool((string)section.GetValue("DisplayWebsites"));
+            _displayWebsites = getBool(section.GetValue("DisplayWebsites"));
         }catch {
             _displayWebsites = true;
         }
             try {
-            _hideThinShell = getBool((string)section.GetValue("HideHPEasyShell"));
+            _hideThinShell = getBool(section.GetValue("HideHPEasyShell"));
         }catch {
             _hideThinShell = false;
         }
             try {
-            _displayKeyboardButton = getBool((string)section.GetValue("DisplayKeyboardButton"));
+            _displayKeyboardButton = getBool(section.GetValue("DisplayKeyboardButton"));
         }catch {
             _displayKeyboardButton = false;
         }
             try {
-            _waitForNetwork = getBool((string)section.GetValue("WaitForNetwork"));
+            _waitForNetwork = getBool(section.GetValue("WaitForNetwork"));
         }catch {
             _waitForNetwork = false;
         }

@@ -423,8 +423,7 @@ namespace CShellApp
             // throws adminException out of the constructor when the user is not an administrator.
             commandLine(args);
 
-            String root = "software\\HP\\ZalbeVio";
-            rootPath = root;
+            rootPath = "software\\HP\\ZalbeVio";
 
             try
             {
@@ -606,9 +605,8 @@ namespace CShellApp
         /// <param name="args"></param>
         public settings(String[] args, Boolean isCShellOptions)
         {
-            String root = "software\\HP\\ZalbeVio";
             // rootPath is set first because /import and /export work under it.
-            rootPath = root;
+            rootPath = "software\\HP\\ZalbeVio";
             cmdForCShellOptions(args);
             return;
         }
@@ -671,7 +669,7 @@ namespace CShellApp
                 switch (args[1].ToLower())
                 {
                     case "/uninstall":
-                        Boolean flag = false;
+                        Boolean failed = false;
                         try
                         {
                             writerRegKioskMode("", false);
@@ -679,17 +677,17 @@ namespace CShellApp
                         }
                         catch (Exception)
                         {
-                            flag = true;
+                            failed = true;
                             if (log != null)
                                 log.Log(Resources.errorKioskModeValue, 1);
                         }
-                        if (flag == false && log != null)
+                        if (failed == false && log != null)
                         {
                             log.Log(Resources.kioskModeTrue, 3);
                         }
                         break;
                     case "/install":
-                        flag = false;
+                        failed = false;
                         try
                         {
                             // BaseDirectory ends with a separator, so "C:\Apps\Shell\" gives
@@ -701,9 +699,9 @@ namespace CShellApp
                         {
                             if (log != null)
                                 log.Log(Resources.errorKioskModeValue, 1);
-                            flag = true;
+                            failed = true;
                         }
-                        if (flag == false && log != null)
+                        if (failed == false && log != null)
                         {
                             log.Log(Resources.kioskModeFalse, 3);
                         }
@@ -932,7 +930,7 @@ namespace CShellApp
             this.keyboard = false;
             this.display = false;
             this.sound = false;
-            this.regionAndLanguage = false; ;
+            this.regionAndLanguage = false;
             this.networkConnections = false;
             this.dateAndTime = false;
             this.easeOfAccessCenter = false;
@@ -1650,11 +1648,11 @@ namespace CShellApp
                         {
                             userList.Add(new GroupUser(users[i]));
                         }
-                        Group groupp = new Group();
-                        groupp.GroupName = subkey_name;
-                        groupp.OldGroupName = subkey_name;
-                        groupp.UserList = userList;
-                        GroupList.Add(groupp);
+                        Group group = new Group();
+                        group.GroupName = subkey_name;
+                        group.OldGroupName = subkey_name;
+                        group.UserList = userList;
+                        GroupList.Add(group);
                     }
                     else
                     {
@@ -2038,14 +2036,14 @@ namespace CShellApp
             if (launchWELSAVIK == true)
                 appHeader.AddKeyValue("Launch_WELSAVIK", "true");
             else appHeader.AddKeyValue("Launch_WELSAVIK", "false");
-            bool testFlag = false;
+            bool autoStartFound = false;
             int aIndex = 0;
             foreach (AppItem currApp in apps)
             {
                 if(currApp == autoStart)
                 {
                     appHeader.AddKeyValue("AutoStart","app" + aIndex.ToString());
-                    testFlag = true;
+                    autoStartFound = true;
                 }
 
 
@@ -2069,7 +2067,7 @@ namespace CShellApp
 
                 aIndex++;
             }
-            if (testFlag == false)
+            if (autoStartFound == false)
             {
                 appHeader.AddKeyValue("AutoStart", "");
             }
@@ -2241,7 +2239,7 @@ namespace CShellApp
 
             ZalveVo.KIniSection siteHeader = new ZalveVo.KIniSection();
             ZalveVo.KIniSection siteInner;
-            bool testFlag = false;
+            bool defaultSiteFound = false;
             int sIndex = 0;
             
             siteHeader.SetSectionName(headerBase + "\\Sites");
@@ -2254,7 +2252,7 @@ namespace CShellApp
                 if (currsite == defaultSite)
                 {
                     siteHeader.AddKeyValue("DefaultSite", "site" + sIndex.ToString());
-                    testFlag = true;
+                    defaultSiteFound = true;
                 }
 
                 siteInner = new ZalveVo.KIniSection();
@@ -2272,7 +2270,7 @@ namespace CShellApp
                 siteHeader.AddChildSection(siteInner);
                 sIndex++;
             }
-            if (testFlag == false)
+            if (defaultSiteFound == false)
             {
                 siteHeader.AddKeyValue("DefaultSite", "");
             }
@@ -2876,13 +2874,13 @@ namespace CShellApp
 
                     if (logCurr.GetValue("DisplayName") == null)
                     {
-                        string temp = (string)logCurr.GetValue("path");
+                        string temp = logCurr.GetValue("path");
                         string[] temp2 = temp.Split(new char[] { '\\' });
-                        newLog = new AppEntry(temp2[temp2.Length - 1], (string)logCurr.GetValue("path"));
+                        newLog = new AppEntry(temp2[temp2.Length - 1], logCurr.GetValue("path"));
                     }
                     else
                     {
-                        newLog = new AppEntry((string)logCurr.GetValue("DisplayName"), (string)logCurr.GetValue("path"));
+                        newLog = new AppEntry(logCurr.GetValue("DisplayName"), logCurr.GetValue("path"));
                     }
                     logs.Add(newLog);
                 }
@@ -3521,8 +3519,8 @@ namespace CShellApp
                 return;
             }
 
-            //if flag is true regardless of what key it is, you couldn't read/write registry settings
-            Boolean flag = false;
+            //if failed is true regardless of what key it is, you couldn't read/write registry settings
+            Boolean failed = false;
             try
             {
                 writeCShell();
@@ -3533,7 +3531,7 @@ namespace CShellApp
             }
             catch (Exception)
             {
-                flag = true;
+                failed = true;
                 this.log.Log(Resources.errorWriteGeneralOptions, 1);
             }
             try
@@ -3544,7 +3542,7 @@ namespace CShellApp
             }
             catch (Exception)
             {
-                flag = true;
+                failed = true;
                 this.log.Log(Resources.errorWriteLogs, 1);
             }
             try
@@ -3554,7 +3552,7 @@ namespace CShellApp
             }
             catch (Exception)
             {
-                flag = true;
+                failed = true;
                 this.log.Log(Resources.errorWriteApps, 1);
             }
             try
@@ -3564,7 +3562,7 @@ namespace CShellApp
             }
             catch
             {
-                flag = true;
+                failed = true;
                 this.log.Log("Unable to write StoreFront profiles to registry.", 1);
             }
             try
@@ -3574,7 +3572,7 @@ namespace CShellApp
             }
             catch (Exception)
             {
-                flag = true;
+                failed = true;
                 this.log.Log(Resources.errorWriteCPL, 1);
             }
             try
@@ -3584,7 +3582,7 @@ namespace CShellApp
             }
             catch (Exception)
             {
-                flag = true;
+                failed = true;
                 this.log.Log(Resources.errorWriteSites, 1);
             }
             try
@@ -3597,7 +3595,7 @@ namespace CShellApp
             }
             catch (Exception)
             {
-                flag = true;
+                failed = true;
                 this.log.Log(Resources.errorWriteUI, 1);
             }
             try
@@ -3608,7 +3606,7 @@ namespace CShellApp
             }
             catch(Exception)
             {
-                flag = true;
+                failed = true;
                 this.log.Log("Behaviors failed to write to registry", 1);
             }
             try
@@ -3618,7 +3616,7 @@ namespace CShellApp
             }
             catch (Exception)
             {
-                flag = true;
+                failed = true;
                 this.log.Log(Resources.errorWritePowerOptions, 1);
             }
             try
@@ -3629,7 +3627,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                flag = true;
+                failed = true;
                 this.log.Log("Unable to save CynoTec settings : " + e.Message, 1);
                 
             }
@@ -3639,7 +3637,7 @@ namespace CShellApp
                 writeIEBrowserEmulation();
             }
             catch { }
-            if (flag)
+            if (failed)
             {
                 // Blocks until the user dismisses the dialog.
                 System.Windows.Forms.MessageBox.Show(Resources.UnableToReadRegistry);
@@ -3659,7 +3657,7 @@ namespace CShellApp
                 String str = registryKey.GetValue("Version", "").ToString();
                 registryKey.Close();
 
-                int num = 0;
+                int emulationValue = 0;
                 if (!String.IsNullOrEmpty(str))
                 {
                     String[] version = str.Split(new char[] { '.' });
@@ -3670,22 +3668,22 @@ namespace CShellApp
                             // Worked values: "9.11.9600.19036" gives major 9 and minor 11, so 11 *
                             // 1000 + 1 = 11001. "9.10.9200.16384" gives 10001. "9.0.8112.16421"
                             // gives 9 * 1111 = 9999. "8.0.7601.17514" gives 8888. A major of 7 or
-                            // less, fewer than three parts, or a non-numeric part leaves num at 0
+                            // less, fewer than three parts, or a non-numeric part leaves the value at 0
                             // and nothing is written.
-                            int num2 = Convert.ToInt32(version[0]);
-                            int num1 = Convert.ToInt32(version[1]);
+                            int major = Convert.ToInt32(version[0]);
+                            int minor = Convert.ToInt32(version[1]);
 
-                            if (num2 >= 9)
+                            if (major >= 9)
                             {
-                                if (num1 >= 10)
-                                    num = num1 * 1000 + 1;
+                                if (minor >= 10)
+                                    emulationValue = minor * 1000 + 1;
                                 else
-                                    num = num2 * 1111;
+                                    emulationValue = major * 1111;
                             }
 
-                            else if (num2 > 7)
+                            else if (major > 7)
                             {
-                                num = num2 * 1111;
+                                emulationValue = major * 1111;
                             }
                         }
                         catch
@@ -3693,7 +3691,7 @@ namespace CShellApp
                         }
                     }
                 }
-                if (num > 0)
+                if (emulationValue > 0)
                 {
                     try
                     {
@@ -3701,7 +3699,7 @@ namespace CShellApp
                         // does not exist, OpenSubKey returns null, SetValue throws, and the catch
                         // leaves the setting unwritten.
                         registryKey = Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Internet Explorer\\Main\\FeatureControl\\FEATURE_BROWSER_EMULATION", true);
-                        registryKey.SetValue("ZalbeVio.exe", (object)num, RegistryValueKind.DWord);
+                        registryKey.SetValue("ZalbeVio.exe", emulationValue, RegistryValueKind.DWord);
                     }
                     catch
                     {
@@ -3917,7 +3915,7 @@ namespace CShellApp
 
         private void writeApps()
         {
-            bool testFlag = false;    
+            bool autoStartFound = false;    
             RegistryKey subKey;
 
             RegistryKey cShellKey = settings.openBaseKey(regHive.localMachine);
@@ -3948,7 +3946,7 @@ namespace CShellApp
                 if (currentApp == this.autoStart)
                 {
                     key.SetValue("AutoStart", "app" + i.ToString());
-                    testFlag = true;
+                    autoStartFound = true;
                 }
 
                 subKey = key.CreateSubKey("app" + i.ToString());
@@ -3969,7 +3967,7 @@ namespace CShellApp
                 subKey.SetValue("iconPath", currentApp.iconPath);
                 i++;
             }
-            if (testFlag == false)
+            if (autoStartFound == false)
             {
                 key.SetValue("AutoStart", "");
             }
@@ -3996,7 +3994,7 @@ namespace CShellApp
 
         private void writeSites()
         {
-            bool testFlag = false;    
+            bool defaultSiteFound = false;    
             RegistryKey subKey;
 
             RegistryKey cShellKey = settings.openBaseKey(regHive.localMachine);
@@ -4020,7 +4018,7 @@ namespace CShellApp
                 if (currentSite == this.defaultSite)
                 {
                     key.SetValue("DefaultSite", "site" + i.ToString());
-                    testFlag = true;
+                    defaultSiteFound = true;
                 }
 
 
@@ -4037,7 +4035,7 @@ namespace CShellApp
 
                 i++;
             }
-            if (testFlag == false)
+            if (defaultSiteFound == false)
             {
                 key.SetValue("DefaultSite", "");
             }
@@ -4083,16 +4081,13 @@ namespace CShellApp
 
             using (RegistryKey key = settings.openBaseKey(regHive.localMachine).OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion\\Winlogon", true))
             {
-                String firstflagExePath = exePath;
-                String firstflagExplorerExe = "explorer.exe";
-
                 if (isKiosk == true)
                 {
-                    key.SetValue("Shell", firstflagExePath);
+                    key.SetValue("Shell", exePath);
                 }
                 else
                 {
-                    key.SetValue("Shell", firstflagExplorerExe);
+                    key.SetValue("Shell", "explorer.exe");
                 }
             }
         }
@@ -4138,10 +4133,7 @@ namespace CShellApp
             value = value.Replace("\\", "\\\\");
             value = value.Replace("\"", "\\\"");
 
-            string pairLine = "\"" + key + "\"=\"" + value + "\"";
-
-
-            return pairLine;
+            return "\"" + key + "\"=\"" + value + "\"";
         }
 
         public void exportReg(string exportPath)
@@ -4232,7 +4224,7 @@ namespace CShellApp
                         {
                             keySection = rootReg.CreateSubKey(strKeyPath);
                         }
-                        Tuple<string, string> keyvalue = processKeyVale(curLine);
+                        Tuple<string, string> keyvalue = processKeyValue(curLine);
 
                         // SetValue with a string stores REG_SZ, so every imported value comes back
                         // as a string, including numbers and booleans from exportReg. The loaders
@@ -4320,7 +4312,7 @@ namespace CShellApp
             return true;
         }
 
-        private Tuple<String,String> processKeyVale(string strLine)
+        private Tuple<String,String> processKeyValue(string strLine)
         {
             strLine = strLine.Trim();
 
@@ -4339,8 +4331,7 @@ namespace CShellApp
             sb = sb.Replace("\\\"", "\"");
             sb = sb.Replace("\\\\", "\\");
 
-            Tuple<String, String> newKeyValue = Tuple.Create(key, sb.ToString());
-            return newKeyValue;
+            return Tuple.Create(key, sb.ToString());
         }
 
         #endregion
@@ -4417,10 +4408,10 @@ namespace CShellApp
                         }
                         catch { };
 
-                        String protcolexe = "";
+                        String protocolexe = "";
                         try
                         {
-                            protcolexe = (string)subkey.GetValue("protocol_exe");
+                            protocolexe = (string)subkey.GetValue("protocol_exe");
                         }
                         catch { };
 
@@ -4433,7 +4424,7 @@ namespace CShellApp
                             Delete = delete,
                             path_to_exe = pluginexe,
                             path_to_icon = pluginicon,
-                            protocol_exe = protcolexe
+                            protocol_exe = protocolexe
                         };
                     }
                 }

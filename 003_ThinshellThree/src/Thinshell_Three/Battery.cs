@@ -158,7 +158,7 @@ namespace Thinshell_Three
                                         try
                                         {
                                             // For example, 73 becomes 0.73.
-                                            batteryScaleY = ((double)int.Parse(_batteryLevel)) / 100.0;
+                                            batteryScaleY = int.Parse(_batteryLevel) / 100.0;
                                         }
                                         catch { ;}
                                         try

@@ -227,7 +227,7 @@ namespace Thinshell_Three
                     // list holds only parents.
                     check.parent = true;
                     this.connectionViewModel.ConnectionList.Add(check);
-                    ((Connection)this.s.Connections[(string)check.ConnectionName]).isVisible = true;
+                    ((Connection)this.s.Connections[check.ConnectionName]).isVisible = true;
                     RaiseEvent(new RoutedEventArgs(connections.ConnectionApplyEnableEvent));
                 }
             }
@@ -404,7 +404,7 @@ namespace Thinshell_Three
             {
                 Connection c = (Connection)e.OriginalSource;
                 //Cache to settings.connections
-                ((Connection)this.s.Connections[(string)c.ConnectionName]).isVisible = false;
+                ((Connection)this.s.Connections[c.ConnectionName]).isVisible = false;
 
                 //Either remove from list cache (parent), or detach from list cache (child)
                 if (this.connectionViewModel.ConnectionList.Contains(c))

@@ -132,7 +132,7 @@ namespace ZalveVo
                             con.processHandle = (IntPtr)value; // Converting Int64 to Pointer
                         }
                     }
-                    if (((IntPtr)con.processHandle).ToInt64() > 0)
+                    if (con.processHandle.ToInt64() > 0)
                     {
                         // 9 is SW_RESTORE, so a minimized session window is restored before it is
                         // brought to the front.

@@ -220,7 +220,7 @@ namespace ZalveVo
             try
             {
                 String path2 = @"Software\IXVEVO\CynoTec\Users\";
-                RegistryKey key = (RegistryKey)Microsoft.Win32.Registry.LocalMachine.OpenSubKey(path2);
+                RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(path2);
                 //enumerate the subkeys of the users key
                 String[] connection_names = key.GetSubKeyNames();
 
@@ -506,7 +506,7 @@ namespace ZalveVo
             try
             {
                 String path1 = @"Software\IXVEVO\CynoTec\";
-                RegistryKey key = (RegistryKey)Microsoft.Win32.Registry.LocalMachine.CreateSubKey(path1);
+                RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(path1);
 
                 //Delete the user key values first
                 key.DeleteSubKeyTree("Users", false);
@@ -528,7 +528,7 @@ namespace ZalveVo
                     }
 
                     String path2 = path1 + "Users\\" + user.userName;
-                    RegistryKey key1 = (RegistryKey)Microsoft.Win32.Registry.LocalMachine.OpenSubKey(path2, true);
+                    RegistryKey key1 = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(path2, true);
 
                     using (key1)
                     {
@@ -560,7 +560,7 @@ namespace ZalveVo
                     // The connection is deleted by its oldName under its type. A renamed
                     // connection's old key is removed this way.
                     path1 = registry_root + @"\Connections\" + d.Type.Connection_type_name;
-                    RegistryKey key = (RegistryKey)Microsoft.Win32.Registry.LocalMachine.OpenSubKey(path1, true);
+                    RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(path1, true);
 
                     using (key)
                     {
@@ -616,7 +616,7 @@ namespace ZalveVo
             {
                 String path2 = shell_root + getKeyName(CynoTecionKeys.types) + @"\";
 
-                RegistryKey key = (RegistryKey)Microsoft.Win32.Registry.LocalMachine.CreateSubKey(path2);
+                RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(path2);
 
                 if (key != null)
                 {
@@ -624,7 +624,7 @@ namespace ZalveVo
                     {
                         // Each protocol subkey must already exist. A missing one makes OpenSubKey
                         // return null, and that ends the loop.
-                        RegistryKey key1 = (RegistryKey)Microsoft.Win32.Registry.LocalMachine.OpenSubKey(path2 + ct.Connection_type_name, true);
+                        RegistryKey key1 = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(path2 + ct.Connection_type_name, true);
                         key1.SetValue("protocol_exe", ct.protocol_exe);
                         key1.SetValue("pluginEXE", ct.path_to_exe ?? "");
                     }

@@ -391,9 +391,9 @@ namespace Thinshell_Three.Citrix
         private void xTextBoxEdit_GotFocus(object sender, RoutedEventArgs e)
         {
             TextBox sourceTextBox = (TextBox)sender;
-            sourceTextBox.Background = (System.Windows.Media.Brush)System.Windows.Media.Brushes.White;
-            sourceTextBox.Foreground = (System.Windows.Media.Brush)System.Windows.Media.Brushes.Black;
-            sourceTextBox.BorderBrush = (System.Windows.Media.Brush)System.Windows.Media.Brushes.Black;
+            sourceTextBox.Background = System.Windows.Media.Brushes.White;
+            sourceTextBox.Foreground = System.Windows.Media.Brushes.Black;
+            sourceTextBox.BorderBrush = System.Windows.Media.Brushes.Black;
         }
 
         private void selectStore_Click(object sender, RoutedEventArgs e)

@@ -215,7 +215,7 @@ namespace Thinshell_Three.Citrix
                 {
                     // Looks up the receiver path from the "CitrixICA" connection type. If the
                     // entry is missing or has the wrong type, citrixICALauncher stays as it was.
-                    ZalveVo.ConnectionType cType = (ZalveVo.ConnectionType)cShellSettings.Types[(Object)"CitrixICA"];
+                    ZalveVo.ConnectionType cType = (ZalveVo.ConnectionType)cShellSettings.Types["CitrixICA"];
                     citrixICALauncher = new CitrixICALauncher(cType.protocolClient);
                 }
                 catch { }

@@ -70,7 +70,7 @@ namespace Thinshell_Three.Citrix
                 SetUpTiles();
                 try
                 {
-                    ZalveVo.ConnectionType cType = (ZalveVo.ConnectionType)cShellSettings.Types[(Object)"CitrixICA"];
+                    ZalveVo.ConnectionType cType = (ZalveVo.ConnectionType)cShellSettings.Types["CitrixICA"];
                     citrixICALauncher = new CitrixICALauncher(cType.protocolClient);
                 }
                 catch { }
