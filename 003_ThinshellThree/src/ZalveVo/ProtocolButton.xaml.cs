@@ -242,11 +242,11 @@ namespace ZalveVo
                 // The value is a semicolon list that is lowercased and has a trailing ";" dropped.
                 // For example "A.exe;b.exe;" gives "a.exe" and "b.exe".
                 string temp = ct.protocol_exe.ToLower().TrimEnd(';');
-                string[] array = temp.Split(';');
-                for (int i = 0; i < array.Length; i++)
+                string[] paths = temp.Split(';');
+                for (int i = 0; i < paths.Length; i++)
                 {
                     // proPathList keeps growing on every call, so earlier paths are still checked.
-                    proPathList.Add(array[i]);
+                    proPathList.Add(paths[i]);
                 }
 
                 foreach (string filePath in proPathList)

@@ -118,10 +118,9 @@ namespace ZalveVo
             {
                 try
                 {
-                    MemoryMappedFile mmf = null;
                     // The shared block is named after the connection and holds an 8-byte window
                     // handle; a newly created block reads as zero, which the check below skips.
-                    mmf = MemoryMappedFile.CreateOrOpen(con.ConnectionName, 9);
+                    MemoryMappedFile mmf = MemoryMappedFile.CreateOrOpen(con.ConnectionName, 9);
                     using (MemoryMappedViewAccessor accessor = mmf.CreateViewAccessor(0, 8))
                     { // creating view that exposes only 8 bytes
 
@@ -369,7 +368,6 @@ namespace ZalveVo
             try
             {
                 KRegParser oRegObj = new KRegParser();
-                KIniSection oSecObj = new KIniSection();
                 string path = @"Software\HP\HP Easy Shell\connections\";
                 // A rootPath overrides the default key and may end with or without a backslash;
                 // "Software\X" gives "Software\X\Connections\".
@@ -427,11 +425,9 @@ namespace ZalveVo
         private string GetHostFromIni(string connectionName)
         {
             KRegParser oRegObj = new KRegParser();
-            KIniSection oSecObj = new KIniSection();
             string tempPath = Path.GetTempPath() + @"\HP Easy Shell\Connections\" + connectionName + ".ini";
             oRegObj.loadFile(tempPath);
-            List<KIniSection> list = new List<KIniSection>();
-            list = oRegObj.GetAllSections();
+            List<KIniSection> list = oRegObj.GetAllSections();
             string hostname = "";
 
 
