@@ -242,13 +242,13 @@ namespace ZalveVo
             {
                 user = user.Replace("\\", "|");
             }
-            string AStringKey2 = @"Software\IXVEVO\CynoTec\Users\";
+            string keyPath = @"Software\IXVEVO\CynoTec\Users\";
 
             // make the reg string by combining the members
-            RegistryKey groupkey = Registry.LocalMachine.OpenSubKey(AStringKey2, true);
-            // AStringKey2 already ends in a backslash, so this builds a double separator before
+            RegistryKey groupkey = Registry.LocalMachine.OpenSubKey(keyPath, true);
+            // keyPath already ends in a backslash, so this builds a double separator before
             // the user name.
-            string ReqString = AStringKey2 + "\\" + user;
+            string ReqString = keyPath + "\\" + user;
             using (RegistryKey rk = Registry.LocalMachine.OpenSubKey(ReqString, true))
             {
                 // A null result means the key is absent; only then is it created and true
@@ -273,11 +273,11 @@ namespace ZalveVo
         #region Check for User
         private void checkUserName(string user)
         {
-            string AStringKey2 = @"Software\IXVEVO\CynoTec\Users\";
+            string keyPath = @"Software\IXVEVO\CynoTec\Users\";
 
             // make the reg string by combining the members
-            RegistryKey groupkey = Registry.LocalMachine.OpenSubKey(AStringKey2, true);
-            string ReqString = AStringKey2 + "\\" + user;
+            RegistryKey groupkey = Registry.LocalMachine.OpenSubKey(keyPath, true);
+            string ReqString = keyPath + "\\" + user;
             using (RegistryKey rk = Registry.LocalMachine.OpenSubKey(ReqString, true))
             {
                 if (rk == null)
@@ -301,8 +301,8 @@ namespace ZalveVo
 
         private void SaveOLD(string handledType, string handledConnection)
         {
-            string AStringKey2 = @"Software\IXVEVO\CynoTec\connections\" + handledType;
-            RegistryKey rsubkey = Registry.LocalMachine.OpenSubKey(AStringKey2 + "\\" + handledConnection, true);
+            string keyPath = @"Software\IXVEVO\CynoTec\connections\" + handledType;
+            RegistryKey rsubkey = Registry.LocalMachine.OpenSubKey(keyPath + "\\" + handledConnection, true);
             string usersAssigned = "";
             foreach (User users in userCollection)
             {
@@ -325,8 +325,8 @@ namespace ZalveVo
         #region Assignments
         private void UserAssignmentOLD(string handledType, string handledConnection)
         {
-            string AStringKey2 = @"Software\IXVEVO\CynoTec\connections\" + handledType;
-            RegistryKey rsubkey = Registry.LocalMachine.OpenSubKey(AStringKey2 + "\\" + handledConnection);
+            string keyPath = @"Software\IXVEVO\CynoTec\connections\" + handledType;
+            RegistryKey rsubkey = Registry.LocalMachine.OpenSubKey(keyPath + "\\" + handledConnection);
 
             try
             {
@@ -349,9 +349,9 @@ namespace ZalveVo
         #endregion
         private void LoadUsersFromReg()
         {
-            string AStringKey2 = @"Software\IXVEVO\CynoTec\Users\";
+            string keyPath = @"Software\IXVEVO\CynoTec\Users\";
 
-            RegistryKey userskey = Registry.LocalMachine.OpenSubKey(AStringKey2);
+            RegistryKey userskey = Registry.LocalMachine.OpenSubKey(keyPath);
             string[] users = userskey.GetSubKeyNames();
             for (int i = 0; i < users.Count(); i++)
             {

@@ -17,13 +17,13 @@ namespace ZalveVo
     public class settings
     {
         /// <summary>
-        /// Indexed by the CynoTecionKeys values, so the order here must match the enum.
+        /// Indexed by the SubKeys values, so the order here must match the enum.
         /// </summary>
-        private static string[] CynoTecionStrings = { @"\connections", @"\protocols", @"\groups" };
+        private static string[] subKeyPaths = { @"\connections", @"\protocols", @"\groups" };
         /// <summary>
-        /// The numeric values are array indexes into CynoTecionStrings.
+        /// The numeric values are array indexes into subKeyPaths.
         /// </summary>
-        private enum CynoTecionKeys
+        private enum SubKeys
         {
             connections = 0,
             types,
@@ -131,7 +131,7 @@ namespace ZalveVo
             {
                 RegistryKey key = settings.openBaseKey(settings.regHive.localMachine);
 
-                String path_2 = shell_root + getKeyName(CynoTecionKeys.types);
+                String path_2 = shell_root + getKeyName(SubKeys.types);
                 key = key.OpenSubKey(path_2);
 
                 if (key == null)
@@ -250,7 +250,7 @@ namespace ZalveVo
             {
                 RegistryKey conn_key = settings.openBaseKey(settings.regHive.localMachine);
 
-                String path = registry_root + getKeyName(CynoTecionKeys.connections);
+                String path = registry_root + getKeyName(SubKeys.connections);
                 conn_key = conn_key.OpenSubKey(path);
 
                 if (conn_key == null)
@@ -332,7 +332,7 @@ namespace ZalveVo
             {
                 RegistryKey group_key = settings.openBaseKey(settings.regHive.localMachine);
 
-                String path = registry_root + getKeyName(CynoTecionKeys.groups);
+                String path = registry_root + getKeyName(SubKeys.groups);
                 group_key = group_key.OpenSubKey(path);
 
                 if (group_key == null)
@@ -397,19 +397,19 @@ namespace ZalveVo
         /// <summary>
         /// An unknown key yields "invalid key", which then becomes part of a registry path.
         /// </summary>
-        private string getKeyName(CynoTecionKeys key)
+        private string getKeyName(SubKeys key)
         {
-            if (key == CynoTecionKeys.types)
+            if (key == SubKeys.types)
             {
-                return CynoTecionStrings[(int)key];
+                return subKeyPaths[(int)key];
             }
-            else if (key == CynoTecionKeys.connections)
+            else if (key == SubKeys.connections)
             {
-                return CynoTecionStrings[(int)key];
+                return subKeyPaths[(int)key];
             }
-            else if (key == CynoTecionKeys.groups)
+            else if (key == SubKeys.groups)
             {
-                return CynoTecionStrings[(int)key];
+                return subKeyPaths[(int)key];
             }
             return "invalid key";
         }
@@ -516,8 +516,7 @@ namespace ZalveVo
 
                 // Works on copies so that turning "\" into "|" for key names doesn't change the
                 // names the UI holds.
-                List<User> userCopyList = new List<User>();
-                userCopyList = UserCollection.ConvertAll(user => new User { userName = user.userName, assignConnection = user.assignConnection });
+                List<User> userCopyList = UserCollection.ConvertAll(user => new User { userName = user.userName, assignConnection = user.assignConnection });
 
                 foreach (User user in userCopyList)
                 {
@@ -614,7 +613,7 @@ namespace ZalveVo
         {
             try
             {
-                String path2 = shell_root + getKeyName(CynoTecionKeys.types) + @"\";
+                String path2 = shell_root + getKeyName(SubKeys.types) + @"\";
 
                 RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(path2);
 
