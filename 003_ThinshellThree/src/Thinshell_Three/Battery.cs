@@ -45,8 +45,8 @@ namespace Thinshell_Three
             batteryExists = GetBatteryInfo();
 
             dtBatteryTimeout = new DispatcherTimer();
-            // A TimeSpan tick is 100 ns, so 10,000,000 ticks are 1 s, and times 30 gives 30 s.
-            dtBatteryTimeout.Interval = new TimeSpan((long)10000000 * 30);
+            // The battery is polled every 30 s.
+            dtBatteryTimeout.Interval = new TimeSpan(TimeSpan.TicksPerSecond * 30);
             dtBatteryTimeout.Tick +=new EventHandler(BatteryTimeout_Tick);
         }
         /// <summary>
@@ -62,7 +62,7 @@ namespace Thinshell_Three
             batteryExists = GetBatteryInfo();
 
             dtBatteryTimeout = new DispatcherTimer();
-            dtBatteryTimeout.Interval = new TimeSpan((long)10000000 * 30);
+            dtBatteryTimeout.Interval = new TimeSpan(TimeSpan.TicksPerSecond * 30);
             dtBatteryTimeout.Tick +=new EventHandler(BatteryTimeout_Tick);
         }
         public event PropertyChangedEventHandler PropertyChanged;
@@ -144,13 +144,13 @@ namespace Thinshell_Three
                 {
                     if (objOSDetails != null)
                     {
-                        using (ManagementObjectCollection moc1 = objOSDetails.Get())
+                        using (ManagementObjectCollection moc = objOSDetails.Get())
                         {
-                            if (moc1 != null)
+                            if (moc != null)
                             {
-                                if (moc1.Count > 0)
+                                if (moc.Count > 0)
                                 {
-                                    foreach (ManagementObject objMgmt in moc1)
+                                    foreach (ManagementObject objMgmt in moc)
                                     {
                                         // A null value throws here, and the outer catch then
                                         // reports no battery.

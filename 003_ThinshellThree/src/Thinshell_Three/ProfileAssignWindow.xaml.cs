@@ -509,11 +509,11 @@ namespace Thinshell_Three {
             return !regex.IsMatch(text);
         }
 
-        private void TextBox_PreviewTextInput2(object sender, TextCompositionEventArgs e) {
-            e.Handled = IsTextAllowed2(e.Text);
+        private void UserTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e) {
+            e.Handled = IsUserTextAllowed(e.Text);
         }
 
-        private static bool IsTextAllowed2(string text) {
+        private static bool IsUserTextAllowed(string text) {
             // This is the same list without the backslash, so a name like Domain\Username can be
             // typed.
             System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("^[^\\/\\[\\]\\:\\;\\|\\=\\,\\+\\*\\?\\<\\>]+$"); //regex to negate matching chars

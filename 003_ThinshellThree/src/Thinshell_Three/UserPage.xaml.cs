@@ -92,8 +92,8 @@ namespace Thinshell_Three
                 {
                     // Throws if there is no "CitrixICA" type; the empty catch then leaves the
                     // launcher unset, and Citrix launches later fail.
-                    ConnectionType ctpye = cShellsettings.Types["CitrixICA"] as ZalveVo.ConnectionType;
-                    citrixICALauncher = new CitrixICALauncher(ctpye.protocolClient);
+                    ConnectionType cType = cShellsettings.Types["CitrixICA"] as ZalveVo.ConnectionType;
+                    citrixICALauncher = new CitrixICALauncher(cType.protocolClient);
                 }
                 catch { }
 

@@ -83,10 +83,10 @@ namespace ZalveVo
             // helper had run.
             try
             {
-                Process process1 = new Process();
-                process1.StartInfo = info;
-                process1.Start();
-                process1.WaitForExit();
+                Process process = new Process();
+                process.StartInfo = info;
+                process.Start();
+                process.WaitForExit();
             }
             catch (Exception ex)
             {

@@ -42,7 +42,7 @@ namespace Thinshell_Three.Citrix
             AddHandler(CitrixTile.CitrixEditEvent, new RoutedEventHandler(Citrix_EditProfileEvent));
             AddHandler(CitrixTile.CitrixDeleteEvent, new RoutedEventHandler(Citrix_DeleteProfileEvent));
             AddHandler(CitrixResourceTile.CitrixICALaunchEvent, new EventHandler<CitrixICARoutedEventArgs>(Citrix_LaunchICAEvent));
-            AddHandler(CitrixTile.CitrixLaunchICAEvent, new RoutedEventHandler(Citrix_LaunchICAEvent2));
+            AddHandler(CitrixTile.CitrixLaunchICAEvent, new RoutedEventHandler(Citrix_Launch));
         }
 
         #region CitrixProfileMethods
@@ -177,7 +177,7 @@ namespace Thinshell_Three.Citrix
         }
 
         //This event is registered when a Citrix Resource is Double Clicked. Will Launch ICA File in Citrix Receiver
-        private void Citrix_LaunchICAEvent2(object sender, RoutedEventArgs e)
+        private void Citrix_Launch(object sender, RoutedEventArgs e)
         {
             try
             {

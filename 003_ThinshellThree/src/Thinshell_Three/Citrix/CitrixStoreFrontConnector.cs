@@ -85,8 +85,7 @@ namespace Thinshell_Three.Citrix
             /// </summary>
             public string GetDisconnectParams(string clientname)
             {
-                string copy = String.Copy(this.disconnect);
-                return String.Format(copy,clientname,clientname);
+                return String.Format(this.disconnect, clientname,clientname);
             }   
             /// <summary>
             /// Format slots: 0 service, 1 service URL, 2 template, 3 lifetime, 4 XML version, 5
@@ -95,26 +94,22 @@ namespace Thinshell_Three.Citrix
             public string GetResourceRequest(string forService, string forServiceURL, string clientName, string reqtokentemplate = "", string requstedLifeTime = "01:00:00", string xmlVersion = "1.0", string encoding = "utf-8",
                                                             string requestToken = "http://citrix.com/delivery-services/1-0/auth/requesttoken")
             {
-                string copy = String.Copy(this.resourceRequest);
-                return String.Format(copy,new object[] { forService, forServiceURL, reqtokentemplate, requstedLifeTime, xmlVersion, encoding, requestToken, clientName, clientName });
+                return String.Format(this.resourceRequest, new object[] { forService, forServiceURL, reqtokentemplate, requstedLifeTime, xmlVersion, encoding, requestToken, clientName, clientName });
             }
 
             public string GetCredentials(string username, string password, string domain)
             {
-                string copy = String.Copy(this.credentials);
-                return String.Format(copy, EncodeFormValue(username), EncodeFormValue(password), EncodeFormValue(domain));
+                return String.Format(this.credentials, EncodeFormValue(username), EncodeFormValue(password), EncodeFormValue(domain));
             }
 
             public string GetCredentialsUpdate(string oldPassword, string newPassword, string confirmPassword)
             {
-                string copy = String.Copy(this.credentialsUpdate);
-                return String.Format(copy, EncodeFormValue(oldPassword), EncodeFormValue(newPassword), EncodeFormValue(confirmPassword));
+                return String.Format(this.credentialsUpdate, EncodeFormValue(oldPassword), EncodeFormValue(newPassword), EncodeFormValue(confirmPassword));
             }
 
             public string GetCredentialsUpdateNetScaler(string newPassword)
             {
-                string copy = String.Copy(this.credentialsUpdateNetScaler);
-                return String.Format(copy, EncodeFormValue(newPassword));
+                return String.Format(this.credentialsUpdateNetScaler, EncodeFormValue(newPassword));
             }
 
             public string GetCredentialsUpdateConfirmation()
@@ -124,14 +119,12 @@ namespace Thinshell_Three.Citrix
 
             public string GetCredentialsNetScaler(string username, string password, string domain)
             {
-                string copy = String.Copy(this.credentialsNetScaler);
-                return String.Format(copy, EncodeFormValue(username), EncodeFormValue(password), EncodeFormValue(domain));
+                return String.Format(this.credentialsNetScaler, EncodeFormValue(username), EncodeFormValue(password), EncodeFormValue(domain));
             }
 
             public string GetLaunchParams(string clientname)
             {
-                string copy = String.Copy(this.launchParams);
-                return String.Format(copy,clientname,clientname);
+                return String.Format(this.launchParams, clientname,clientname);
             }
 
             /// <summary>
@@ -292,8 +285,7 @@ namespace Thinshell_Three.Citrix
             {
                 if (!String.IsNullOrWhiteSpace(start))
                 {
-                    string tempHost;
-                    tempHost = connection.host.Substring(start.Length, connection.host.Length - start.Length);
+                    string tempHost = connection.host.Substring(start.Length, connection.host.Length - start.Length);
                     string[] arr = tempHost.Split('/');
                     this.baseURL = start + arr[0];
                 }
