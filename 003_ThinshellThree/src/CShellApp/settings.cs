@@ -641,7 +641,7 @@ namespace CShellApp
                     if (!isAdministrator)
                     {
                         if (log != null)
-                            log.Log(Resources.errorFailureToPassAdminFlag, 1);
+                            log.Log(Resources.errorFailureToPassAdminFlag, Util.LogLevel.SEVERE);
                         throw new adminException(Resources.notAdmin);
                     }
                     break;
@@ -679,7 +679,7 @@ namespace CShellApp
                         {
                             failed = true;
                             if (log != null)
-                                log.Log(Resources.errorKioskModeValue, 1);
+                                log.Log(Resources.errorKioskModeValue, Util.LogLevel.SEVERE);
                         }
                         if (failed == false && log != null)
                         {
@@ -698,7 +698,7 @@ namespace CShellApp
                         catch (Exception)
                         {
                             if (log != null)
-                                log.Log(Resources.errorKioskModeValue, 1);
+                                log.Log(Resources.errorKioskModeValue, Util.LogLevel.SEVERE);
                             failed = true;
                         }
                         if (failed == false && log != null)
@@ -908,19 +908,19 @@ namespace CShellApp
                     }
                     catch (Exception)
                     {
-      		            log.Log("Unable to load cynotec settings", 1);
+      		            log.Log("Unable to load cynotec settings", Util.LogLevel.SEVERE);
                     }
                 }
                 else
                 {
-                    log.Log("Unable to load registry.", 1);
+                    log.Log("Unable to load registry.", Util.LogLevel.SEVERE);
                     UI = defaultUI();                    
                 }
             }
             catch
             {
                 debug_Message("Unable to load QUATAZO root registry.");
-                log.Log("Unable to load QUATAZO root registry.", 1);
+                log.Log("Unable to load QUATAZO root registry.", Util.LogLevel.SEVERE);
             }
         }
 
@@ -1816,7 +1816,7 @@ namespace CShellApp
                 }
                 catch (Exception e)
                 {
-                    this.log.Log("Failed writing settings to file location" + path + " error: " + e.Message, 1);
+                    this.log.Log("Failed writing settings to file location" + path + " error: " + e.Message, Util.LogLevel.SEVERE);
                 }
             }
         }
@@ -1840,7 +1840,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                log.Log("Failed gathering Citrix Settings error:" + e.Message, 1);
+                log.Log("Failed gathering Citrix Settings error:" + e.Message, Util.LogLevel.SEVERE);
             }
             try
             {
@@ -1848,7 +1848,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                log.Log("Failed gathering kisok settings error: " + e.Message, 1);
+                log.Log("Failed gathering kisok settings error: " + e.Message, Util.LogLevel.SEVERE);
             }
             try
             {
@@ -1856,7 +1856,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                log.Log("Failed gathering app settings error: " + e.Message, 1);
+                log.Log("Failed gathering app settings error: " + e.Message, Util.LogLevel.SEVERE);
             }
             try
             {
@@ -1864,7 +1864,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                log.Log("Failed gathering CPL settings error: " + e.Message, 1);
+                log.Log("Failed gathering CPL settings error: " + e.Message, Util.LogLevel.SEVERE);
             }
             try
             {
@@ -1872,7 +1872,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                log.Log("Failed gathering log settings error: " + e.Message, 1);
+                log.Log("Failed gathering log settings error: " + e.Message, Util.LogLevel.SEVERE);
             }
             try
             {
@@ -1880,7 +1880,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                log.Log("Failed gathering UI settings error: " + e.Message, 1);
+                log.Log("Failed gathering UI settings error: " + e.Message, Util.LogLevel.SEVERE);
             }
             try
             {
@@ -1888,7 +1888,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                log.Log("Failed gatthering plugin settings error: " + e.Message, 1);
+                log.Log("Failed gatthering plugin settings error: " + e.Message, Util.LogLevel.SEVERE);
             }
             try
             {
@@ -1896,7 +1896,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                log.Log("Failed gathering protocol settings error: " + e.Message, 1);
+                log.Log("Failed gathering protocol settings error: " + e.Message, Util.LogLevel.SEVERE);
             }
             try
             {
@@ -1904,7 +1904,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                log.Log("Failed gathering power settings error: " + e.Message, 1);
+                log.Log("Failed gathering power settings error: " + e.Message, Util.LogLevel.SEVERE);
             }
             try
             {
@@ -1912,7 +1912,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                log.Log("Failed gathering site settings error: " + e.Message, 1);
+                log.Log("Failed gathering site settings error: " + e.Message, Util.LogLevel.SEVERE);
             }
             try
             {
@@ -1920,7 +1920,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                log.Log("Failed gathering connection settings error: " + e.Message, 1);
+                log.Log("Failed gathering connection settings error: " + e.Message, Util.LogLevel.SEVERE);
             }
 
             try
@@ -1929,7 +1929,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                log.Log("Failed gathering connection group settings error: " + e.Message, 1);
+                log.Log("Failed gathering connection group settings error: " + e.Message, Util.LogLevel.SEVERE);
             }
             try
             {
@@ -1937,7 +1937,7 @@ namespace CShellApp
             }
             catch(Exception e)
             {
-                log.Log("Failed gathering behaviors settings error: " + e.Message, 1);
+                log.Log("Failed gathering behaviors settings error: " + e.Message, Util.LogLevel.SEVERE);
             }
         }
 
@@ -3334,7 +3334,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                this.log.Log("Failed loading settings from file:" + e.Message, 1);
+                this.log.Log("Failed loading settings from file:" + e.Message, Util.LogLevel.SEVERE);
             }
         }
         /// <summary>
@@ -3353,7 +3353,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                log.Log("Failed loading Citrix Settings error:" + e.Message, 1);
+                log.Log("Failed loading Citrix Settings error:" + e.Message, Util.LogLevel.SEVERE);
             }
             try
             {
@@ -3361,7 +3361,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                log.Log("Failed loading Apps Settings error:" + e.Message, 1);
+                log.Log("Failed loading Apps Settings error:" + e.Message, Util.LogLevel.SEVERE);
             }  
             try
             {
@@ -3369,7 +3369,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                log.Log("Failed loading CShell Settings error:" + e.Message, 1);
+                log.Log("Failed loading CShell Settings error:" + e.Message, Util.LogLevel.SEVERE);
             }
             try
             {
@@ -3377,7 +3377,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                log.Log("Failed loading Logs Settings error:" + e.Message, 1);
+                log.Log("Failed loading Logs Settings error:" + e.Message, Util.LogLevel.SEVERE);
             }
             try
             {
@@ -3385,7 +3385,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                log.Log("Failed loading Power Settings error:" + e.Message, 1);
+                log.Log("Failed loading Power Settings error:" + e.Message, Util.LogLevel.SEVERE);
             }
             try
             {
@@ -3397,7 +3397,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                log.Log("Failed loading CPL Settings error:" + e.Message, 1);
+                log.Log("Failed loading CPL Settings error:" + e.Message, Util.LogLevel.SEVERE);
             }      
             try
             {
@@ -3405,7 +3405,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                log.Log("Failed loading UI Settings error:" + e.Message, 1);
+                log.Log("Failed loading UI Settings error:" + e.Message, Util.LogLevel.SEVERE);
             } 
             try
             {
@@ -3413,7 +3413,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                log.Log("Failed loading PlugIn Settings error:" + e.Message, 1);
+                log.Log("Failed loading PlugIn Settings error:" + e.Message, Util.LogLevel.SEVERE);
             } 
             try
             {
@@ -3423,7 +3423,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                log.Log("Failed loading Protocol Settings error:" + e.Message, 1);
+                log.Log("Failed loading Protocol Settings error:" + e.Message, Util.LogLevel.SEVERE);
             } 
             try
             {
@@ -3431,7 +3431,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                log.Log("Failed loading Site Settings error:" + e.Message, 1);
+                log.Log("Failed loading Site Settings error:" + e.Message, Util.LogLevel.SEVERE);
             }
             try
             {
@@ -3439,7 +3439,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                log.Log("Failed loading Connection Settings error:" + e.Message, 1);
+                log.Log("Failed loading Connection Settings error:" + e.Message, Util.LogLevel.SEVERE);
             } 
             try
             {
@@ -3447,7 +3447,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                log.Log("Failed loading Behaviors Settings error:" + e.Message, 1);
+                log.Log("Failed loading Behaviors Settings error:" + e.Message, Util.LogLevel.SEVERE);
             }
 
 
@@ -3515,7 +3515,7 @@ namespace CShellApp
             }
             catch (Exception e)
             {
-                this.log.Log("Unable to load registry : " + e.Message, 1);
+                this.log.Log("Unable to load registry : " + e.Message, Util.LogLevel.SEVERE);
                 return;
             }
 
@@ -3532,7 +3532,7 @@ namespace CShellApp
             catch (Exception)
             {
                 failed = true;
-                this.log.Log(Resources.errorWriteGeneralOptions, 1);
+                this.log.Log(Resources.errorWriteGeneralOptions, Util.LogLevel.SEVERE);
             }
             try
             {
@@ -3543,7 +3543,7 @@ namespace CShellApp
             catch (Exception)
             {
                 failed = true;
-                this.log.Log(Resources.errorWriteLogs, 1);
+                this.log.Log(Resources.errorWriteLogs, Util.LogLevel.SEVERE);
             }
             try
             {
@@ -3553,7 +3553,7 @@ namespace CShellApp
             catch (Exception)
             {
                 failed = true;
-                this.log.Log(Resources.errorWriteApps, 1);
+                this.log.Log(Resources.errorWriteApps, Util.LogLevel.SEVERE);
             }
             try
             {
@@ -3563,7 +3563,7 @@ namespace CShellApp
             catch
             {
                 failed = true;
-                this.log.Log("Unable to write StoreFront profiles to registry.", 1);
+                this.log.Log("Unable to write StoreFront profiles to registry.", Util.LogLevel.SEVERE);
             }
             try
             {
@@ -3573,7 +3573,7 @@ namespace CShellApp
             catch (Exception)
             {
                 failed = true;
-                this.log.Log(Resources.errorWriteCPL, 1);
+                this.log.Log(Resources.errorWriteCPL, Util.LogLevel.SEVERE);
             }
             try
             {
@@ -3583,7 +3583,7 @@ namespace CShellApp
             catch (Exception)
             {
                 failed = true;
-                this.log.Log(Resources.errorWriteSites, 1);
+                this.log.Log(Resources.errorWriteSites, Util.LogLevel.SEVERE);
             }
             try
             {
@@ -3596,7 +3596,7 @@ namespace CShellApp
             catch (Exception)
             {
                 failed = true;
-                this.log.Log(Resources.errorWriteUI, 1);
+                this.log.Log(Resources.errorWriteUI, Util.LogLevel.SEVERE);
             }
             try
             {
@@ -3607,7 +3607,7 @@ namespace CShellApp
             catch(Exception)
             {
                 failed = true;
-                this.log.Log("Behaviors failed to write to registry", 1);
+                this.log.Log("Behaviors failed to write to registry", Util.LogLevel.SEVERE);
             }
             try
             {
@@ -3617,7 +3617,7 @@ namespace CShellApp
             catch (Exception)
             {
                 failed = true;
-                this.log.Log(Resources.errorWritePowerOptions, 1);
+                this.log.Log(Resources.errorWritePowerOptions, Util.LogLevel.SEVERE);
             }
             try
             {
@@ -3628,7 +3628,7 @@ namespace CShellApp
             catch (Exception e)
             {
                 failed = true;
-                this.log.Log("Unable to save CynoTec settings : " + e.Message, 1);
+                this.log.Log("Unable to save CynoTec settings : " + e.Message, Util.LogLevel.SEVERE);
                 
             }
             try

@@ -98,17 +98,14 @@ namespace Thinshell_Three
         {
             try
             {
-                settings tempsettings;
                 Button b = sender as Button;
                 // The button's DataContext is expected to be the settings object inherited from
                 // the page.
-                tempsettings = (settings)b.DataContext;
+                settings tempsettings = (settings)b.DataContext;
 
                 //launch the plugin
-                Hashtable pluginTypes;
-                pluginTypes = tempsettings.PluginTypes;
-                PluginType pgpos;
-                pgpos = (PluginType) pluginTypes["Application"];
+                Hashtable pluginTypes = tempsettings.PluginTypes;
+                PluginType pgpos = (PluginType) pluginTypes["Application"];
 
                 if (pgpos == null)
                     System.Windows.MessageBox.Show(Thinshell_Three.Properties.Resources.Error_UnableToLoadPluginSettings, Thinshell_Three.Properties.Resources.Error_PluginErrorTitle, MessageBoxButton.OK, MessageBoxImage.Error);

@@ -512,7 +512,7 @@ namespace Thinshell_Three
         /// <summary>
         /// Adds a group, with its members as stored in Domains and Users, to both group lists.
         /// </summary>
-        private void AddGroup(string s, string domains, string users)
+        private void AddGroup(string groupName, string domains, string users)
         {
             List<GroupUser> domainList = new List<GroupUser>();
             // A missing value and a non-string value both count as no members.
@@ -550,8 +550,8 @@ namespace Thinshell_Three
             {
                 Group gUI = new Group()
                 {
-                    GroupName = s,
-                    OldGroupName = s,
+                    GroupName = groupName,
+                    OldGroupName = groupName,
                     UserDomainList = gcombo
                 };
 
@@ -562,8 +562,8 @@ namespace Thinshell_Three
                 // A group without members keeps Group's default UserDomainList.
                 Group gUI = new Group()
                 {
-                    GroupName = s,
-                    OldGroupName = s
+                    GroupName = groupName,
+                    OldGroupName = groupName
                 };
 
                 groupListUI.Add(gUI);
@@ -572,8 +572,8 @@ namespace Thinshell_Three
             //Do teh groups for admin purposes
             Group g = new Group()
             {
-                GroupName = s,
-                OldGroupName = s,
+                GroupName = groupName,
+                OldGroupName = groupName,
                 DomainList = new ObservableCollection<GroupUser>(domainList),
                 UserList = new ObservableCollection<GroupUser>(userList),
             };

@@ -171,7 +171,7 @@ namespace Thinshell_Three
                     catch (Exception e)
                     {
                         //write to UIPageLog
-                        cShellsettings.log.Log("Failed to setup citrix tiles for user", 1);
+                        cShellsettings.log.Log("Failed to setup citrix tiles for user", Util.LogLevel.SEVERE);
                     }
 
                     try
@@ -246,7 +246,7 @@ namespace Thinshell_Three
             catch (Exception e)
             {
                 //write to UIPageLog
-                cShellsettings.log.Log("Failed to setup user tiles.", 1);
+                cShellsettings.log.Log("Failed to setup user tiles.", Util.LogLevel.SEVERE);
             }
         }
 
@@ -302,7 +302,7 @@ namespace Thinshell_Three
             catch (Exception e)
             {
                 //write to UIPageLog
-                cShellsettings.log.Log("Failed to get valid parents for user page.", 1);
+                cShellsettings.log.Log("Failed to get valid parents for user page.", Util.LogLevel.SEVERE);
                 // A null return lets the caller's constructor throw; that exception is swallowed
                 // there.
                 return null;
@@ -345,7 +345,7 @@ namespace Thinshell_Three
             catch (Exception e)
             {
                 //write to UIPageLog
-                cShellsettings.log.Log("Failed to setup adminView for each connection in user page.", 1);
+                cShellsettings.log.Log("Failed to setup adminView for each connection in user page.", Util.LogLevel.SEVERE);
             }
         }
 
@@ -362,7 +362,7 @@ namespace Thinshell_Three
                 con.isVisible = false;
 
                 //write to UIPageLog
-                ((CShellApp.settings)DataContext).log.Log("Failed to setup proper user for each connection.", 1);
+                ((CShellApp.settings)DataContext).log.Log("Failed to setup proper user for each connection.", Util.LogLevel.SEVERE);
             }
         }
 

@@ -53,7 +53,7 @@ namespace Thinshell_Three
             catch (Exception e)
             {
                 //write to SettingsPageLog
-                cShellSettings.log.Log("Failed to setup user page settings tiles.", 1);
+                cShellSettings.log.Log("Failed to setup user page settings tiles.", Util.LogLevel.SEVERE);
             }
         }
 

@@ -106,7 +106,7 @@ namespace Thinshell_Three
             }
             catch (Exception e)
             {
-                ((settings)DataContext).log.Log("Failed to load(reload) connections.", 1);
+                ((settings)DataContext).log.Log("Failed to load(reload) connections.", Util.LogLevel.SEVERE);
             }
         }
 
@@ -143,7 +143,7 @@ namespace Thinshell_Three
             }
             catch (Exception e)
             {
-                ((settings)DataContext).log.Log("Failed to setup proper admin view for each connection.", 1);
+                ((settings)DataContext).log.Log("Failed to setup proper admin view for each connection.", Util.LogLevel.SEVERE);
             }
         }
 
@@ -176,7 +176,7 @@ namespace Thinshell_Three
             catch (Exception e)
             {
                 con.isVisible = false;
-                ((settings)DataContext).log.Log("Failed to setup proper user for each connection.", 1);
+                ((settings)DataContext).log.Log("Failed to setup proper user for each connection.", Util.LogLevel.SEVERE);
             }
         }
 
@@ -197,7 +197,7 @@ namespace Thinshell_Three
             }
             catch (Exception e)
             {
-                ((settings)DataContext).log.Log("Failed to only show parent connections.", 1);
+                ((settings)DataContext).log.Log("Failed to only show parent connections.", Util.LogLevel.SEVERE);
                 return null;
             }
         }
@@ -233,7 +233,7 @@ namespace Thinshell_Three
             }
             catch (Exception ex)
             {
-                ((settings)DataContext).log.Log("Failed connection drop operation.", 1);
+                ((settings)DataContext).log.Log("Failed connection drop operation.", Util.LogLevel.SEVERE);
             }
             // Indexes are renumbered in a separate try, so failover order is refreshed even if the
             // drop itself failed.
@@ -243,7 +243,7 @@ namespace Thinshell_Three
             }
             catch(Exception ex)
             {
-                ((settings)DataContext).log.Log("Failed to update connections indexes.", 1);
+                ((settings)DataContext).log.Log("Failed to update connections indexes.", Util.LogLevel.SEVERE);
             }
             
         }
@@ -272,7 +272,7 @@ namespace Thinshell_Three
             }
             catch (Exception ex)
             {
-                ((settings)DataContext).log.Log("Failed to update connections indexes from connections' bubble event.", 1);
+                ((settings)DataContext).log.Log("Failed to update connections indexes from connections' bubble event.", Util.LogLevel.SEVERE);
             }
         }
 
@@ -311,7 +311,7 @@ namespace Thinshell_Three
             }
             catch (Exception ex)
             {
-                ((settings)DataContext).log.Log("Failed to create connection from connections' bubble event.", 1);
+                ((settings)DataContext).log.Log("Failed to create connection from connections' bubble event.", Util.LogLevel.SEVERE);
             }
         }
 
@@ -393,7 +393,7 @@ namespace Thinshell_Three
             }
             catch (Exception ex)
             {
-                ((settings)DataContext).log.Log("Failed to edit connection from connections' bubble event.", 1);
+                ((settings)DataContext).log.Log("Failed to edit connection from connections' bubble event.", Util.LogLevel.SEVERE);
             }
 
         }
@@ -429,7 +429,7 @@ namespace Thinshell_Three
             }
             catch (Exception ex)
             {
-                ((settings)DataContext).log.Log("Failed to remove connections from connections' drop bubble event.", 1);
+                ((settings)DataContext).log.Log("Failed to remove connections from connections' drop bubble event.", Util.LogLevel.SEVERE);
             }
 
         }
@@ -508,7 +508,7 @@ namespace Thinshell_Three
             }
             catch (Exception ex)
             {
-                ((settings)DataContext).log.Log("Failed to delete connection in connections' delete bubble event", 1);
+                ((settings)DataContext).log.Log("Failed to delete connection in connections' delete bubble event", Util.LogLevel.SEVERE);
             }
             
         }

@@ -242,7 +242,7 @@ namespace Thinshell_Three.Citrix
             {
                 // If cShellSettings were null, the block above would not run, so reaching here
                 // means settings exist. The log call itself can still throw.
-                cShellSettings.log.Log("Failed to Setup Tiles", 1);
+                cShellSettings.log.Log("Failed to Setup Tiles", Util.LogLevel.SEVERE);
             }
         }
 

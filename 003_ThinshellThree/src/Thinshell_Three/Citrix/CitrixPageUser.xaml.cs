@@ -55,7 +55,7 @@ namespace Thinshell_Three.Citrix
             }
             catch (Exception e)
             {
-                cShellSettings.log.Log("Failed to Setup Tiles", 1);
+                cShellSettings.log.Log("Failed to Setup Tiles", Util.LogLevel.SEVERE);
             }
         }
 

@@ -322,9 +322,7 @@ namespace Thinshell_Three.Citrix
         /// </summary>
         public string CitrixTypeToString()
         {
-            string CitrixType = "";
-            CitrixType = type.ToString();
-            return CitrixType;
+            return type.ToString();
         }
         /// <summary>
         /// The clientName argument is never read; it is only overwritten. Order of choice: machine

@@ -1107,7 +1107,7 @@ namespace Thinshell_Three.Citrix
                 {
                     if(resource != null)
                         resource.icaData = "";
-                    Log.Log(err.Message, 1);
+                    Log.Log(err.Message, Util.LogLevel.SEVERE);
                 }
             }
         }
@@ -1239,7 +1239,7 @@ namespace Thinshell_Three.Citrix
             {
                 if (resource != null)
                     resource.icaData = "";
-                Log.Log(E.Message, 1);
+                Log.Log(E.Message, Util.LogLevel.SEVERE);
             }
             return webResponse;
         }
@@ -1617,8 +1617,7 @@ namespace Thinshell_Three.Citrix
                 // each a location, and one must be picked by logonMethod.
                 if (webResponse.webCode == WebEncode.HTTP300)
                 {
-                    List<string> choices = null;
-                    choices = xmlTemplates.parseXML(webResponse.responseXML, "choice", "location");
+                    List<string> choices = xmlTemplates.parseXML(webResponse.responseXML, "choice", "location");
                     // Through a gateway, the choices carry the internal host; rewrite them so the
                     // request goes out through the gateway address.
                     if (isUsingGateway)
