@@ -1401,7 +1401,7 @@ namespace Thinshell_Three.Citrix
 
                     foreach (string title in connection.netScalerTitles)
                     {
-                        found = TestClass.Contains(response, title.Trim(),
+                        found = StringHelper.Contains(response, title.Trim(),
                             StringComparison.OrdinalIgnoreCase);
                         if (found)
                         {
@@ -1465,7 +1465,7 @@ namespace Thinshell_Three.Citrix
                 }
                 else
                 {
-                    if (TestClass.Contains(webResponse.responseXML, passwordExpired, StringComparison.OrdinalIgnoreCase))
+                    if (StringHelper.Contains(webResponse.responseXML, passwordExpired, StringComparison.OrdinalIgnoreCase))
                     {
                         // With no new password yet, UpdatePass tells the caller to show the
                         // change-password prompt and retry.
@@ -1476,12 +1476,12 @@ namespace Thinshell_Three.Citrix
 
                             //successful, now confirm
                             //confirm password
-                            if (TestClass.Contains(webResponse.responseXML, passwordConfirm, StringComparison.OrdinalIgnoreCase))
+                            if (StringHelper.Contains(webResponse.responseXML, passwordConfirm, StringComparison.OrdinalIgnoreCase))
                             {
                                 InitializeWebRequest(out httpWebRequest, baseURL + updatePasswordURL, "Post", "application/x-www-form-urlencoded");
                                 webResponse = SendPost(httpWebRequest, xmlEncode.CredentialsUpdateNetScaler, serviceID);
 
-                                if (TestClass.Contains(webResponse.responseXML, "Success", StringComparison.OrdinalIgnoreCase))
+                                if (StringHelper.Contains(webResponse.responseXML, "Success", StringComparison.OrdinalIgnoreCase))
                                 {
                                     connection.password = connection.passwordNew;
                                     result = WebEncode.SUCCESS;

@@ -14,7 +14,7 @@ namespace Thinshell_Three.Citrix
 
     public enum DebugType { None = 0 }
 
-    static class TestClass
+    static class StringHelper
     {
         public static bool Contains(string source, string value, StringComparison comparison)
         {
