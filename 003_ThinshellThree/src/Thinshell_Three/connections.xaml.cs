@@ -20,7 +20,7 @@ namespace Thinshell_Three
     /// </summary>
     public partial class connections : Page
     {
-        public ZalveVo.settings s;
+        public ZalveVo.settings cynoTecSettings;
         private bool adminTile = true;
         private settings cSettings;
         private ObservableCollection<Connection> myCollection;
@@ -66,7 +66,7 @@ namespace Thinshell_Three
             // is ignored.
             if (e.NewValue is settings)
             {
-                this.s = (e.NewValue as settings).cynoTecSettings;
+                this.cynoTecSettings = (e.NewValue as settings).cynoTecSettings;
                 this.cSettings = (e.NewValue as settings);
                 reloadCynoTec();
             }
@@ -93,7 +93,7 @@ namespace Thinshell_Three
                     this.xProtocolContainer.protocolContainerControl.ItemsSource = conTypeList;
 
                     //Get the tiles
-                    this.myCollection = new ObservableCollection<Connection>(ConnectionsToDisplay(s));
+                    this.myCollection = new ObservableCollection<Connection>(ConnectionsToDisplay(cynoTecSettings));
                     this.connectionViewModel = new ConnectionViewModel(); //Wrapper data object for Connection Model
                     // Flags are set on the connections before they are handed to the tile
                     // container, so tiles render with their final admin and visibility state.
@@ -159,7 +159,7 @@ namespace Thinshell_Three
 
                 //Check if the Users on File has the current user
                 //If so, show the tile
-                foreach (User u in s.UserCollection)
+                foreach (User u in cynoTecSettings.UserCollection)
                 {
                     if(u.userName == user)
                     {
@@ -189,7 +189,7 @@ namespace Thinshell_Three
         {
             try
             {
-                var enumerableCollection = this.s.Connections.Values.OfType<Connection>().ToList();
+                var enumerableCollection = this.cynoTecSettings.Connections.Values.OfType<Connection>().ToList();
                 // A null result makes the ObservableCollection constructor in reloadCynoTec
                 // throw, which its catch logs.
                 enumerableCollection = enumerableCollection.Where(x => x.parent).ToList();
@@ -227,7 +227,7 @@ namespace Thinshell_Three
                     // list holds only parents.
                     check.parent = true;
                     this.connectionViewModel.ConnectionList.Add(check);
-                    ((Connection)this.s.Connections[check.ConnectionName]).isVisible = true;
+                    ((Connection)this.cynoTecSettings.Connections[check.ConnectionName]).isVisible = true;
                     RaiseEvent(new RoutedEventArgs(connections.ConnectionApplyEnableEvent));
                 }
             }
@@ -296,7 +296,7 @@ namespace Thinshell_Three
                     this.connectionViewModel.ConnectionList.Add((Connection)e.OriginalSource);
 
                     //Add connection to current Connections cache
-                    s.Connections.Add(((Connection)e.OriginalSource).ConnectionName, (Connection)e.OriginalSource);
+                    cynoTecSettings.Connections.Add(((Connection)e.OriginalSource).ConnectionName, (Connection)e.OriginalSource);
 
                     //Call the event
                     RaiseEvent(new RoutedEventArgs(connections.ConnectionApplyEnableEvent));
@@ -317,7 +317,7 @@ namespace Thinshell_Three
 
         public bool ConnectionExists(Connection con)
         {
-            foreach (Connection c in this.s.Connections.Values)
+            foreach (Connection c in this.cynoTecSettings.Connections.Values)
             {
                 // Names match ignoring case and surrounding whitespace, so "Desk1 " and "desk1"
                 // count as the same connection.
@@ -352,12 +352,12 @@ namespace Thinshell_Three
                             if (((Connection)e.OriginalSource).ConnectionName != ((Connection)e.OriginalSource).oldName)
                             {
                                 //Cache to settings.connections
-                                s.Connections.Add(((Connection)e.OriginalSource).ConnectionName, this.s.Connections[((Connection)e.OriginalSource).oldName]);
+                                cynoTecSettings.Connections.Add(((Connection)e.OriginalSource).ConnectionName, this.cynoTecSettings.Connections[((Connection)e.OriginalSource).oldName]);
                                 this.connectionViewModel.ConnectionList[i].oldName = ((Connection)e.OriginalSource).oldName;
-                                s.Connections.Remove(((Connection)e.OriginalSource).oldName);
+                                cynoTecSettings.Connections.Remove(((Connection)e.OriginalSource).oldName);
                                 // The edited connection is queued so its entry under the old name
                                 // can be deleted when settings are saved.
-                                s.ConnectionsToDelete.Add((Connection)e.OriginalSource);
+                                cynoTecSettings.ConnectionsToDelete.Add((Connection)e.OriginalSource);
                             }
                             // After a parent tile matches, the search stops. A failover match does
                             // not return, so the remaining tiles are still scanned.
@@ -375,10 +375,10 @@ namespace Thinshell_Three
                                     if (((Connection)e.OriginalSource).ConnectionName != ((Connection)e.OriginalSource).oldName)
                                     {
                                         //Cache to settings.connections
-                                        s.Connections.Add(((Connection)e.OriginalSource).ConnectionName, this.s.Connections[((Connection)e.OriginalSource).oldName]);
+                                        cynoTecSettings.Connections.Add(((Connection)e.OriginalSource).ConnectionName, this.cynoTecSettings.Connections[((Connection)e.OriginalSource).oldName]);
                                         this.connectionViewModel.ConnectionList[i].Failover[j].oldName = ((Connection)e.OriginalSource).oldName;
-                                        s.Connections.Remove(((Connection)e.OriginalSource).oldName);
-                                        s.ConnectionsToDelete.Add((Connection)e.OriginalSource);
+                                        cynoTecSettings.Connections.Remove(((Connection)e.OriginalSource).oldName);
+                                        cynoTecSettings.ConnectionsToDelete.Add((Connection)e.OriginalSource);
                                     }
                                 }
                             }
@@ -404,7 +404,7 @@ namespace Thinshell_Three
             {
                 Connection c = (Connection)e.OriginalSource;
                 //Cache to settings.connections
-                ((Connection)this.s.Connections[c.ConnectionName]).isVisible = false;
+                ((Connection)this.cynoTecSettings.Connections[c.ConnectionName]).isVisible = false;
 
                 //Either remove from list cache (parent), or detach from list cache (child)
                 if (this.connectionViewModel.ConnectionList.Contains(c))
@@ -466,17 +466,17 @@ namespace Thinshell_Three
                         }
                         
                         //Delete connection from settings.connections
-                        this.s.Connections.Remove(con.ConnectionName);
+                        this.cynoTecSettings.Connections.Remove(con.ConnectionName);
                         // Deleted connections are removed from the cache and queued so saving can
                         // delete them as well.
-                        this.s.ConnectionsToDelete.Add(con);
+                        this.cynoTecSettings.ConnectionsToDelete.Add(con);
                         
                         //Make orphans visible and parents since apart of parent tile
                         if (orphans != null)
                         {
                             // The cached entries with the orphans' names are also made visible, so
                             // the settings agree with the promoted tiles.
-                            foreach (DictionaryEntry kvp in this.s.Connections)
+                            foreach (DictionaryEntry kvp in this.cynoTecSettings.Connections)
                             {
                                 for(int k = 0; k < orphans.Count; k++)
                                 {
@@ -497,8 +497,8 @@ namespace Thinshell_Three
                             {
                                 this.connectionViewModel.ConnectionList[i].Failover.RemoveAt(j);
                                 //Delete connection from settings.connections
-                                this.s.Connections.Remove(con.ConnectionName);
-                                this.s.ConnectionsToDelete.Add(con);
+                                this.cynoTecSettings.Connections.Remove(con.ConnectionName);
+                                this.cynoTecSettings.ConnectionsToDelete.Add(con);
                             }
                         }
                     }
@@ -571,7 +571,7 @@ namespace Thinshell_Three
                     }
                 }
                 //Update protocol in settings cache
-                ((ConnectionType)s.Types[((ConnectionType)e.OriginalSource).Connection_type_name]).protocol_exe = name;
+                ((ConnectionType)cynoTecSettings.Types[((ConnectionType)e.OriginalSource).Connection_type_name]).protocol_exe = name;
                 RaiseEvent(new RoutedEventArgs(connections.ConnectionApplyEnableEvent));
             }
         }
